@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace NorreNex.Views.UserXaml
+{
+    /// <summary>
+    /// LoadingWait.xaml 的交互逻辑
+    /// </summary>
+    public partial class LoadingWait : UserControl
+    {
+        /// <summary>
+        /// User control with no named parts.
+        /// </summary>
+        public LoadingWait()
+        {
+            // Loads the markup; it must run before the control is used.
+            InitializeComponent();
+        }
+    }
+}

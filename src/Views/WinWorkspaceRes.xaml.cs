@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace NorreNex.Views
+{
+    /// <summary>
+    /// WinWorkspaceRes.xaml 的交互逻辑
+    /// </summary>
+    public partial class WinWorkspaceRes : Window
+    {
+        /// <summary>
+        /// Window with no named parts.
+        /// </summary>
+        public WinWorkspaceRes()
+        {
+            // Loads the markup; it must run before the window is used.
+            InitializeComponent();
+        }
+    }
+}
