@@ -41,6 +41,15 @@ namespace NorreNex
         [Description("项目列表")]
         ProjectList = 9,
 
+        [Description("参考文件锁定")]
+        masterFrameLockIndex = 10,
+
+        [Description("参考文件检出")]
+        masterFrameCheckoutIndex = 11,
+
+        [Description("参考文件")]
+        masterFrame = 12,
+
         [Description("等待")]
         LoadingWait=19
     }

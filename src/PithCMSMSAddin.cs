@@ -124,7 +124,7 @@ namespace NorreNex
             }
             else
             {
-                ComApp.CommandState.StartLocate(new ModifyFramePropTool());
+                ComApp.CommandState.StartLocate(new NorreNex.ModifyFramePropTool());
             }
         }
 

@@ -15,7 +15,6 @@ using System.Windows.Interop;
 using Bentley.MstnPlatformNET;
 using NorreNex.ViewModel.Model;
 using NorreNex.ViewModel;
-using NorreNex.Model;
 using NorreNex;
 using NorreNex.Views;
 using NorreNex.ViewModel.ProgressFrom;
@@ -611,7 +610,7 @@ namespace NorreNex
         /// Fixed seed file path; the export is a copy of this file, so it must exist and already
         /// contain every table written here.
         /// </summary>
-        private static string SeedBimPath = @"D:\PITCMSAddIn\ExportModel.bim";
+        private static string SeedBimPath = Path.Combine(Path.GetDirectoryName(XmlHelper.SysCfgXml.CfgFullName), "ExportModel.bim");
 
         /// <summary>
         /// 添加底部进度

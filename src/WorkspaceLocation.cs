@@ -5,11 +5,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using NorreNex.ViewModel.Model;
 using NorreNex.WebInterface;
-using DaldaRen.SDK.Bean;
-using DaldaRen.SDK.Bean.Response.DDC;
-using DaldaRen.SDK.Const;
-using DaldaRen.SDK.Global;
-using DaldaRen.SDK.Service.File;
+using PitServer.SDK.Bean.Response.DDC;
+using PitServer.SDK.Service.File;
 
 
 namespace NorreNex
@@ -766,7 +763,7 @@ namespace NorreNex
             }
 
             // 收集OBD的变量
-            if (wkArgs.softID != WorkspaceSettingManager.SoftNameID.MS_DM &&
+            if (wkArgs.softID != WorkspaceSettingManager.SoftNameID.MS_V8I &&
                 wkArgs.softID != WorkspaceSettingManager.SoftNameID.SUBSTATION_V8I)
             {
                 if (wkArgs.softID == WorkspaceSettingManager.SoftNameID.ABD_V8I)
@@ -1066,7 +1063,7 @@ namespace NorreNex
             var wkName = _settingManager.GetWorkspaceName(workspaceId, false);
 
             // 初始化管理器
-            if (arg.softID == WorkspaceSettingManager.SoftNameID.MS_DM ||
+            if (arg.softID == WorkspaceSettingManager.SoftNameID.MS_V8I ||
                 arg.softID == WorkspaceSettingManager.SoftNameID.SUBSTATION_V8I)
             {
                 Dictionary<string, string> toReplace = new Dictionary<string, string>();

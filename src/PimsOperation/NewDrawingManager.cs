@@ -1,7 +1,6 @@
 using NativeCode;
 using PimsWebReference;
 using NorreNex.Dialog;
-using NorreNex.Properties;
 using NorreNex.ViewModel.Model;
 using NorreNex.WebInterface;
 using NorreNex.XmlHelper;

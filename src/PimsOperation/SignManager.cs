@@ -8,7 +8,7 @@ using Bentley.MstnPlatformNET;
 using Bentley.MstnPlatformNET.InteropServices;
 using PimsWebReference;
 using PimsWebReference.ServiceXml;
-using NorreNex.NativeCode;
+using NativeCode;
 using NorreNex.ViewModel.Model;
 using NorreNex.XmlHelper;
 
@@ -63,7 +63,7 @@ namespace NorreNex.PimsOperation
                 Point3d rangeLow = v_Frame.Range.Low;
                 foreach (TagModel tag in v_Frame.Tags)
                 {
-                    if (tag.TagName == "图纸当前页数")
+                    if (tag.TagDesc == "图纸当前页数")
                     {
                         pageNumber = tag.TagValue;
                         break;

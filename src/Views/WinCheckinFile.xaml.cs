@@ -9,7 +9,8 @@ namespace NorreNex.Views
     public partial class WinCheckinFile : Window
     {
         /// <summary>
-        /// Check-in dialog: btnFree is docked along the bottom edge and textBox fills the rest.
+        /// Check-in dialog: textBox takes the check-in note; the buttons along the bottom check in, release
+        /// the lock (btnFree) or cancel.
         /// </summary>
         public WinCheckinFile()
         {

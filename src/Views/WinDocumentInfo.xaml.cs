@@ -10,7 +10,7 @@ namespace NorreNex.Views
     public partial class WinDocumentInfo : Window
     {
         /// <summary>
-        /// Window with no named parts.
+        /// Read-only list of the document's properties with a close button.
         /// </summary>
         public WinDocumentInfo()
         {

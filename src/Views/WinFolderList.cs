@@ -10,7 +10,7 @@ namespace NorreNex.Views
 		public WinFolderList()
 		{
 			// The control is built first because its minimum size sets the docked size below.
-			UsrCtrProFolDocTree uc=new UsrCtrProFolDocTree();
+			UsrCtrFolder uc=new UsrCtrFolder();
             Content = uc;
             SizeToContent = SizeToContent.WidthAndHeight;
             Title = "协同设计";

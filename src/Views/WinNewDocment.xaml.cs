@@ -1,9 +1,7 @@
 using Bentley.UI.Controls;
-using NorreNex.Models.MsLib;
 using NorreNex.Views.UserXaml;
 using System.Windows;
 using System.Windows.Controls;
-using BadRequestException = NorreNex.Models.MsLib.BadRequestException;
 
 namespace NorreNex.Views
 {
@@ -13,7 +11,8 @@ namespace NorreNex.Views
     public partial class WinNewDocment : Window
     {
         /// <summary>
-        /// Its only named part is tabControl, which starts with no tabs.
+        /// tabControl holds one tab with the new-document form: folder, seed, name, description and
+        /// version.
         /// </summary>
         public WinNewDocment()
         {

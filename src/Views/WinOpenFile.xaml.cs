@@ -1,9 +1,7 @@
 using Bentley.UI.Controls;
-using NorreNex.Models.MsLib;
 using NorreNex.Views.UserXaml;
 using System.Windows;
 using System.Windows.Controls;
-using BadRequestException = NorreNex.Models.MsLib.BadRequestException;
 
 namespace NorreNex.Views
 {
@@ -13,11 +11,12 @@ namespace NorreNex.Views
     public partial class WinOpenFile : Window
     {
         /// <summary>
-        /// dgDocList sits inside one tab and carries the context menu cm.
+        /// Folder tree on the left; dgDocList sits inside one tab and carries the context menu cm; the
+        /// buttons below create, open, open read-only or revise a document.
         /// </summary>
         public WinOpenFile()
         {
-            // btnCancel, tabControl, dgDocList and cm are null until this call returns.
+            // Named parts are null until this call returns.
             InitializeComponent();
         }
     }

@@ -9,7 +9,7 @@ namespace NorreNex.Views
     public partial class WinProgressForm : Window
     {
         /// <summary>
-        /// Window with no named parts.
+        /// Progress message over a progress bar; the view model closes it when the job ends.
         /// </summary>
         public WinProgressForm()
         {

@@ -1,9 +1,7 @@
 using Bentley.UI.Controls;
-using NorreNex.Models.MsLib;
 using NorreNex.Views.UserXaml;
 using System.Windows;
 using System.Windows.Controls;
-using BadRequestException = NorreNex.Models.MsLib.BadRequestException;
 
 namespace NorreNex.Views
 {
@@ -13,7 +11,8 @@ namespace NorreNex.Views
     public partial class WinPublishedFiles : Window
     {
         /// <summary>
-        /// Window with no named parts; InitializeComponent is its only setup.
+        /// Version list of a document (check-in, publish or history records) with restore, read-only
+        /// view, references and close; the view model sets the title.
         /// </summary>
         public WinPublishedFiles()
         {

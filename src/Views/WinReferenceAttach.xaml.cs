@@ -1,9 +1,7 @@
 using Bentley.UI.Controls;
-using NorreNex.Models.MsLib;
 using NorreNex.Views.UserXaml;
 using System.Windows;
 using System.Windows.Controls;
-using BadRequestException = NorreNex.Models.MsLib.BadRequestException;
 
 namespace NorreNex.Views
 {
@@ -13,8 +11,8 @@ namespace NorreNex.Views
     public partial class WinReferenceAttach : Window
     {
         /// <summary>
-        /// Left column: tabControl. Right column: two grids stacked, dgDocList over
-        /// dgSelectedDocList.
+        /// Left column: tabControl with the folder tree. Right column: dgDocList, the buttons that add
+        /// the newest or a history version, then dgSelectedDocList with its delete button.
         /// </summary>
         public WinReferenceAttach()
         {

@@ -1,7 +1,5 @@
-using NorreNex.Models.MsLib;
 using System.Windows;
 using System.Windows.Controls;
-using BadRequestException = NorreNex.Models.MsLib.BadRequestException;
 
 namespace NorreNex.Views
 {
@@ -11,7 +9,8 @@ namespace NorreNex.Views
     public partial class WinReferenceList : Window
     {
         /// <summary>
-        /// Holds a single named TabControl, which stays empty until code adds tabs.
+        /// tabControl has two tabs: the documents this one references (a tree) and the documents that
+        /// reference it.
         /// </summary>
         public WinReferenceList()
         {

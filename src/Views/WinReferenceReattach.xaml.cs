@@ -1,9 +1,7 @@
 using Bentley.UI.Controls;
-using NorreNex.Models.MsLib;
 using NorreNex.Views.UserXaml;
 using System.Windows;
 using System.Windows.Controls;
-using BadRequestException = NorreNex.Models.MsLib.BadRequestException;
 
 namespace NorreNex.Views
 {
@@ -13,7 +11,9 @@ namespace NorreNex.Views
     public partial class WinReferenceReattach : Window
     {
         /// <summary>
-        /// Left column: tabControl. Right column: the single dgDocList inside groupBox.
+        /// Left column: tabControl with the folder tree. Right column: the single dgDocList inside
+        /// groupBox; the buttons below reference the newest or a history version. Also shown as the
+        /// seed picker (key "WinSelectSeed").
         /// </summary>
         public WinReferenceReattach()
         {

@@ -9,7 +9,7 @@ namespace NorreNex.Views
     public partial class WinRenameDocument : Window
     {
         /// <summary>
-        /// Window with no named parts.
+        /// Name, description and an optional replacement file for the document.
         /// </summary>
         public WinRenameDocument()
         {

@@ -9,7 +9,7 @@ namespace NorreNex.Views
     public partial class WinSelectFolder : Window
     { 
         /// <summary>
-        /// Window with no named parts.
+        /// Folder tree to pick the target folder of a new document, with OK and cancel.
         /// </summary>
         public WinSelectFolder()
         {

@@ -9,7 +9,8 @@ namespace NorreNex.Views
     public partial class WinSelectRes : Window
     {
         /// <summary>
-        /// Window with no named parts.
+        /// Result folders of a workspace (UsrCtrWorkDir) and the files of the selected folder; OK
+        /// returns the selected file.
         /// </summary>
         public WinSelectRes()
         {

@@ -1,8 +1,6 @@
 using Bentley.UI.Controls;
-using NorreNex.Models.MsLib;
 using System.Windows;
 using System.Windows.Controls;
-using BadRequestException = NorreNex.Models.MsLib.BadRequestException;
 
 namespace NorreNex.Views
 {
@@ -12,7 +10,8 @@ namespace NorreNex.Views
     public partial class WinWorkSpaceList : Window
     {
         /// <summary>
-        /// Its only named part is dgDocList, which fills the whole window.
+        /// The workspaces of the chosen classification (dgDocList) and the buttons that create, edit,
+        /// delete one or open its result folders and variables.
         /// </summary>
         public WinWorkSpaceList()
         {

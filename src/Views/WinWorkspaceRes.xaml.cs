@@ -9,7 +9,8 @@ namespace NorreNex.Views
     public partial class WinWorkspaceRes : Window
     {
         /// <summary>
-        /// Window with no named parts.
+        /// Result folders of a workspace (UsrCtrWorkDir) and the files of the selected folder; files
+        /// dropped on either are uploaded.
         /// </summary>
         public WinWorkspaceRes()
         {

@@ -9,7 +9,7 @@ namespace NorreNex.Views
     public partial class WinWorkspaceVar : Window
     {
         /// <summary>
-        /// Window with no named parts.
+        /// The variable types of a workspace and the values of the chosen type; a value can be deleted.
         /// </summary>
         public WinWorkspaceVar()
         {

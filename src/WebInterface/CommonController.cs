@@ -23,12 +23,12 @@ namespace NorreNex.WebInterface
                                 ((publishStatus != null && publishStatus==1)? "[发布]" : "[工作]") + string.Format("[{0}] ", versionSeq) + docName;
             // Published status wins over checkout: a published document shows as published even
             // when checkoutStatus is true.
-            doc.DocStatus = (publishStatus != null && publishStatus==1) ? StatusIndex.PublishedStatus : 
-                ((checkoutStatus!=null && checkoutStatus==true) ? StatusIndex.CheckOutStatus : StatusIndex.CheckInStatus);
+            doc.DocStatus = (publishStatus != null && publishStatus==1) ? StatusIndex.Published : 
+                ((checkoutStatus!=null && checkoutStatus==true) ? StatusIndex.CheckOut : StatusIndex.CheckIn);
             doc.HaveUpdate = newRefVersion == true;
             doc.Tooltip = (publishStatus != null && publishStatus == 1) ? "发布状态" : ((checkoutStatus != null && checkoutStatus == true) ? "检出状态" : "检入状态");
-            doc.DocImage = (publishStatus != null && publishStatus==1) ? ImageIndex.PublishImg : 
-                ((checkoutStatus != null && checkoutStatus == true) ? ImageIndex.CheckOutImg : ImageIndex.CheckInImg);
+            doc.DocImage = (publishStatus != null && publishStatus==1) ? ImageIndex.Publish : 
+                ((checkoutStatus != null && checkoutStatus == true) ? ImageIndex.CheckOut : ImageIndex.CheckIn);
             // Any publishStatus other than 1, including null, counts as unpublished.
             doc.HavePublished = (publishStatus != null && publishStatus==1) ? true : false;
             doc.PublishedString = (publishStatus != null && publishStatus==1) ? "已发布" : "未发布";

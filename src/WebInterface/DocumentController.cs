@@ -2,7 +2,6 @@ using Bentley.MstnPlatformNET.InteropServices;
 using NativeCode;
 using PimsWebReference;
 using NorreNex.ViewModel.Model;
-using NorreNex.WinformUI;
 using NorreNex.XmlHelper;
 using PitServer.SDK.Bean;
 using PitServer.SDK.Bean.Request.DDC;
@@ -493,7 +492,7 @@ namespace NorreNex.WebInterface
             {
                 // showMessage decides whether the failure is shown to the user. It is reported
                 // either way.
-                ServerController.DealWithException(ex, SysMsg.DOC_EDIT_FAIL, showMessage ? ServerController.ShowMsgType.Show : ServerController.ShowMsgType.Not);
+                ServerController.DealWithException(ex, SysMsg.DOC_EDIT_FAIL, showMessage ? ServerController.ShowMsgType.Show : ServerController.ShowMsgType.NotShow);
             }
             return false;
         }

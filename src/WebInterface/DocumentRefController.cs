@@ -15,7 +15,7 @@ namespace NorreNex.WebInterface
         {
             DocRefModel current = new DocRefModel();
             current = ServerController.AutoMapping<DocumentRefBean, DocRefModel>(bean);
-            current.DocStatus = bean.publishStatus == 1 ? StatusIndex.locked : (bean.checkoutStatus == true ? StatusIndex.checkout : StatusIndex.Normal);
+            current.DocStatus = bean.publishStatus == 1 ? StatusIndex.Locked : (bean.checkoutStatus == true ? StatusIndex.CheckOut : StatusIndex.CheckIn);
             current.DocImage = bean.publishStatus == 1 ? ImageIndex.masterFrameLockIndex : (bean.checkoutStatus == true ? ImageIndex.masterFrameCheckoutIndex : ImageIndex.masterFrame);
 
             if (bean.children != null && bean.children.Count > 0)
@@ -46,7 +46,7 @@ namespace NorreNex.WebInterface
                         DocRefModel refModle = new DocRefModel();
                         refModle = ServerController.AutoMapping<DocumentRefBean, DocRefModel>(bean);
                         refModle.Ordinal = docRefBeanList.IndexOf(bean) + 1;
-                        refModle.DocStatus = bean.publishStatus == 1 ? StatusIndex.locked : (bean.checkoutStatus == true ? StatusIndex.checkout : StatusIndex.Normal);
+                        refModle.DocStatus = bean.publishStatus == 1 ? StatusIndex.Locked : (bean.checkoutStatus == true ? StatusIndex.CheckOut : StatusIndex.CheckIn);
                         refModle.DocImage = bean.publishStatus == 1 ? ImageIndex.masterFrameLockIndex : (bean.checkoutStatus == true ? ImageIndex.masterFrameCheckoutIndex : ImageIndex.masterFrame);
 
                         if (bean.children != null)

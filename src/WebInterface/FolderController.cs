@@ -1,6 +1,4 @@
 using NorreNex.ViewModel.Model;
-using NorreNex.ViewModel.ViewModel;
-using NorreNex.WorldsView.Detail.Entity;
 using NorreNex.XmlHelper;
 using PimsWebReference.ServiceXml;
 using PitServer.SDK.Bean.Response.DDC;
@@ -325,7 +323,7 @@ namespace NorreNex.WebInterface
             }
             catch (PitServerSDKException ex)
             {
-                ServerController.DealWithException(ex, SysMsg.VOLUME_GET_FAIL, showMessage ? ShowMsgType.Show : ShowMsgType.Nothing);
+                ServerController.DealWithException(ex, SysMsg.VOLUME_GET_FAIL, showMessage ? ShowMsgType.Show : ShowMsgType.NotShow);
                 return false;
             }
             return true;

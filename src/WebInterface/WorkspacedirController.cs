@@ -1,5 +1,4 @@
 using NorreNex.ViewModel.Model;
-using NorreNex.ViewModel.ViewModel;
 using PitServer.SDK.Bean.Response.DDC;
 using PitServer.SDK.Configuation;
 using PitServer.SDK.Exceptions;

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using NorreNex.Util;
 using NorreNex.ViewModel.Base;
 using NorreNex.ViewModel.Common;
 

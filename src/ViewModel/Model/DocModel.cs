@@ -1,5 +1,4 @@
 using NorreNex.ViewModel.Common;
-using PitCMSMSTool;
 using PimsWebReference.ServiceXml;
 using System.Windows;
 

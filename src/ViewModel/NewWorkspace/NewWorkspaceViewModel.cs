@@ -50,7 +50,7 @@ namespace NorreNex.ViewModel.NewWorkspace
             _softwareversionList = softwareversionList;
             // Loads the workspace into _default, replacing the new instance. If loading fails, the
             // fields stay unset but the dialog is still in update mode with OK enabled.
-            if (WorkSpaceController.WorkspaceInfo(workspaceId, out _default))
+            if (WorkSpaceController.WorkspaceInfo(workspaceId, ref _default))
             {
                 _sort = _default.OrderId.ToString();
 

@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using NorreNex.WebInterface;
 using NorreNex.ViewModel.NewDocment;
 using NorreNex.Views;
-using PitCMSMSTool;
 using System.Threading.Tasks;
 
 namespace NorreNex.ViewModel.OpenFile
@@ -252,7 +251,7 @@ namespace NorreNex.ViewModel.OpenFile
                                     // This initial object is replaced by the out argument below;
                                     // the check-out uses the revision returned by the server.
                                     DocModel mdRef = new DocModel();
-                                    if (DocumentController.DocPublishRevise(_base.SelectedDoc.DocumentId, _base.SelectedDoc.ParentFolder, out mdRef))
+                                    if (DocumentController.DocPublishRevise(_base.SelectedDoc.DocumentId, _base.SelectedDoc.ParentFolder, ref mdRef))
                                     {
                                         // The folder is refreshed before the check-out so the list
                                         // already shows the new revision if the dialog stays open

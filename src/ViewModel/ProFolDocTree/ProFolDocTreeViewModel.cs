@@ -2,11 +2,8 @@ using Bentley.MstnPlatformNET.InteropServices;
 using PimsWebReference;
 using PimsWebReference.ServiceXml;
 using NorreNex.PimsOperation;
-using NorreNex.PimsOperation.SendToMCS;
-using NorreNex.TransformMP.SendToMCS;
 using NorreNex.ViewModel.Base;
 using NorreNex.ViewModel.CheckinFile;
-using NorreNex.ViewModel.CompileFloderCL;
 using NorreNex.ViewModel.Common;
 using NorreNex.ViewModel.DocumentInfo;
 using NorreNex.ViewModel.FileRecording;
@@ -31,7 +28,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static NorreNex.ViewModel.Model.ApproveHistoryModel;
 using static NorreNex.ViewModel.Model.ProFolTreeModel;
 
 namespace NorreNex.ViewModel.ProFolDocTree
@@ -696,7 +692,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
                     {
                         // The dialog checks in the active document, not SelectedDoc. Its title
                         // uses the active document's name.
-                        WindowManager.Register<WinCheckinFile2>("WinCheckinFile2");
+                        WindowManager.Register<WinCheckinFile>("WinCheckinFile2");
                         var result = WindowManager.ShowDialog("WinCheckinFile2",
                             new CheckinFileViewModel(CheckinFileViewModel.CheckInType.CheckInNotUpdateStatus),
                             "检入 - " + CurrDocument.ActiveDoc.DocName, false);
@@ -1470,7 +1466,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
                         FileRecordingViewModel recordingVm = new FileRecordingViewModel(SelectedDoc, FileRecordingViewModel.ViewType.CheckInRecord);
                         // The key passed to Register must match the one passed to ShowDialog
                         // exactly, spelling included.
-                        WindowManager.Register<WinFileRecording>("WinFileRocording");
+                        WindowManager.Register<WinPublishedFiles>("WinFileRocording");
                         var result = WindowManager.ShowDialog("WinFileRocording", recordingVm, null, true);
                         if (result == true)
                         {

@@ -64,7 +64,7 @@ namespace NorreNex.ViewModel.Publish
                 // enables BIM publishing. The window grows by 35 to fit them.
                 if (Program.IsAECOsimBuildingDesigner && XmlHelper.SysCfgXml.Instance().IsPublishBIMFile())
                 {
-                    fr.ToAddHeight = 35;
+                    this.ToAddHeight = 35;
                     _labVisib = Visibility.Visible;
                     //建筑物专业代码
                     ObservableCollection<IdenfyTypeCodeModel> jianZuWuCodes = new ObservableCollection<IdenfyTypeCodeModel>();

@@ -2,8 +2,6 @@ using Bentley.Building.Api.DataManager.Element;
 using Bentley.Interop.MicroStationDGN;
 using Bentley.MstnPlatformNET.InteropServices;
 using Microsoft.Win32;
-using NorreNex.Common.DocumentManagement;
-using NorreNex.Model.DocFileVersion;
 using NorreNex.ViewModel.Base;
 using NorreNex.ViewModel.Common;
 using NorreNex.ViewModel.FileRecording;
@@ -73,7 +71,7 @@ namespace NorreNex.ViewModel.ReferenceAttach
                 {
                     // Published documents, or ones the current user created, may be added; others
                     // show a notice and disable Add.
-                    if (value.HavePublished || value.CreateUserId == this.CurrUser.UserId)
+                    if (value.HavePublished || value.CreateUserId == CurrUser.UserId)
                     {
                         Illustration = string.Empty;
                         CanAdd = true;
@@ -213,7 +211,7 @@ namespace NorreNex.ViewModel.ReferenceAttach
                             SelectedFolder = (ProFolTreeModel)o;
 
                             ObservableCollection<DocModel> docModels = new ObservableCollection<DocModel>();
-                            if (DocumentController.GetDocList(SelectedFolder, out docModels))
+                            if (DocumentController.GetDocList(SelectedFolder, ref docModels))
                             {
                                 DocList = docModels;
                             }
@@ -247,7 +245,7 @@ namespace NorreNex.ViewModel.ReferenceAttach
                                 FileModel fileModel = new FileModel();
                                 // The file record is fetched so the queued entry carries its file
                                 // details for display and download.
-                                if (FileController.GetFileInfoById(SelectedDoc.FileId, out fileModel))
+                                if (FileController.GetFileInfoById(SelectedDoc.FileId, ref fileModel))
                                 {
                                     SelectedDoc.File = fileModel;
                                     SelectedDocList.Add(SelectedDoc);
@@ -276,7 +274,7 @@ namespace NorreNex.ViewModel.ReferenceAttach
                         int refWay = 0;
                         // This handler reads SelectedDoc without a null check; it relies on CanAdd
                         // keeping the button disabled until a document is selected.
-                        if (this.SelectedDoc.CreateUserId == this.CurrUser.UserId && !this.SelectedDoc.HavePublished)  //文件是本人创建且未发布
+                        if (this.SelectedDoc.CreateUserId == CurrUser.UserId && !this.SelectedDoc.HavePublished)  //文件是本人创建且未发布
                         {
                             documentId = this.SelectedDoc.DocumentId;
                             refWay = (int)RefWay.EditingVersion;
@@ -284,7 +282,7 @@ namespace NorreNex.ViewModel.ReferenceAttach
                         else//文件没编辑过未发布或者是别人编辑发布的
                         {
                             ObservableCollection<DocdetailModel> docdetail = new ObservableCollection<DocdetailModel>();
-                            if (!DocumentController.DocVersionRecord(this.SelectedDoc.DocumentId, 1, 2, out docdetail))
+                            if (!DocumentController.DocVersionRecord(this.SelectedDoc.DocumentId, 1, 2, ref docdetail))
                             {
                                 return;
                             }
@@ -305,7 +303,7 @@ namespace NorreNex.ViewModel.ReferenceAttach
                         DocModel docModel = new DocModel();
                         // Contains depends on DocModel equality; GetDocInfo returns a new object,
                         // so duplicates are filtered only if DocModel compares by value.
-                        if (DocumentController.GetDocInfo(documentId,this.SelectedDoc.ParentFolder, out docModel) && !SelectedDocList.Contains(docModel))
+                        if (DocumentController.GetDocInfo(documentId,this.SelectedDoc.ParentFolder, ref docModel) && !SelectedDocList.Contains(docModel))
                         {
                             docModel.RefWay = refWay;
                             SelectedDocList.Add(docModel);
@@ -441,11 +439,11 @@ namespace NorreNex.ViewModel.ReferenceAttach
                                     {
                                         string downLoadRoute = Path.Combine(Path.GetDirectoryName(Bentley.MstnPlatformNET.InteropServices.Utilities.ComApp.ActiveDesignFile.FullName), doc.FileName);
                                         dicFiles = new Dictionary<string, string>();
-                                        if (!DownloadHelper.DownloadDocument(doc, doReference: false, doActive: false, false, out dicFiles, downLoadRoute))
+                                        if (!DownloadHelper.DownloadDocument(doc, downloadReference: false, showTips: false, false, ref dicFiles, downLoadRoute))
                                         {
                                         }
                                     }
-                                    else if (DownloadHelper.DownloadDocument(doc, doReference: true, false, false, out dicFiles))
+                                    else if (DownloadHelper.DownloadDocument(doc, downloadReference: true, false, false, ref dicFiles))
                                     {
                                         ShareMemLib.SetDownloadedFile(dicFiles);
 

@@ -1,7 +1,6 @@
 using Bentley.Interop.MicroStationDGN;
 using Bentley.MstnPlatformNET.InteropServices;
 using Microsoft.Win32;
-using NorreNex.Common.DocumentManagement;
 using NorreNex.ViewModel.Base;
 using NorreNex.ViewModel.Common;
 using NorreNex.ViewModel.FileRecording;
@@ -49,13 +48,13 @@ namespace NorreNex.ViewModel.ReferenceReattach
                 IDictionary<string, string> dicFiles = new Dictionary<string, string>();
                 // The file must be downloaded to the workspace before its path is pushed into the
                 // CAD file list, or the list would point to a missing file.
-                if (DownloadHelper.DownloadDocument(this.SelectedDoc, doReference: true, false, false, out dicFiles))
+                if (DownloadHelper.DownloadDocument(this.SelectedDoc, downloadReference: true, false, false, ref dicFiles))
                 {
                     ShareMemLib.SetDownloadedFile(dicFiles);
 
                     TmpDocument.SelectRefDoc.Add(this.SelectedDoc);
 
-                    var path = DocumentUtils.GetCombinePath(this.CurrUser.UserWksPath, this.SelectedDoc);
+                    var path = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, this.SelectedDoc);
                     // The directory key-in needs a trailing backslash; Path.GetDirectoryName
                     // returns the path without one.
                     Bentley.MstnPlatformNET.InteropServices.Utilities.ComApp.CadInputQueue.SendKeyin("MDL COMMAND MGDSHOOK,fileList_setDirectoryCmd " + Path.GetDirectoryName(path) + "\\");
@@ -96,7 +95,7 @@ namespace NorreNex.ViewModel.ReferenceReattach
                 {
                     // A document can be referenced once published, or by its own creator even
                     // before publishing, when the editing copy is used.
-                    if (value.HavePublished || value.CreateUserId == this.CurrUser.UserId)
+                    if (value.HavePublished || value.CreateUserId == CurrUser.UserId)
                     {
                         Illustration = string.Empty;
                         CanSure = true;
@@ -181,7 +180,7 @@ namespace NorreNex.ViewModel.ReferenceReattach
                             SelectedFolder = (ProFolTreeModel)o;
 
                             ObservableCollection<DocModel> docModels = new ObservableCollection<DocModel>();
-                            if (DocumentController.GetDocList(SelectedFolder, out docModels))
+                            if (DocumentController.GetDocList(SelectedFolder, ref docModels))
                             { 
                                 DocList = docModels;
                             }
@@ -232,7 +231,7 @@ namespace NorreNex.ViewModel.ReferenceReattach
                             // 0 is a placeholder; every path that reaches the download sets a
                             // RefWay value first.
                             int refWay = 0;
-                            if (this.SelectedDoc.CreateUserId == this.CurrUser.UserId && !this.SelectedDoc.HavePublished)  //文件是本人创建且未发布
+                            if (this.SelectedDoc.CreateUserId == CurrUser.UserId && !this.SelectedDoc.HavePublished)  //文件是本人创建且未发布
                             {
                                 documentId = this.SelectedDoc.DocumentId;
                                 refWay = (int)RefWay.EditingVersion;
@@ -243,7 +242,7 @@ namespace NorreNex.ViewModel.ReferenceReattach
                                 // Requests the first record of the version history with arguments
                                 // 1 and 2; the first entry's DocumentId is taken as the latest
                                 // published version.
-                                if (!DocumentController.DocVersionRecord(this.SelectedDoc.DocumentId, 1, 2, out docdetail))
+                                if (!DocumentController.DocVersionRecord(this.SelectedDoc.DocumentId, 1, 2, ref docdetail))
                                 {
                                     return;
                                 }
@@ -265,10 +264,10 @@ namespace NorreNex.ViewModel.ReferenceReattach
                                 }
                             }
                             DocModel docModel = new DocModel();
-                            if (DocumentController.GetDocInfo(documentId, this.SelectedDoc.ParentFolder, out docModel))
+                            if (DocumentController.GetDocInfo(documentId, this.SelectedDoc.ParentFolder, ref docModel))
                             {
                                 IDictionary<string, string> dicFiles = new Dictionary<string, string>();
-                                if (DownloadHelper.DownloadDocument(docModel, doReference: true, false, false, out dicFiles))
+                                if (DownloadHelper.DownloadDocument(docModel, downloadReference: true, false, false, ref dicFiles))
                                 {
                                     ShareMemLib.SetDownloadedFile(dicFiles);
 
@@ -281,7 +280,7 @@ namespace NorreNex.ViewModel.ReferenceReattach
                                         TmpDocument.SelectRefDoc.Add(docModel);
                                     }
 
-                                    var path = DocumentUtils.GetCombinePath(this.CurrUser.UserWksPath, docModel);
+                                    var path = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, docModel);
                                     Bentley.MstnPlatformNET.InteropServices.Utilities.ComApp.CadInputQueue.SendKeyin("MDL COMMAND MGDSHOOK,fileList_setDirectoryCmd " + Path.GetDirectoryName(path) + "\\");
                                     Bentley.MstnPlatformNET.InteropServices.Utilities.ComApp.CadInputQueue.SendKeyin("MDL COMMAND MGDSHOOK,fileList_setFileNameCmd " + Path.GetFileName(path));
 
@@ -320,7 +319,7 @@ namespace NorreNex.ViewModel.ReferenceReattach
                         if (dialogResult == true)
                         {
                             IDictionary<string, string> dicFiles = new Dictionary<string, string>();
-                            if (DownloadHelper.DownloadDocument(viewModel.SelDocModel, doReference: true, false, false, out dicFiles))
+                            if (DownloadHelper.DownloadDocument(viewModel.SelDocModel, downloadReference: true, false, false, ref dicFiles))
                             {
                                 ShareMemLib.SetDownloadedFile(dicFiles);
 
@@ -333,7 +332,7 @@ namespace NorreNex.ViewModel.ReferenceReattach
                                     TmpDocument.SelectRefDoc.Add(doc);
                                 }
 
-                                var path = DocumentUtils.GetCombinePath(this.CurrUser.UserWksPath, viewModel.SelDocModel);
+                                var path = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, viewModel.SelDocModel);
                                 Bentley.MstnPlatformNET.InteropServices.Utilities.ComApp.CadInputQueue.SendKeyin("MDL COMMAND MGDSHOOK,fileList_setDirectoryCmd " + Path.GetDirectoryName(path) + "\\");
                                 Bentley.MstnPlatformNET.InteropServices.Utilities.ComApp.CadInputQueue.SendKeyin("MDL COMMAND MGDSHOOK,fileList_setFileNameCmd " + Path.GetFileName(path));
 

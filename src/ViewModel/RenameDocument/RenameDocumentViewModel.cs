@@ -1,7 +1,6 @@
 using Bentley.Building.Api.DataManager.Element.BIM;
 using Bentley.Building.DataGroupSystem.Elements;
 using Microsoft.Win32;
-using NorreNex.Model.ProjectManagement;
 using NorreNex.ViewModel.Base;
 using NorreNex.ViewModel.Common;
 using NorreNex.ViewModel.Model;

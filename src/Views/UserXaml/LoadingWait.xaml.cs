@@ -9,7 +9,7 @@ namespace NorreNex.Views.UserXaml
     public partial class LoadingWait : UserControl
     {
         /// <summary>
-        /// User control with no named parts.
+        /// Wait indicator: Text over a running bar over Tip (a LoadingWaitViewModel as data context).
         /// </summary>
         public LoadingWait()
         {

@@ -1,8 +1,6 @@
 using Bentley.UI.Controls;
-using NorreNex.Models.MsLib;
 using System.Windows;
 using System.Windows.Controls;
-using BadRequestException = NorreNex.Models.MsLib.BadRequestException;
 
 namespace NorreNex.Views.UserXaml
 {
@@ -12,7 +10,8 @@ namespace NorreNex.Views.UserXaml
     public partial class UsrCtrFolder : UserControl
     {
         /// <summary>
-        /// The tvFolder tree carries the context menu cm.
+        /// The project panel: buttons for the commands the menu leaves out, the search box, the
+        /// tvFolder tree with the context menu cm, and the selected document's details.
         /// </summary>
         public UsrCtrFolder()
         {

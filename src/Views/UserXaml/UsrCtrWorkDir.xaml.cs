@@ -1,6 +1,4 @@
 using Bentley.MicroStation.InteropServices;
-using NorreNex.Helpers;
-using PitCMSMSTool.Managers;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -11,6 +9,10 @@ namespace NorreNex.Views.UserXaml
     /// </summary>
     public partial class UsrCtrWorkDir : UserControl
     {
+        /// <summary>
+        /// The tvDirs tree of a workspace's result folders (WorkDirs of the host window's view
+        /// model); selecting a folder runs tvWkDir_Selected.
+        /// </summary>
         public UsrCtrWorkDir()
         {
             // Loads the XAML and assigns tvDirs; any use of tvDirs must come after this call.

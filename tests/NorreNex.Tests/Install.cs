@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using NorreNex.XmlHelper;
+
+namespace NorreNex.Tests
+{
+    /// <summary>
+    /// Puts the add-in's data files where it reads them (the install folder, the first folder of
+    /// its path) and gives the stand-in servers a fresh store, once per test run.
+    /// </summary>
+    internal static class Install
+    {
+        private static readonly Lazy<string> _store = new Lazy<string>(() =>
+        {
+            string store = Path.Combine(Path.GetTempPath(), "NorreNex.Tests." + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(store);
+            Environment.SetEnvironmentVariable("NORRENEX_STORE", store);
+            string root = Path.GetDirectoryName(SysCfgXml.CfgFullName);
+            foreach (string name in new[] { "SysConfig.xml", "FrameFormsConfig.xml", "SheetReviewConfig.xml", "ExportModel.bim" })
+            {
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name), Path.Combine(root, name), true);
+            }
+            SysCfgXml.Instance().Refresh();
+            return store;
+        });
+
+        public static string Store => _store.Value;
+    }
+}
