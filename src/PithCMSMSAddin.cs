@@ -31,6 +31,22 @@ namespace NorreNex
         }
 
         /// <summary>
+        /// 工作空间管理
+        /// </summary>
+        /// <param name="unparsed"></param>
+        public static void WorkspaceList(string unparsed)
+        {
+            // Without a logged-in user id the command does nothing and shows no message.
+            if (string.IsNullOrEmpty(CurrUser.UserId))
+            {
+                return;
+            }
+
+            ViewModel.WindowManager.Register<Views.WinWorkSpaceList>("WinWorkSpaceList");
+            ViewModel.WindowManager.ShowDialog("WinWorkSpaceList", new ViewModel.WorkSpaceList.WorkSpaceListViewModel());
+        }
+
+        /// <summary>
         /// 环境同步
         /// </summary>
         /// <param name="unparsed"></param>

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using NorreNex.WebInterface;
 using NorreNex.XmlHelper;
+using Xunit;
 
 namespace NorreNex.Tests
 {
@@ -25,5 +27,15 @@ namespace NorreNex.Tests
         });
 
         public static string Store => _store.Value;
+
+        /// <summary>
+        /// Signs in as the add-in does for a domain login (the current user and the machine id of
+        /// SysConfig.xml); the seed data has the account "root" with that machine sign.
+        /// </summary>
+        public static void Login()
+        {
+            _ = Store;
+            Assert.True(UserController.DomainLogin(SysCfgXml.Instance().GetMachineID()));
+        }
     }
 }
