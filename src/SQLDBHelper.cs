@@ -607,8 +607,8 @@ namespace NorreNex
         #region 入库
 
         /// <summary>
-        /// Fixed seed file path; the export is a copy of this file, so it must exist and already
-        /// contain every table written here.
+        /// Seed file in the add-in's install folder, beside SysConfig.xml; the export is a copy of
+        /// this file, so it must exist and already contain every table written here.
         /// </summary>
         private static string SeedBimPath = Path.Combine(Path.GetDirectoryName(XmlHelper.SysCfgXml.CfgFullName), "ExportModel.bim");
 

@@ -18,9 +18,11 @@ namespace NorreNex.Tests
             Directory.CreateDirectory(store);
             Environment.SetEnvironmentVariable("NORRENEX_STORE", store);
             string root = Path.GetDirectoryName(SysCfgXml.CfgFullName);
-            foreach (string name in new[] { "SysConfig.xml", "FrameFormsConfig.xml", "SheetReviewConfig.xml", "ExportModel.bim" })
+            foreach (string name in new[] { "SysConfig.xml", "FrameFormsConfig.xml", "SheetReviewConfig.xml", "ExportModel.bim", "PITCMSCE/Seed/pims-abdce-seed.dgn" })
             {
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name), Path.Combine(root, name), true);
+                string target = Path.Combine(root, name);
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name), target, true);
             }
             SysCfgXml.Instance().Refresh();
             return store;

@@ -248,7 +248,7 @@ namespace NorreNex.ViewModel.OpenFile
                             {
                                 if (AuthorityController.CheckLoginUserDocumentAuth(_base.SelectedDoc.OrigId, Authority.Modify))
                                 {
-                                    // This initial object is replaced by the out argument below;
+                                    // This initial object is replaced by the ref argument below;
                                     // the check-out uses the revision returned by the server.
                                     DocModel mdRef = new DocModel();
                                     if (DocumentController.DocPublishRevise(_base.SelectedDoc.DocumentId, _base.SelectedDoc.ParentFolder, ref mdRef))
