@@ -1169,7 +1169,7 @@ namespace NorreNex
             {
                 if (value.IndexOf(pair.Key) >= 0)
                 {
-                    value.Replace(pair.Key, pair.Value);
+                    value = Regex.Replace(value, @"\b" + pair.Key + @"\b", pair.Value);
                 }
             }
             return value;

@@ -18,7 +18,8 @@ namespace NorreNex.Tests
         [Fact]
         public void SysConfigKeepsLoginAndLastSelection()
         {
-            SysCfgXml.Instance().SetValue("zhangsan", "MACHINE-7", false);
+            string machineId = SysCfgXml.Instance().GetMachineID();
+            SysCfgXml.Instance().SetValue("zhangsan", machineId, false);
             SysCfgXml.Instance().SetValue("lisi", "", true);
             SysCfgXml.Instance().SetLastSelected("F-1", "P-1");
             SysCfgXml.Instance().Refresh();
@@ -28,7 +29,7 @@ namespace NorreNex.Tests
             Assert.True(SysCfgXml.Instance().GetValue(ref user, ref domain, ref machine));
             // A domain login keeps the stored user and an empty machine id keeps the stored one.
             Assert.Equal("zhangsan", user);
-            Assert.Equal("MACHINE-7", machine);
+            Assert.Equal(machineId, machine);
             Assert.False(domain);
             Assert.Equal("F-1", SysCfgXml.Instance().GetLastSelectedFolder());
             Assert.Equal("P-1", SysCfgXml.Instance().GetLastSelectedProject());

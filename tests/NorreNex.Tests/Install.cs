@@ -4,6 +4,9 @@ using NorreNex.WebInterface;
 using NorreNex.XmlHelper;
 using Xunit;
 
+// The tests share one store and the add-in's static state (session, configuration).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace NorreNex.Tests
 {
     /// <summary>

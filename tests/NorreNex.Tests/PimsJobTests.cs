@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Bentley.Interop.MicroStationDGN;
+using Bentley.MstnPlatformNET.InteropServices;
+using NorreNex.PimsOperation;
+using NorreNex.XmlHelper;
+using PimsWebReference;
+using Xunit;
+
+namespace NorreNex.Tests
+{
+    public class PimsJobTests
+    {
+        public PimsJobTests()
+        {
+            _ = Install.Store;
+            // As Program.PIMSManagerInit signs in to PIMS (its body shows a WPF box on failure).
+            string err = "";
+            Assert.True(PimsService.Init(SysCfgXml.Instance().GetAuthservice(), SysCfgXml.Instance().GetDataservice(),
+                SysCfgXml.Instance().GetMachineID(), "2937", ref err), err);
+        }
+
+        private static Point3d P(double x, double y) => new Point3d { X = x, Y = y };
+
+        /// <summary>
+        /// Puts a title-block cell into the model as the frame key-in leaves it: the "A" frame and the
+        /// review table as shared cells inside, the scale in user data, and tags.
+        /// </summary>
+        private static CellElement AddFrame(DesignFile file, string frame, string review, double x, double scale, params (string Name, string Value)[] tags)
+        {
+            var cell = new CellElement(frame + "@001", P(x, 0)) { Range = new Range3d { Low = P(x, 0), High = P(x + 100, 80) } };
+            cell.AppendToCellOfCurrentElement(new SharedCellElement(frame, P(x, 0)));
+            if (review != null) cell.AppendToCellOfCurrentElement(new SharedCellElement(review, P(x + 60, 5)));
+            var block = new DataBlockClass();
+            block.CopyDouble(ref scale, true);
+            cell.AddUserAttributeData(PIMSApp.Scale_DataBlockID, block);
+            foreach (var (name, value) in tags) cell.AddTag(new TagElement("TITLE", name, value, P(x + 10, 10)));
+            file.DefaultModelReference.AddElement(cell);
+            return cell;
+        }
+
+        private static DesignFile NewDrawing(string name)
+        {
+            string dir = Path.Combine(Install.Store, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, name), "");
+            return Utilities.ComApp.OpenDesignFileForProgram(Path.Combine(dir, name), false);
+        }
+
+        [Fact]
+        public void FrameScanFindsVisibleTitleBlocksWithTheirKnownTags()
+        {
+            DesignFile file = NewDrawing("T1-D01-01-EL◎.dgn");
+            AddFrame(file, "A1", "REVIEW1", 0, 50, ("sheet", "01"), ("Number", "D01-01-EL"), ("REV", "A"), ("logo", "x"));
+            AddFrame(file, "A2", null, 200, 1);                               // no review table: not a frame
+            AddFrame(file, "A3", "REVIEW3", 400, 1).IsHidden = true;          // hidden: skipped
+
+            FrameModel frame = Assert.Single(DrawingOperation.ScanFrameElements(file));
+
+            Assert.Equal("A1", frame.FrameName);
+            Assert.Equal("REVIEW1", frame.ReviewTableName);
+            Assert.Equal(50, frame.OriginalScale);
+            Assert.Equal("01", frame.Sheet);
+            Assert.Equal(new[] { "SHEET:图纸当前页数=01", "NUMBER:图号=D01-01-EL", "REV:版本序号=A" },
+                frame.Tags.Select(t => t.TagName + ":" + t.TagDesc + "=" + t.TagValue));
+        }
+
+        [Fact]
+        public void PdfAttributesDescribeEachFrameWithItsFormSize()
+        {
+            var a1 = new FrameModel { FrameName = "A1@001", Sheet = "01" };
+            foreach (var (desc, value) in new[] { ("比例", "1:100"), ("图号", "D01-01-EL"), ("名称1", "主接线"), ("日期", "2024-01-01") })
+                a1.Tags.Add(new TagModel { TagDesc = desc, TagValue = value });
+            var other = new FrameModel { FrameName = "Z", Sheet = "02" };
+            other.Tags.Add(new TagModel { TagDesc = "比例", TagValue = "NTS" });
+
+            var info = new PDFInfo(new List<FrameModel> { a1, other }, @"C:\w", "T1-D01-01-EL", "青山", "DRW1", "F0", @"C:\w\s.dgn", true);
+
+            Assert.Equal("<DrawingBox GWBARCODE=\"\" GW_BlkName=\"A1@001\" GW_BlkHeight=\"594\" GW_BlkWith=\"841\" PROJECT=\"青山\""
+                + " SCALE=\"1:100\" GW_BlkScale=\"100\" NUMBER=\"D01-01-EL\" NAME1=\"主接线\"/>◎"
+                + "<DrawingBox GWBARCODE=\"\" GW_BlkName=\"Z\" PROJECT=\"青山\" SCALE=\"NTS\" GW_BlkScale=\"\"/>", info.Pdfxml);
+            // Signing with several frames prints one file per sheet.
+            Assert.Equal(new[] { "T1-D01-01-EL-01.pdf", "T1-D01-01-EL-02.pdf" }, info.PrintInfos.Select(p => p.strPdfName));
+            Assert.Equal(@"C:\w\T1-D01-01-EL-02.dgn", info.PrintInfos[1].strFilePath);
+        }
+
+        [Fact]
+        public void UploadedDrawingDownloadsWholeInOneOrManyChunks()
+        {
+            var random = new Random(7);
+            foreach (int size in new[] { 1000, 5 * 1024 * 1024 * 2 + 1234 })
+            {
+                byte[] content = new byte[size];
+                random.NextBytes(content);
+                string source = Path.Combine(Install.Store, "up" + size + "◎.dgn"), target = source + ".back";
+                File.WriteAllBytes(source, content);
+
+                Assert.True(DrawingOperation.UploadFile(source, out string storeId));
+                DrawingOperation.DownloadFile(storeId, target, true);
+
+                Assert.Equal(content, File.ReadAllBytes(target));
+            }
+        }
+
+        [Fact]
+        public void SigningSplitsADrawingIntoOneFilePerSheet()
+        {
+            DesignFile file = NewDrawing("T1-D01-02-EL◎.dgn");
+            AddFrame(file, "A1", "REVIEW1", 0, 1, ("SHEET", "01"));
+            AddFrame(file, "A1", "REVIEW1", 200, 1, ("SHEET", "02"));
+
+            // SplitCellFromFile is private; its callers (SignSingle/SignMultiple) take a DocModel, which holds WPF fields.
+            var frames = (IList<FrameModel>)null;
+            var args = new object[] { file, frames };
+            Assert.True((bool)typeof(SignManager).GetMethod("SplitCellFromFile", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args));
+            frames = (IList<FrameModel>)args[1];
+
+            Assert.Equal(2, frames.Count);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.EndsWith("T1-D01-02-EL-0" + (i + 1) + ".dgn", frames[i].FileFullName);
+                DesignFile part = Utilities.ComApp.OpenDesignFileForProgram(frames[i].FileFullName, true);
+                Assert.Single(DrawingOperation.ScanFrameElements(part));
+                var tags = new ElementScanCriteriaClass();
+                tags.ExcludeAllTypes();
+                tags.IncludeType(MsdElementType.Tag);
+                ElementEnumerator found = part.DefaultModelReference.Scan(tags);
+                Assert.True(found.MoveNext());
+                Assert.Equal("0" + (i + 1), found.Current.AsTagElement().Value);
+                Assert.False(found.MoveNext());
+            }
+        }
+    }
+}

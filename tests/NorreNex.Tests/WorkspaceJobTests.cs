@@ -1,0 +1,130 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Bentley.MstnPlatformNET.InteropServices;
+using ICSharpCode.SharpZipLib.Zip;
+using NorreNex.ViewModel.Model;
+using NorreNex.WebInterface;
+using PitServer.SDK.Bean.Response.DDC;
+using Xunit;
+
+namespace NorreNex.Tests
+{
+    /// <summary>
+    /// The workspace environment a checked-out document gets: the packages bound to it for the
+    /// running product, the settings shared by host processes, the base package and the cfg files.
+    /// </summary>
+    public class WorkspaceJobTests
+    {
+        public WorkspaceJobTests()
+        {
+            Install.Login();
+            // The product is the host's _ENGINENAME (plus "_CE" outside an x86 host): here MicroStation_CE, SC02.
+            Utilities.ComApp.ActiveWorkspace.ConfigurationVariables["_ENGINENAME"] = "MicroStation";
+            CurrUser.UserWksPath = ServerJobTests.TempDir();
+        }
+
+        /// <summary>
+        /// An initialised settings manager. The default workspace root comes from the registry on the
+        /// host; here it is the root a previous run would have kept in setting.xml.
+        /// </summary>
+        private static WorkspaceSettingManager NewSettingManager()
+        {
+            string ce = CurrUser.UserWksPath + "/CE/";
+            Directory.CreateDirectory(ce);
+            File.WriteAllText(ce + "setting.xml", "<Main><WorkspaceRoots><WorkspaceRoot Type=\"MicroStation\" Dir=\""
+                + CurrUser.UserWksPath + "/ustn\" /></WorkspaceRoots><Workspaces /></Main>");
+            var manager = new WorkspaceSettingManager();
+            Assert.True(manager.Init());
+            return manager;
+        }
+
+        private static string[] BoundWorkspaces(string docId)
+        {
+            var bound = (IList<WKBindWorkspaceItem>)ServerJobTests.Call(typeof(WorkspaceLocation), "GetBindWorkspaces", new WorkspaceLocation(), docId);
+            return bound.Select(b => b.workspaceId).ToArray();
+        }
+
+        [Fact]
+        public void BoundWorkspacesAreFilteredToRunningProduct()
+        {
+            // d003 lies in f002 of p001: p001 binds ws001 (SC02), ws002 (SC03), ws004 (SC05); f002 binds ws003 (SC02).
+            IList<WKBindWorkspaceItem> all = null;
+            Assert.True(WorkSpaceController.GetWorkspaceByDocumentId("d003", ref all));
+            Assert.Equal(4, all.Count);
+
+            Assert.Equal(new[] { "ws001", "ws003" }, BoundWorkspaces("d003"));
+            Utilities.ComApp.ActiveWorkspace.ConfigurationVariables["_ENGINENAME"] = "OpenBuildingsDesigner";
+            Assert.Equal(new[] { "ws002" }, BoundWorkspaces("d003"));
+        }
+
+        [Fact]
+        public void OpenedWorkspacesAreRecordedForThisProcessAndIncludedInProjectCfg()
+        {
+            WorkspaceSettingManager manager = NewSettingManager();
+            manager.GetSoftwareIDStr(); // as locating the base package does first; it fills the product tables
+            var opened = new List<string> { "ws001", "ws003" };
+            manager.SetOpeningWorkspaces(opened);
+
+            Assert.Equal(opened, manager.GetOpeningWorkspaces(true));
+            // Only other processes' workspaces count as opened elsewhere.
+            Assert.Empty(manager.GetOpeningWorkspaces(false));
+
+            Assert.Equal("Proj0001", manager.GetWorkspaceName("ws001", true));
+            Assert.Equal("Proj0002", manager.GetWorkspaceName("ws003", true));
+            var args = opened.ToDictionary(id => id, id => new WorkspaceArguments { projectPath = "P_" + id });
+            manager.UpdateTmpProjectCfgFile(opened, args);
+            string cfg = File.ReadAllText(manager.GetWorkSetsDir() + manager.GetProjectName() + ".tmp");
+            Assert.Contains("_USTN_WORKSETROOT=P_ws001", cfg);
+            Assert.Contains("%include ${CMS_WorkspacesDir}Proj0001\\Proj0001.cfg", cfg);
+            Assert.Contains("%include ${CMS_WorkspacesDir}Proj0002\\Proj0002.cfg", cfg);
+        }
+
+        [Fact]
+        public async Task BasePackageOfRunningProductDownloadsAndUnzips()
+        {
+            string software = new WorkspaceSettingManager().GetSoftwareIDStr();
+            Assert.Equal("SC02", software);
+            var basic = new WKBasicResource();
+            Assert.True(WorkSpaceController.GetWorkspaceBasicResource(software, ref basic));
+            var zip = new FileModel();
+            Assert.True(FileController.GetFileInfoById(basic.fileId, ref zip));
+            string dir = ServerJobTests.TempDir();
+            zip.LocalFullPath = Path.Combine(dir, "basic.zip");
+            Assert.True(ServerJobTests.Download(zip, FileController.DownloadWay.From8888));
+
+            // UnZipFile runs this extraction task behind a WPF progress window.
+            ServerJobTests.SetProg(typeof(ZipHelper));
+            var task = typeof(ZipHelper).GetNestedTypes(BindingFlags.NonPublic).Single(t => t.GetField("FileToUpZip") != null);
+            object state = System.Activator.CreateInstance(task);
+            task.GetField("FileToUpZip").SetValue(state, zip.LocalFullPath);
+            task.GetField("ZipedFolder").SetValue(state, Path.Combine(dir, "files"));
+            task.GetField("fz").SetValue(state, new FastZip(new FastZipEvents()));
+            await (Task)task.GetMethods(BindingFlags.NonPublic | BindingFlags.Instance).Single(m => m.ReturnType == typeof(Task)).Invoke(state, null);
+
+            Assert.Contains("SC02", File.ReadAllText(Path.Combine(dir, "files", "Organization", "Standards", "company.cfg")));
+            Assert.True(File.Exists(Path.Combine(dir, "files", "Organization", "Cell", "company.cel")));
+        }
+
+        [Fact]
+        public void PackageCfgHoldsServerVariablesRenamedPerPackage()
+        {
+            WorkspaceSettingManager manager = NewSettingManager();
+            typeof(WorkspaceLocation).GetField("_settingManager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, manager);
+            IList<WorkspaceLocationBean> resources = null;
+            Assert.True(WorkSpaceController.GetResourseByDocumentIdAndWorkspaceIds(new List<string> { "ws001" }, "d001", ref resources));
+            string name = manager.GetWorkspaceName("ws001", true);
+            var args = new WorkspaceArguments { softID = WorkspaceSettingManager.SoftNameID.MS_CE, projectPath = "P", mainCfgFile = "" };
+
+            ServerJobTests.Call(typeof(WorkspaceLocation), "UpdateWorkspaceCfgFile", new WorkspaceLocation(), "ws001", resources[0].variableTables, args);
+
+            string cfg = File.ReadAllText(manager.GetCfgFile("ws001"));
+            Assert.Contains("%if defined (CMS_" + name + ")", cfg);
+            Assert.Contains("_USTN_PROJECTNAME = NX01", cfg);
+            // Each package's variables point at its own project data, not the host's _USTN_PROJECTDATA.
+            Assert.Contains("MS_RFDIR + $(_CMS_PROJECTDATA_" + name + ")Refs\\", cfg);
+        }
+    }
+}
