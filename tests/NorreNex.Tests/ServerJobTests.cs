@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -199,6 +200,19 @@ namespace NorreNex.Tests
             // JZ is BUILDING in the facility-type dictionary; p001 has rules for BUILDING and STRUCTURE.
             Assert.True(EncodrulesController.GetInfoByFacilityBasicType("JZ", "p001"));
             Assert.False(EncodrulesController.GetInfoByFacilityBasicType("DQ", "p001"));
+        }
+
+        [Fact]
+        public void RefusedOperationsReachTheErrorMessage()
+        {
+            // A refusal goes to ServerController.DealWithException, whose WPF message box can't load
+            // under Mono, so reaching it shows as PresentationFramework failing to load.
+            void Refused(Func<bool> call) => Assert.Contains("PresentationFramework", Assert.ThrowsAny<Exception>(() => call()).Message);
+
+            Refused(() => DocumentController.CheckOut("d004"));   // checked out by lisi
+            Refused(() => DocumentController.CheckOut("d003"));   // published
+            Assert.True(EncodrulesController.CheckeObjectKKSCode(new List<string> { "NX011UMAJ0101010101000099" }, "JZ", "p001"));
+            Refused(() => EncodrulesController.CheckeObjectKKSCode(new List<string> { "NX011UMAJ0101010101000001" }, "JZ", "p001"));
         }
     }
 }
