@@ -9,6 +9,7 @@ using Bentley.MstnPlatformNET;
 
 internal static class HostProgram
 {
+    [STAThread]
     private static int Main()
     {
         Assembly addin = Assembly.Load("NorreNex");

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.InteropServices;
 using System.Windows;
+using System.Windows.Interop;
 using NorreNex.ViewModel.Base;
 
 namespace NorreNex.ViewModel
@@ -13,6 +15,11 @@ namespace NorreNex.ViewModel
     {
         private static readonly Dictionary<string, Type> _windows = new Dictionary<string, Type>();
         private static readonly Dictionary<string, Window> _dockables = new Dictionary<string, Window>();
+        private const int SW_HIDE = 0;
+        private const int SW_SHOW = 5;
+
+        [DllImport("user32.dll")]
+        private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
 
         /// <summary>
         /// 注册窗体类型,重复注册覆盖原有的
@@ -37,6 +44,11 @@ namespace NorreNex.ViewModel
             }
             Window win = CreateWindow(key, viewModel, title, true);
             win.Topmost = forceShow;
+            // Closed while the window was being built, before its handler was attached.
+            if (vm != null && vm.DialogResult != null)
+            {
+                return vm.DialogResult;
+            }
             return win.ShowDialog();
         }
 
@@ -105,7 +117,15 @@ namespace NorreNex.ViewModel
             }
             else if (propertyName == "IsVisible")
             {
-                win.Visibility = vm.IsVisible ? Visibility.Visible : Visibility.Hidden;
+                // Hiding a modal window through WPF ends its ShowDialog: its handle is hidden instead.
+                if (modal && win.IsLoaded)
+                {
+                    ShowWindow(new WindowInteropHelper(win).Handle, vm.IsVisible ? SW_SHOW : SW_HIDE);
+                }
+                else
+                {
+                    win.Visibility = vm.IsVisible ? Visibility.Visible : Visibility.Hidden;
+                }
             }
             else if (propertyName == "ToAddHeight")
             {

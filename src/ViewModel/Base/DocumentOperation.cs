@@ -13,7 +13,7 @@ namespace NorreNex.ViewModel.Base
     /// </summary>
     public class DocumentOperationModel
     {
-        public ObservableCollection<ProFolTreeModel> FolderTree { get; set; }
+        public ObservableCollection<ProFolTreeModel> FolderTree { get; set; } = new ObservableCollection<ProFolTreeModel>();
 
         public ProFolTreeModel SelectedFolder { get; set; }
 

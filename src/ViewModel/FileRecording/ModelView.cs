@@ -272,12 +272,16 @@ namespace NorreNex.ViewModel.FileRecording
                         IsVisible = false;
                         var resultDoc = new DocModel();
                         // It closes only if both the lookup and the read-only checkout succeed; on
-                        // failure it stays open but hidden.
+                        // failure it is shown again.
                         if (DocumentController.GetDocInfo(SelDocdetail.DocumentId, _docModel.ParentFolder,
                            ref resultDoc) && CheckOutFile(true, false, resultDoc))
 
                         {
                             DialogResult = true;   //窗体关闭
+                        }
+                        else
+                        {
+                            IsVisible = true;
                         }
                     }
                 }));

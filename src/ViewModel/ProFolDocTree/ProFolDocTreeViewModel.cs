@@ -160,6 +160,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
             if (FolderController.QueryProFolDocTree(CurrDocument.SelectedProjectId, curFolderId, ref proFolDocTree, ref projectInfo, refreshPimsData))
             {
                 NoProjGrid = Visibility.Collapsed;
+                SelTabItemIndex = 1;
                 // Setting ProjectInfo through the property also writes its ProjectId into
                 // CurrDocument.SelectedProjectId.
                 ProjectInfo = projectInfo;
