@@ -64,11 +64,8 @@ namespace NorreNex
                 return true;
             }
 
-            // 得到需要更新的资源项目
-            var toUpdateBindWsItms = GetToUpdateWorkspace(bindWKItms, bForceUpdated);
-
-            // 更新默认资源和需要更新的资源
-            if (!UpdateWorkspaces(docid, toUpdateBindWsItms, bForceUpdated))
+            // 更新所有绑定的资源:未变的压缩包和文件不再下载,每个资源包的参数都要取得
+            if (!UpdateWorkspaces(docid, bindWKItms, bForceUpdated))
             {
                 return false;
             }

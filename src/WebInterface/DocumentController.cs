@@ -69,7 +69,7 @@ namespace NorreNex.WebInterface
                 }
                 UploadModel model = new UploadModel();
                 // When the upload does not succeed, or the file info is not found, no check-in
-                // request is sent.
+                // request is sent and false is returned.
                 if (FileController.UploadFileWithProg(Utilities.ComApp.ActiveDesignFile.FullName, ref model))
                 {
                     // Name, hash and size are read back from the file server rather than taken
@@ -116,6 +116,7 @@ namespace NorreNex.WebInterface
                         {
                             documentService.CheckInNotUpdateStatus(request);
                         }
+                        return true;
                     }
                 }
             }
@@ -124,7 +125,7 @@ namespace NorreNex.WebInterface
                 ServerController.DealWithException(ex, SysMsg.DOC_CHECKIN_FAIL);
                 return false;
             }
-            return true;
+            return false;
         }
 
         /// <summary>

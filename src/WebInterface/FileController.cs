@@ -128,6 +128,10 @@ namespace NorreNex.WebInterface
                 _prog.Close();
             });
             WindowManager.ShowDialog("WinProgressForm", _prog, null, true);
+            foreach (FileModel file in failModels)
+            {
+                strName += "\n" + file.FileName;
+            }
             if (!string.IsNullOrEmpty(strName))
             {
                 MessageBox.Show("有以下文件下载失败：" + strName, SysMsg.TYPE_WARNING, MessageBoxButton.OK, MessageBoxImage.Warning);

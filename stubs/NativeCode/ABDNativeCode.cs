@@ -17,22 +17,38 @@ namespace ABDNativeCode
         private static readonly Dictionary<Element, string> Codes = new Dictionary<Element, string>();
 
         /// <summary>
-        /// 模型解析：文件中每个模型的每个元素一条记录（几何数组按导出格式给足长度）
+        /// 模型解析：文件中每个模型的每个元素一条记录，按其范围盒给出尺寸和几何点（同 NativeCode）
         /// </summary>
         public static ADataModel[] AnalysisModel(string dgnPath, bool isActiveFile, bool withDataGroups)
         {
-            return Functions.Records(dgnPath, isActiveFile).Select(r => new ADataModel
+            return Functions.Records(dgnPath, isActiveFile).Select(r =>
             {
-                id = (ulong)r.Element.ID64,
-                type = ADataModel.ElementType,
-                modelName = r.ModelName,
-                kksCode = CodeOf(r.Element),
-                catalogInstanceName = NameOf(r.Element),
-                catalogItemName = "",
-                familyName = "",
-                partName = "",
-                position = new APoint3d { x = r.Element.Range.Low.X, y = r.Element.Range.Low.Y, z = r.Element.Range.Low.Z },
+                NativeCode.ADataModel box = NativeCode.ADataModel.FromRange((ulong)r.Element.ID64, r.ModelName, r.Element.Range);
+                return new ADataModel
+                {
+                    id = box.id,
+                    type = ADataModel.ElementType,
+                    modelName = r.ModelName,
+                    kksCode = CodeOf(r.Element),
+                    catalogInstanceName = NameOf(r.Element),
+                    catalogItemName = "",
+                    familyName = "",
+                    partName = "",
+                    length = box.length,
+                    width = box.width,
+                    height = box.height,
+                    position = Point(box.position),
+                    sweepDir = box.sweepDir,
+                    vertex = box.vertex.Select(Point).ToArray(),
+                    bottom = box.bottom.Select(Point).ToArray(),
+                    alignPoint = box.alignPoint.Select(Point).ToArray(),
+                };
             }).ToArray();
+        }
+
+        private static APoint3d Point(ADPoint3d p)
+        {
+            return new APoint3d { x = p.x, y = p.y, z = p.z };
         }
 
         /// <summary>
@@ -121,9 +137,9 @@ namespace ABDNativeCode
     public class ADataModel
     {
         /// <summary>
-        /// 普通元素的类型码（与导出方约定：11）
+        /// ABD 元素的类型码（与导出方约定：0）
         /// </summary>
-        internal const int ElementType = 11;
+        internal const int ElementType = 0;
 
         public ulong id;
         public ulong pId;

@@ -108,6 +108,14 @@ namespace PitServer.SDK.Service.DDC
                 p.bfileHashcode = request.bfileHashcode;
                 p.bfileSize = request.bfileSize;
                 ctx.Data.publishes.Add(p);
+                if (!string.IsNullOrEmpty(request.bfileId))
+                {
+                    // 发布所带的BIM文件成为文档的p文件（复建由它重建设计文件）
+                    d.pfileId = request.bfileId;
+                    d.pfileName = request.bfileName;
+                    d.pfileHashcode = request.bfileHashcode;
+                    d.pfileSize = long.Parse(request.bfileSize);
+                }
             });
         }
 
@@ -132,7 +140,7 @@ namespace PitServer.SDK.Service.DDC
         }
 
         /// <summary>
-        /// 还原到某次检入：以该次检入的文件追加一条检入记录
+        /// 还原到某次检入：以该次检入的文件追加一条检入记录，文档随之检入
         /// </summary>
         public DocumentBeanEx DetailsRest(string documentId, string documentdetailId, string restDesc)
         {
@@ -150,12 +158,13 @@ namespace PitServer.SDK.Service.DDC
                     throw new PitServerSDKException("检入记录不存在");
                 }
                 Docs.AddDetail(ctx, d, detail.fileId, detail.fileName, restDesc);
+                Docs.Release(d);
                 return Docs.Out(ctx, d);
             });
         }
 
         /// <summary>
-        /// 还原到某个发布版本：把该版本的文件作为工作版本的新检入
+        /// 还原到某个发布版本：把该版本的文件作为工作版本的新检入，工作版本随之检入
         /// </summary>
         public DocumentBeanEx DocRest(string documentId, string restDesc)
         {
@@ -170,6 +179,7 @@ namespace PitServer.SDK.Service.DDC
                 Docs.NotHeldByOthers(ctx, head);
                 DetailRec detail = ctx.Data.details.First(x => x.documentdetailId == published.currentDetailId);
                 Docs.AddDetail(ctx, head, detail.fileId, detail.fileName, restDesc);
+                Docs.Release(head);
                 return Docs.Out(ctx, head);
             });
         }

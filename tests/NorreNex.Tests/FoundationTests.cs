@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Reflection;
+using Bentley.Interop.MicroStationDGN;
+using Bentley.MstnPlatformNET.InteropServices;
 using NorreNex.ViewModel.ProgressFrom;
 using NorreNex.XmlHelper;
 using Xunit;
@@ -41,6 +44,19 @@ namespace NorreNex.Tests
             Assert.Equal(@"D:\wks\pitcms000012\ver000003\a.dgn", DocumentUtils.GetCombinePath(@"D:\wks\", 12, 3, "a.dgn"));
         }
 
+        private static (long, double) CountAndVolume(string bimFile, string table)
+        {
+            using (var conn = new SQLiteConnection("Data Source = " + bimFile))
+            {
+                conn.Open();
+                using (var reader = new SQLiteCommand("select count(*), sum(length * width * height) from " + table, conn).ExecuteReader())
+                {
+                    reader.Read();
+                    return (reader.GetInt64(0), reader.GetDouble(1));
+                }
+            }
+        }
+
         [Fact]
         public void BimExportWritesEveryElementIntoCopyOfSeed()
         {
@@ -55,17 +71,33 @@ namespace NorreNex.Tests
 
             Assert.True(SQLDBHelper.StartCreate(target, "", models));
 
-            using (var conn = new SQLiteConnection("Data Source = " + target))
+            Assert.Equal((2L, 24.0), CountAndVolume(target, "Elements"));
+        }
+
+        [Fact]
+        public void AbdExportWritesTheModelsElements()
+        {
+            typeof(SQLDBHelper).GetField("_prog", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new ProgressFromViewModel(1));
+            string dgn = Path.Combine(Install.Store, Guid.NewGuid().ToString("N") + ".dgn");
+            File.WriteAllText(dgn, "");
+            DesignFile file = Utilities.ComApp.OpenDesignFileForProgram(dgn, false);
+            file.DefaultModelReference.AddElement(new Element { Range = new Range3d { High = new Point3d { X = 2, Y = 3, Z = 4 } } });
+            file.DefaultModelReference.AddElement(new Element { Range = new Range3d { High = new Point3d { X = 1, Y = 1, Z = 1 } } });
+            // As the ABD publish (and CodeTest 0 on that engine) groups the analysed elements by model.
+            var models = new Dictionary<string, IList<ABDNativeCode.ADataModel>>();
+            foreach (ABDNativeCode.ADataModel model in ABDNativeCode.ABDFunctions.AnalysisModel(dgn, false, true))
             {
-                conn.Open();
-                var cmd = new SQLiteCommand("select count(*), sum(length * width * height) from Elements", conn);
-                using (var reader = cmd.ExecuteReader())
+                if (!models.ContainsKey(model.modelName))
                 {
-                    reader.Read();
-                    Assert.Equal(2L, reader.GetInt64(0));
-                    Assert.Equal(24.0, reader.GetDouble(1));
+                    models.Add(model.modelName, new List<ABDNativeCode.ADataModel>());
                 }
+                models[model.modelName].Add(model);
             }
+            string target = Path.Combine(Install.Store, "export-abd.b");
+
+            Assert.True(SQLDBHelper.StartCreateABD(target, "", models));
+
+            Assert.Equal((2L, 25.0), CountAndVolume(target, "ABDElements"));
         }
     }
 }

@@ -157,11 +157,14 @@ namespace NorreNex.Tests
         }
 
         [Fact]
-        public void PublishedDocumentHasItsVersionRecord()
+        public void PublishedDocumentHasItsVersionRecordAndItsBimFile()
         {
             string doc = NewDoc();
-            Assert.True(DocumentController.Publish(doc, "首次发布", "TZ-001", "P02", "", "", "", ""));
-            Assert.Equal(1, new DocumentService().GetDocInfo(doc).publishStatus);
+            Assert.True(DocumentController.Publish(doc, "首次发布", "TZ-001", "P02", "file_d001_2", "md5", "a.b", "12"));
+            var info = new DocumentService().GetDocInfo(doc);
+            Assert.Equal(1, info.publishStatus);
+            // The published BIM file is the document's p-file, which 复建 rebuilds from.
+            Assert.Equal(("file_d001_2", "a.b", 12L), (info.pfileId, info.pfileName, info.pfileSize));
 
             var records = new ObservableCollection<DocdetailModel>();
             Assert.True(DocumentController.DocVersionRecord(doc, 1, 1, ref records));
@@ -171,6 +174,24 @@ namespace NorreNex.Tests
             Assert.Equal("首次发布", record.PublishDesc);
             Assert.Equal("TZ-001", record.NotificationNumber);
             Assert.Equal("校审修改", record.PublishPurposeName);
+        }
+
+        [Fact]
+        public void RestoredCheckedOutDocumentIsCheckedInWithTheRestoredFile()
+        {
+            string doc = NewDoc();
+            var records = new ObservableCollection<DocdetailModel>();
+            Assert.True(DocumentdetailController.QueryBydocumentId(doc, ref records));
+            var service = new DocumentService();
+            Assert.True(DocumentController.CheckOut(doc));
+            service.UpdateDetail(new FileRequest { documentId = doc, fileId = "file_d001_1" });
+
+            // 检入记录 → 恢复 (DocumentController.DetailsRest hands back a DocModel, which can't load under Mono).
+            service.DetailsRest(doc, records.Single().DocumentdetailId, "还原");
+
+            var info = service.GetDocInfo(doc);
+            Assert.False(info.checkoutStatus);
+            Assert.Equal("file_d005_1", info.fileId);
         }
 
         [Fact]

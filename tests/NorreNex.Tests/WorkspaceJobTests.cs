@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using System.Xml;
 using Bentley.MstnPlatformNET.InteropServices;
 using ICSharpCode.SharpZipLib.Zip;
 using NorreNex.ViewModel.Model;
@@ -38,6 +39,8 @@ namespace NorreNex.Tests
                 + CurrUser.UserWksPath + "/ustn\" /></WorkspaceRoots><Workspaces /></Main>");
             var manager = new WorkspaceSettingManager();
             Assert.True(manager.Init());
+            // The host makes the WorkSets folder with the user's workspace, once a process: here for the first test only.
+            Directory.CreateDirectory(manager.GetWorkSetsDir());
             return manager;
         }
 
@@ -106,6 +109,53 @@ namespace NorreNex.Tests
 
             Assert.Contains("SC02", File.ReadAllText(Path.Combine(dir, "files", "Organization", "Standards", "company.cfg")));
             Assert.True(File.Exists(Path.Combine(dir, "files", "Organization", "Cell", "company.cel")));
+        }
+
+        [Fact]
+        public void LocatingAgainSucceedsWhenPackagesAreCurrentOrOneIsNew()
+        {
+            // The state a first open leaves (its downloads run behind WPF progress windows): each
+            // bound package's files in place and recorded, with its zip, in the checker file.
+            WorkspaceSettingManager manager = NewSettingManager();
+            Directory.CreateDirectory(manager.GetWorkspaceRootPath());
+            Directory.CreateDirectory(manager.GetProjectsDir());
+            var bound = (IList<WKBindWorkspaceItem>)ServerJobTests.Call(typeof(WorkspaceLocation), "GetBindWorkspaces", new WorkspaceLocation(), "d003");
+            IList<WorkspaceLocationBean> resources = null;
+            Assert.True(WorkSpaceController.GetResourseByDocumentIdAndWorkspaceIds(bound.Select(b => b.workspaceId).ToList(), "d003", ref resources));
+            foreach (WorkspaceLocationBean package in resources)
+            {
+                WKBindWorkspaceItem item = bound.Single(b => b.workspaceId == package.workspaceId);
+                manager.GetWorkspaceName(item.workspaceId, true);
+                string dir = manager.GetWorkspaceDir(item.workspaceId);
+                var checker = new List<string> { "," + item.zipFileId + "," + item.zipMd5 };
+                foreach (WKFileResource file in package.fileResources.Where(f => f.fileId != null))
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(dir + file.location));
+                    File.WriteAllText(dir + file.location, "");
+                    checker.Add(file.location + "," + file.fileId + "," + file.md5);
+                }
+                File.WriteAllLines(manager.GetCheckerFile(item.workspaceId), checker);
+            }
+            manager.UpdateSettingFile();
+
+            // Switching the host to the environment (it takes a DocModel) writes every package's arguments to the project cfg.
+            string[] Locate()
+            {
+                var location = new WorkspaceLocation();
+                Assert.True(location.LocateWorkspace("d003", false, false, false));
+                var args = (Dictionary<string, WorkspaceArguments>)typeof(WorkspaceLocation).GetField("workspaceArgs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(location);
+                return args.Keys.OrderBy(k => k).ToArray();
+            }
+            var both = new[] { "ws001", "ws003" };
+            Assert.Equal(both, Locate());
+            Assert.Equal(both, Locate());
+            // ws003 changed on the server since: ws001 is current, ws003 new.
+            string setting = CurrUser.UserWksPath + "/CE/setting.xml";
+            var xml = new XmlDocument();
+            xml.Load(setting);
+            xml.SelectSingleNode("/Main/Workspaces/WKItem[@Id='ws003']/Version").InnerText = "-1";
+            xml.Save(setting);
+            Assert.Equal(both, Locate());
         }
 
         [Fact]

@@ -198,6 +198,11 @@ namespace NorreNex.ViewModel.Base
             Utilities.ComApp.ActiveWorkspace.AddConfigurationVariable("PITCMS", CurrUser.UserWksPath, true);
 
             CurrDocument.IsCheckout = !readOnly;
+            if (!readOnly)
+            {
+                // The working copy is kept by later downloads of this document.
+                doc.DocStatus = StatusIndex.CheckOut;
+            }
             TmpDocument.DownloadedFilesWithOpen = downloadedFiles;
 
             string filePath = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, doc);
@@ -288,12 +293,12 @@ namespace NorreNex.ViewModel.Base
             {
                 return false;
             }
-            NativeCode.Functions.ImportDatas(bimPath, dgnPath, doc.DocName, true);
+            bool imported = NativeCode.Functions.ImportDatas(bimPath, dgnPath, doc.DocName, true);
             if (interactive)
             {
-                ShowTip("复建完成：" + dgnPath);
+                ShowTip((imported ? "复建完成：" : "复建失败：") + dgnPath);
             }
-            return true;
+            return imported;
         }
 
         private static void ShowTip(string message)

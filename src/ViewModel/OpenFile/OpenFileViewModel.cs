@@ -23,6 +23,11 @@ namespace NorreNex.ViewModel.OpenFile
         /// </summary>
         private OpenFileModel _default = new OpenFileModel();
 
+        /// <summary>
+        /// 替代宿主的"打开"对话框时为真,所选文件交给宿主对话框打开;否则直接打开
+        /// </summary>
+        private readonly bool _fromDialog;
+
         private Visibility _dataGridMenuVisibility;
 
         /// <summary>
@@ -162,7 +167,7 @@ namespace NorreNex.ViewModel.OpenFile
                         if (WindowManager.ShowDialog("WinNewDocment", md, null, true) == true)
                         {
                             DialogResult = true;
-                            if (!CheckOutFile(false, true, md.SelectedDoc))
+                            if (!CheckOutFile(false, _fromDialog, md.SelectedDoc))
                             {
                                 TmpDocument.SelectDoc = null;
                             }
@@ -185,7 +190,7 @@ namespace NorreNex.ViewModel.OpenFile
                     tsmiOpenClick = new BaseCommand(o =>
                     {
                         IsVisible = false;
-                        if (CheckOutFile(false, true, _base.SelectedDoc))
+                        if (CheckOutFile(false, _fromDialog, _base.SelectedDoc))
                         {
                             DialogResult = true;
                         }
@@ -214,7 +219,7 @@ namespace NorreNex.ViewModel.OpenFile
                         IsVisible = false;
                         // Same flow as opening for editing, but the first CheckOutFile argument is
                         // true, requesting read-only.
-                        if (CheckOutFile(true, true, _base.SelectedDoc))
+                        if (CheckOutFile(true, _fromDialog, _base.SelectedDoc))
                         {
                             DialogResult = true;
                         }
@@ -259,7 +264,7 @@ namespace NorreNex.ViewModel.OpenFile
                                         RefreshFolder();
 
                                         IsVisible = false;
-                                        if (CheckOutFile(false, true, mdRef))
+                                        if (CheckOutFile(false, _fromDialog, mdRef))
                                         {
                                             DialogResult = true;
                                         }
@@ -281,8 +286,9 @@ namespace NorreNex.ViewModel.OpenFile
         /// <summary>
         /// 构造函数
         /// </summary>
-        public OpenFileViewModel()
+        public OpenFileViewModel(bool fromDialog = true)
         {
+            _fromDialog = fromDialog;
             // 初始化项目树
             InitProFolTree(ProJShowType.ShowAllProject);
 
@@ -617,7 +623,7 @@ namespace NorreNex.ViewModel.OpenFile
                                 }
                             }
                             IsVisible = false;
-                            if (CheckOutFile(readOnly, true, SelectedDoc))
+                            if (CheckOutFile(readOnly, _fromDialog, SelectedDoc))
                             {
                                 DialogResult = true;
                             }
@@ -679,7 +685,7 @@ namespace NorreNex.ViewModel.OpenFile
                         IsVisible = false;
                         // The Open button uses the read-only checkbox value to choose between a
                         // read-only open and a check-out for editing.
-                        if (CheckOutFile(_openReadOnly, true, SelectedDoc))
+                        if (CheckOutFile(_openReadOnly, _fromDialog, SelectedDoc))
                         {
 
                             DialogResult = true;
@@ -751,7 +757,7 @@ namespace NorreNex.ViewModel.OpenFile
                         if (WindowManager.ShowDialog("WinNewDocment", md, null, true) == true)
                         {
                             DialogResult = true;
-                            if (!CheckOutFile(false, true, md.SelectedDoc))
+                            if (!CheckOutFile(false, _fromDialog, md.SelectedDoc))
                             {
                                 TmpDocument.SelectDoc = null;
                             }

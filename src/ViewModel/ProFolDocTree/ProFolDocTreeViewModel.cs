@@ -1158,8 +1158,8 @@ namespace NorreNex.ViewModel.ProFolDocTree
                                         // The active document is matched by OrigId, not
                                         // DocumentId, so any version of the same document counts.
                                         // If it matches, it is checked in and released; otherwise
-                                        // the server copy is replaced under its unchanged name
-                                        // before publishing.
+                                        // the server copy is replaced by the local file, under its
+                                        // unchanged name, before publishing.
                                         if (CurrDocument.ActiveDoc != null && CurrDocument.ActiveDoc.OrigId == SelectedDoc.OrigId)
                                         {
                                             if (!DocumentController.CheckIn(CurrDocument.ActiveDoc.DocumentId, DocDesc, true))
@@ -1171,7 +1171,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
                                             }
                                             CurrDocument.ActiveDoc = null;
                                         }
-                                        else if (!DocumentController.ReplaceDoc(SelectedDoc.DocumentId, SelectedDoc.FolderId, SelectedDoc.DocName, SelectedDoc.DocName, true))
+                                        else if (!DocumentController.ReplaceDoc(SelectedDoc.DocumentId, SelectedDoc.FolderId, SelectedDoc.DocName, filePath, true))
                                         {
                                             return;
                                         }
@@ -1186,9 +1186,9 @@ namespace NorreNex.ViewModel.ProFolDocTree
                                         }
                                         else
                                         {
-                                            // If publishing fails, the id of the file just
-                                            // uploaded is passed to DocumentController.Delete.
-                                            DocumentController.Delete(upload.FileId);
+                                            // If publishing fails, the BIM file just
+                                            // uploaded is deleted from the file server.
+                                            FileController.Delete(upload.FileId);
                                         }
                                     }
                                 }
@@ -1337,7 +1337,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
                                             }
                                             CurrDocument.ActiveDoc = null;
                                         }
-                                        else if (!DocumentController.ReplaceDoc(SelectedDoc.DocumentId, SelectedDoc.FolderId, SelectedDoc.DocName, SelectedDoc.DocName, true))
+                                        else if (!DocumentController.ReplaceDoc(SelectedDoc.DocumentId, SelectedDoc.FolderId, SelectedDoc.DocName, filePath, true))
                                         {
                                             return;
                                         }
@@ -1349,7 +1349,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
                                         }
                                         else
                                         {
-                                            DocumentController.Delete(upload.FileId);
+                                            FileController.Delete(upload.FileId);
                                         }
                                     }
                                 }
@@ -2078,7 +2078,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
                     projectListClick = new BaseCommand(o =>
                     {
                         WindowManager.Register<WinOpenFile>("WinOpenFile");
-                        var result = WindowManager.ShowDialog("WinOpenFile", new OpenFileViewModel(), null, true);
+                        var result = WindowManager.ShowDialog("WinOpenFile", new OpenFileViewModel(false), null, true);
 
                         if (result == true)
                         {
