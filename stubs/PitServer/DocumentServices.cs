@@ -504,7 +504,7 @@ namespace PitServer.Replacement
             d.docDesc = docDesc;
             d.fileName = fileName;
             d.pimsDocCode = pimsDocCode;
-            d.versionSeq = 1;
+            d.versionSeq = 0;
             d.publishStatus = 0;
             d.checkoutStatus = false;
             d.createUserId = ctx.UserId;

@@ -6,8 +6,12 @@ using System.Reflection;
 using Bentley.Interop.MicroStationDGN;
 using Bentley.MstnPlatformNET.InteropServices;
 using NorreNex.PimsOperation;
+using NorreNex.ViewModel.Model;
+using NorreNex.WebInterface;
 using NorreNex.XmlHelper;
 using PimsWebReference;
+using PimsWebReference.ServiceXml;
+using PitServer.SDK.Service.DDC;
 using Xunit;
 
 namespace NorreNex.Tests
@@ -48,6 +52,46 @@ namespace NorreNex.Tests
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, name), "");
             return Utilities.ComApp.OpenDesignFileForProgram(Path.Combine(dir, name), false);
+        }
+
+        /// <summary>
+        /// The managers' entries take a DocModel (it holds WPF fields) and show a WPF progress window;
+        /// the tests set what ShowProgress sets and call the steps the managers join.
+        /// </summary>
+        private static void Begin(string drawingId, string indexCode)
+        {
+            ServerJobTests.SetProg(typeof(DrawingOperation));
+            var result = new OperationResult(indexCode);
+            DrawingOperation.OperationResults = new Dictionary<string, OperationResult> { { drawingId, result } };
+            typeof(DrawingOperation).GetField("CurrOperationResult", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, result);
+        }
+
+        [Fact]
+        public void UploadOfAPimsDrawingsDocumentFindsItsFileAndStoresItInPims()
+        {
+            // The seed's document of drawing DRW010101, downloaded where DownloadHelper.DownloadDocument puts it.
+            Install.Login();
+            CurrUser.UserWksPath = ServerJobTests.TempDir() + "\\";
+            var doc = new DocumentService().GetDocInfo("d006");
+            var file = new FileModel();
+            Assert.True(FileController.GetFileInfoById(doc.fileId, ref file));
+            file.LocalFullPath = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, doc.folderIndex, doc.versionSeq, doc.fileName);
+            Directory.CreateDirectory(Path.GetDirectoryName(file.LocalFullPath));
+            Assert.True(ServerJobTests.Download(file, FileController.DownloadWay.From8888));
+            Utilities.ComApp.OpenDesignFile(file.LocalFullPath, false);
+
+            // UploadDrawingSingle: the file at version 0 is merged, uploaded and saved with the drawing.
+            Begin("DRW010101", "T1-D01-01-EL");
+            object[] merge = { DocumentUtils.GetCombinePath(CurrUser.UserWksPath, doc.folderIndex, 0, doc.fileName), "" };
+            Assert.True(File.Exists((string)merge[0]), "找不到图纸文件！");
+            Assert.True((bool)ServerJobTests.Call(typeof(DrawingOperation), "MergeIntoMaster", null, merge));
+            Assert.True(DrawingOperation.UploadFile((string)merge[1], out string storeId));
+            PimsXmlModel drawing = PimsService.GetAllDataXml(true).GetItemFromID("DRW010101");
+            string msg = "";
+            Assert.True(PimsService.SaveDrawingAttrXml(storeId, "", drawing.VolumeInfo.ID, drawing.ID, SysUtils.getUTF8Code(drawing.Name), drawing.Code, drawing.MiniCode).ShowIsSuccess(ref msg), msg);
+
+            Assert.Equal(storeId, PimsService.GetAllDataXml(true).GetItemFromID("DRW010101").FileStoreID);
+            Assert.Equal(File.ReadAllBytes(file.LocalFullPath), PimsService.GetFileBytes(storeId, 0, PimsService.GetFileSize(storeId)));
         }
 
         [Fact]
