@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
+using System.Xml;
 using Bentley.Interop.MicroStationDGN;
 using Bentley.MstnPlatformNET.InteropServices;
 using NorreNex.PimsOperation;
@@ -129,6 +131,25 @@ namespace NorreNex.Tests
             // Signing with several frames prints one file per sheet.
             Assert.Equal(new[] { "T1-D01-01-EL-01.pdf", "T1-D01-01-EL-02.pdf" }, info.PrintInfos.Select(p => p.strPdfName));
             Assert.Equal(@"C:\w\T1-D01-01-EL-02.dgn", info.PrintInfos[1].strFilePath);
+        }
+
+        [Fact]
+        public void PdfGenerationStoresAPdfForTheDrawingInPims()
+        {
+            // ProducePDFSingle after its check, merge, upload and attribute save: the frames are printed and stored.
+            DesignFile file = NewDrawing("T1-D01-01-EL◎.dgn");
+            AddFrame(file, "A1", "ReviewTable", 0, 100, ("SCALE", "1:100"), ("NUMBER", "D01-01-EL"));
+            Begin("DRW010101", "T1-D01-01-EL");
+            var info = new PDFInfo(DrawingOperation.ScanFrameElements(file), file.Path + "\\", "T1-D01-01-EL", "青山220kV变电站工程", "DRW010101", "", file.FullName, false);
+            DrawingOperation.ProduceAndUploadPDF(new List<PDFInfo> { info }, false, 0.4);
+
+            Assert.Empty(DrawingOperation.OperationResults["DRW010101"].FailOperations);
+            var pims = new XmlDocument();
+            pims.Load(Path.Combine(Install.Store, "Pims", "PimsData.xml"));
+            var pdf = (XmlElement)pims.SelectSingleNode("//Drawing[@ID='DRW010101']/PDF");
+            Assert.Equal(info.Pdfxml, pdf.InnerText);
+            string id = pdf.GetAttribute("FileStoreIDs");
+            Assert.StartsWith("%PDF", Encoding.ASCII.GetString(PimsService.GetFileBytes(id, 0, PimsService.GetFileSize(id))));
         }
 
         [Fact]

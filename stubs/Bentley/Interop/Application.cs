@@ -291,15 +291,41 @@ namespace Bentley.Interop.MicroStationDGN
     }
 
     /// <summary>
-    /// 键入队列：保存发出的键入命令
+    /// 键入队列：保存发出的键入命令；打印管理器的键入照宿主执行，每个加入的文件在输出目录得一个
+    /// 以其命名的 PDF（占位内容）
     /// </summary>
     public class CadInputQueue
     {
+        private readonly List<string> _printFiles = new List<string>();
+        private string _printDestination;
+
         public IList<string> SentKeyins { get; } = new List<string>();
 
         public void SendKeyin(string keyin)
         {
             SentKeyins.Add(keyin);
+            string command = keyin.ToUpperInvariant();
+            if (command == "PRINTORGANIZER NEW")
+            {
+                _printFiles.Clear();
+            }
+            else if (command.StartsWith("PRINTORGANIZER ADD FILE "))
+            {
+                // 文件名之后是图幅
+                _printFiles.Add(keyin.Substring(24, keyin.LastIndexOf(' ') - 24));
+            }
+            else if (command.StartsWith("PRINTORGANIZER PRINTDESTINATION "))
+            {
+                _printDestination = keyin.Substring(32);
+            }
+            else if (command == "PRINTORGANIZER PRINT ALL")
+            {
+                foreach (string file in _printFiles)
+                {
+                    string name = file.Substring(file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+                    File.WriteAllText(Path.Combine(_printDestination, Path.ChangeExtension(name, ".pdf")), "%PDF-1.4\n% " + name + "\n%%EOF\n");
+                }
+            }
         }
     }
 
