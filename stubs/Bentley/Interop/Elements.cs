@@ -143,7 +143,7 @@ namespace Bentley.Interop.MicroStationDGN
         public DataBlock[] GetUserAttributeData(int attributeId)
         {
             List<DataBlock> blocks;
-            return _userData.TryGetValue(attributeId, out blocks) ? blocks.ToArray() : new DataBlock[0];
+            return _userData.TryGetValue(attributeId, out blocks) ? blocks.Select(b => b.Reread()).ToArray() : new DataBlock[0];
         }
 
         /// <summary>
@@ -300,12 +300,22 @@ namespace Bentley.Interop.MicroStationDGN
     }
 
     /// <summary>
-    /// 用户数据块：按写入顺序保存双精度值，按同样顺序读出
+    /// 用户数据块：按写入顺序保存双精度值，按同样顺序读出；每次取用户数据都从头读
     /// </summary>
     public class DataBlock
     {
         private readonly List<double> _values = new List<double>();
         private int _readIndex;
+
+        /// <summary>
+        /// 同样的值，读位置在开头
+        /// </summary>
+        internal DataBlock Reread()
+        {
+            DataBlock block = new DataBlockClass();
+            block._values.AddRange(_values);
+            return block;
+        }
 
         public void CopyDouble(ref double value, bool copyToDataBlock)
         {
