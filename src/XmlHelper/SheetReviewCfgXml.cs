@@ -99,6 +99,7 @@ namespace NorreNex.XmlHelper
                             break;
                     }
                 }
+                _dicPeople = null;
                 return true;
             }
             return false;
@@ -135,7 +136,7 @@ namespace NorreNex.XmlHelper
         public Bentley.Interop.MicroStationDGN.Point3d gw_approved { get { return this.m_gw_approved; } }
 
         /// <summary>
-        /// Built once on first read. Calling SetFrameParam after that does not refresh it.
+        /// Built on first read from the positions of the frame last set by SetFrameParam.
         /// </summary>
         public IDictionary<string, Bentley.Interop.MicroStationDGN.Point3d> DicPeople
         {

@@ -198,5 +198,44 @@ namespace NorreNex.Tests
                 Assert.False(found.MoveNext());
             }
         }
+
+        [Fact]
+        public void SigningADrawingWithTwoFramesPlacesEachFramesSignaturesAtThatFramesPositions()
+        {
+            // SignSingle after the download, for drawing DRW010102 (three signers in the seed).
+            DesignFile file = NewDrawing("T1-D01-02-EL-01◎.dgn");
+            AddFrame(file, "A1", "ReviewTable", 0, 1, ("SHEET", "01"));
+            AddFrame(file, "A1", "ReviewTable", 200, 1, ("SHEET", "02"));
+            var args = new object[] { Utilities.ComApp.OpenDesignFile(file.FullName, false), null };
+            Assert.True((bool)ServerJobTests.Call(typeof(SignManager), "SplitCellFromFile", null, args));
+            var frames = (IList<FrameModel>)args[1];
+            // libgdiplus saves images under the literal path, without MONO_IOMAP's backslash mapping.
+            SysInfo.PATH_SIGNIMAGETMP = ServerJobTests.TempDir() + "/";
+            var signs = GW.List.Where(gw => PimsService.GetSignPicLengthXml("DRW010102", gw).GetSignImgLength()).ToList();
+            foreach (string gw in signs)
+                Assert.True((bool)ServerJobTests.Call(typeof(SignManager), "saveImageFromStreams", null, PimsService.GetSignPic("DRW010102", gw), GW.List.IndexOf(gw)));
+            var review = new SheetReviewCfgXml();
+            foreach (FrameModel frame in frames)
+            {
+                review.SetFrameParam(frame.OriginalScale, frame.OriginalPoint, frame.ReviewTableName);
+                Utilities.ComApp.OpenDesignFile(frame.FileFullName, false);
+                SysUtils.SetPrecision_TenthousandPerMeter();
+                foreach (string gw in signs)
+                    ServerJobTests.Call(typeof(SignManager), "doSign", null, GW.List.IndexOf(gw), review.DicPeople[gw], review.Scale, "DRW010102", gw, review.CellWidth, review.CellHeight);
+                SysUtils.SetPrimaryPrecision();
+                Utilities.ComApp.ActiveDesignFile.Save();
+            }
+
+            // Each sheet has its signatures in its own review table (origin x+60, 5), in 1/10000 m.
+            for (int i = 0; i < 2; i++)
+            {
+                ElementEnumerator all = Utilities.ComApp.OpenDesignFileForProgram(frames[i].FileFullName, true).DefaultModelReference.Scan(new ElementScanCriteriaClass());
+                var placed = new List<(double, double)>();
+                while (all.MoveNext())
+                    if (all.Current.Level?.Name == "签署") placed.Add((Math.Round(all.Current.Range.Low.X), Math.Round(all.Current.Range.Low.Y)));
+                double x = (i * 200 + 60.002) * 10000;
+                Assert.Equal(new[] { (x, 50010.0), (x, 50090.0), (x, 50250.0) }, placed);
+            }
+        }
     }
 }
