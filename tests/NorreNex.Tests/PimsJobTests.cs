@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Windows.Forms;
 using System.Xml;
 using Bentley.Interop.MicroStationDGN;
 using Bentley.MstnPlatformNET.InteropServices;
@@ -150,6 +151,39 @@ namespace NorreNex.Tests
             Assert.Equal(info.Pdfxml, pdf.InnerText);
             string id = pdf.GetAttribute("FileStoreIDs");
             Assert.StartsWith("%PDF", Encoding.ASCII.GetString(PimsService.GetFileBytes(id, 0, PimsService.GetFileSize(id))));
+        }
+
+        [Fact]
+        public void PlacingAFrameFromALibraryCellFillsItsTitleBlockTagsFromThePimsRecord()
+        {
+            // The host's part: a cell library whose cell "A1" holds the frame, the review table and title-block tags.
+            string library = ServerJobTests.TempDir() + "\\A1.cel";
+            File.WriteAllText(library, "");
+            var cell = new CellElement("A1", P(0, 0)) { Range = new Range3d { High = P(0.841, 0.594) } };
+            cell.AppendToCellOfCurrentElement(new SharedCellElement("A1", P(0, 0)));
+            cell.AppendToCellOfCurrentElement(new SharedCellElement("ReviewTable", P(0.6, 0.005)));
+            foreach (string tag in new[] { "scale", "number", "project", "date" }) cell.AddTag(new TagElement("TITLE", tag, "", P(0.7, 0.01)));
+            Utilities.ComApp.OpenDesignFileForProgram(library, false).DefaultModelReference.AddElement(cell);
+            DesignFile file = Utilities.ComApp.OpenDesignFile(NewDrawing("T1-D01-01-EL◎.dgn").FullName, false);
+
+            // As CommandManager.InsertPicFrame starts the tool; the user answers its dialog and clicks in the view.
+            var tool = new InsertPicFrameTool();
+            var dialog = (Form)typeof(InsertPicFrameTool).GetField("m_DlgInsertFrame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tool);
+            dialog.Shown += (s, e) =>
+            {
+                TextBox[] boxes = dialog.Controls.OfType<TextBox>().ToArray();
+                boxes[0].Text = "50";
+                boxes[1].Text = library;
+                ((Button)dialog.AcceptButton).PerformClick();
+            };
+            Utilities.ComApp.CommandState.StartPrimitive(tool, false);
+            Point3d at = P(10, 20);
+            tool.DataPoint(ref at, new Bentley.Interop.MicroStationDGN.View());
+
+            FrameModel frame = Assert.Single(DrawingOperation.ScanFrameElements(file));
+            Assert.Equal(50, frame.OriginalScale);
+            Assert.Equal(new[] { "比例=1:50", "图号=D01-01-EL", "项目名称=青山220kV变电站", "日期=" + DateTime.Now.ToString("yyyy-MM-dd") },
+                frame.Tags.Select(t => t.TagDesc + "=" + t.TagValue));
         }
 
         [Fact]

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Bentley.MstnPlatformNET;
 
 namespace Bentley.Interop.MicroStationDGN
@@ -12,7 +13,7 @@ namespace Bentley.Interop.MicroStationDGN
     public class Application
     {
         private readonly List<IModalDialogEvents> _modalDialogHandlers = new List<IModalDialogEvents>();
-        private readonly List<string> _cells = new List<string>();
+        private readonly List<CellElement> _cells = new List<CellElement>();
 
         public Workspace ActiveWorkspace { get; } = new Workspace();
 
@@ -135,13 +136,17 @@ namespace Bentley.Interop.MicroStationDGN
             return new Matrix3d();
         }
 
+        /// <summary>
+        /// 放置单元库中单元的副本（连同子元素和标记），按比例缩放后移到 origin
+        /// </summary>
         public CellElement CreateCellElement2(string cellName, ref Point3d origin, ref Point3d scale, bool trueScale, ref Matrix3d rotation)
         {
-            if (!_cells.Contains(cellName))
+            CellElement cell = _cells.FirstOrDefault(c => c.Name == cellName);
+            if (cell == null)
             {
                 throw new ArgumentException("Cell not found in the attached library: " + cellName);
             }
-            return new CellElement(cellName, origin);
+            return cell.Place(origin, scale);
         }
 
         public void DetachCellLibrary()
@@ -151,21 +156,21 @@ namespace Bentley.Interop.MicroStationDGN
         }
 
         /// <summary>
-        /// 附着单元库：库中的单元以文件名（不含扩展名）命名
+        /// 附着单元库：单元库是设计文件，库中的单元即其模型中的单元
         /// </summary>
         public void AttachCellLibrary(string fileName, MsdConversionMode mode)
         {
             DetachCellLibrary();
             if (File.Exists(fileName))
             {
-                _cells.Add(Path.GetFileNameWithoutExtension(fileName));
+                _cells.AddRange(DesignFile.Open(fileName).DefaultModelReference.Elements.OfType<CellElement>());
                 IsCellLibraryAttached = true;
             }
         }
 
         public CellInformationEnumerator GetCellInformationEnumerator(bool includePointCells, bool includeGraphicCells)
         {
-            return new CellInformationEnumerator(_cells);
+            return new CellInformationEnumerator(_cells.Select(c => c.Name));
         }
 
         public void SetCExpressionValue(string cExpression, object value, string taskId)

@@ -147,6 +147,23 @@ namespace Bentley.Interop.MicroStationDGN
         }
 
         /// <summary>
+        /// 按比例缩放后平移：点 p 变为 origin + p × scale，标记随之
+        /// </summary>
+        internal virtual void Transform(Point3d origin, Point3d scale)
+        {
+            Range = new Range3d { Low = Transform(Range.Low, origin, scale), High = Transform(Range.High, origin, scale) };
+            foreach (TagElement tag in _tags)
+            {
+                tag.Transform(origin, scale);
+            }
+        }
+
+        internal static Point3d Transform(Point3d p, Point3d origin, Point3d scale)
+        {
+            return new Point3d { X = origin.X + p.X * scale.X, Y = origin.Y + p.Y * scale.Y, Z = origin.Z + p.Z * scale.Z };
+        }
+
+        /// <summary>
         /// 复制：不带标记（标记是单独的元素），用户数据与子元素一并复制
         /// </summary>
         internal virtual Element Copy()
@@ -193,6 +210,26 @@ namespace Bentley.Interop.MicroStationDGN
             copy._subElements = _subElements.Select(e => e.Copy()).ToList();
             return copy;
         }
+
+        internal override void Transform(Point3d origin, Point3d scale)
+        {
+            base.Transform(origin, scale);
+            _subElements.ForEach(e => e.Transform(origin, scale));
+        }
+
+        /// <summary>
+        /// 单元库中单元的一个放置：副本连同标记，按比例缩放后移到 origin
+        /// </summary>
+        internal CellElement Place(Point3d origin, Point3d scale)
+        {
+            var copy = (CellElement)Copy();
+            foreach (TagElement tag in GetTags())
+            {
+                copy.AddTag((TagElement)tag.Copy());
+            }
+            copy.Transform(origin, scale);
+            return copy;
+        }
     }
 
     public class SharedCellElement : Element
@@ -208,7 +245,13 @@ namespace Bentley.Interop.MicroStationDGN
 
         public string Name { get; }
 
-        public Point3d Origin { get; }
+        public Point3d Origin { get; private set; }
+
+        internal override void Transform(Point3d origin, Point3d scale)
+        {
+            base.Transform(origin, scale);
+            Origin = Transform(Origin, origin, scale);
+        }
     }
 
     public class TagElement : Element
