@@ -84,8 +84,10 @@ namespace NorreNex.PimsOperation
                             PimsXmlHelper v_PimsRes = PimsService.SaveDrawingAttrXml(v_FileStoreID,v_ProcessId, v_PimsCaID, v_PimsID, SysUtils.getUTF8Code(v_DgnName),v_DgnPaper, v_MiniCode);
 
                             string v_StatusMsg = "";
-                            // The status message is read but not shown or stored in the result.
-                            v_PimsRes.ShowIsSuccess(ref v_StatusMsg);
+                            if (!v_PimsRes.ShowIsSuccess(ref v_StatusMsg))
+                            {
+                                CurrOperationResult.StatusMsg = v_StatusMsg;
+                            }
                         }
                     }
                 }
@@ -147,8 +149,11 @@ namespace NorreNex.PimsOperation
                                 // before it is saved as the name.
                                 v_ItemText = v_ItemText.Replace(v_DgnPaper + " ", string.Empty);
                                 string v_MiniCode = selectedDoc.PimsDgnInfo.MiniCode;
-                                // Unlike the single upload, the save result is not checked.
-                                PimsService.SaveDrawingAttrXml(v_FileStoreID, "", v_PimsCaID, v_PimsID, SysUtils.getUTF8Code(v_ItemText), v_DgnPaper, v_MiniCode);
+                                string v_StatusMsg = "";
+                                if (!PimsService.SaveDrawingAttrXml(v_FileStoreID, "", v_PimsCaID, v_PimsID, SysUtils.getUTF8Code(v_ItemText), v_DgnPaper, v_MiniCode).ShowIsSuccess(ref v_StatusMsg))
+                                {
+                                    CurrOperationResult.StatusMsg = v_StatusMsg;
+                                }
                             }
                         }
                     }
