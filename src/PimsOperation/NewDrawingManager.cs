@@ -105,10 +105,7 @@ namespace NorreNex.PimsOperation
                     }
                     ServiceXml.UploadPathXml uploadPathXml = PimsService.GetUploadPathXml();
                     string strTargetPath = uploadPathXml.PathFromSoftName(strSoftName);
-                    // The trimmed results are discarded, so surrounding spaces stay in
-                    // strTargetPath.
-                    strTargetPath.TrimEnd();
-                    strTargetPath.TrimStart();
+                    strTargetPath = strTargetPath.Trim();
                     if (string.IsNullOrEmpty(strTargetPath))
                     {
                         System.Windows.Forms.MessageBox.Show("PIMS系统中未配置" + SysInfo._ENGINENAME + "软件的文件服务器路径！", PIMSApp.MESSAGE_TYPE_ERROR, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
