@@ -423,6 +423,14 @@ namespace PimsWebReference
                 {
                     seed.CopyTo(fs);
                 }
+                XmlDocument data = new XmlDocument();
+                data.Load(DataFile);
+                foreach (XmlElement file in data.SelectNodes("/PimsData/ServerFiles/ServerFile"))
+                {
+                    string path = Path.Combine(StoreFolder, file.GetAttribute("Path"));
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    File.WriteAllText(path, file.InnerText);
+                }
             }
             for (int tries = 0; ; tries++)
             {
