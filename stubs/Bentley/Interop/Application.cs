@@ -53,7 +53,8 @@ namespace Bentley.Interop.MicroStationDGN
 
         /// <summary>
         /// 宿主一侧：一个宿主模态对话框将要打开。依次交给各处理者，返回它们给出的结果；
-        /// 返回 default(MsdDialogBoxResult) 表示无人接管，宿主显示自己的对话框
+        /// 返回 default(MsdDialogBoxResult) 表示无人接管，宿主显示自己的对话框。
+        /// 打开/新建对话框答以确定时，打开文件列表键入所设的文件
         /// </summary>
         public MsdDialogBoxResult OpenModalDialog(string dialogBoxName)
         {
@@ -65,6 +66,13 @@ namespace Bentley.Interop.MicroStationDGN
             foreach (IModalDialogEvents handler in _modalDialogHandlers.ToArray())
             {
                 handler.OnDialogClosed(dialogBoxName, result);
+            }
+            if (result == MsdDialogBoxResult.msdDialogBoxResultOK && new[] { "Open", "File Open", "打开", "打开的文件", "New", "新建" }.Contains(dialogBoxName)
+                && !string.IsNullOrEmpty(CadInputQueue.DialogFileName))
+            {
+                string fileName = CadInputQueue.DialogDirectory + CadInputQueue.DialogFileName;
+                CadInputQueue.DialogFileName = null;
+                OpenDesignFile(fileName, false);
             }
             return result;
         }
@@ -306,11 +314,26 @@ namespace Bentley.Interop.MicroStationDGN
 
         public IList<string> SentKeyins { get; } = new List<string>();
 
+        /// <summary>
+        /// 文件对话框的目录与文件名（MGDSHOOK 的 fileList 键入所设）
+        /// </summary>
+        internal string DialogDirectory { get; private set; }
+
+        internal string DialogFileName { get; set; }
+
         public void SendKeyin(string keyin)
         {
             SentKeyins.Add(keyin);
             string command = keyin.ToUpperInvariant();
-            if (command == "PRINTORGANIZER NEW")
+            if (command.StartsWith("MDL COMMAND MGDSHOOK,FILELIST_SETDIRECTORYCMD "))
+            {
+                DialogDirectory = keyin.Substring(46);
+            }
+            else if (command.StartsWith("MDL COMMAND MGDSHOOK,FILELIST_SETFILENAMECMD "))
+            {
+                DialogFileName = keyin.Substring(45);
+            }
+            else if (command == "PRINTORGANIZER NEW")
             {
                 _printFiles.Clear();
             }
