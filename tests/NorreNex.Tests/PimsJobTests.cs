@@ -3,11 +3,18 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using System.Xml;
 using Bentley.Interop.MicroStationDGN;
 using Bentley.MstnPlatformNET.InteropServices;
 using NorreNex.PimsOperation;
+using NorreNex.ViewModel.Model;
+using NorreNex.WebInterface;
 using NorreNex.XmlHelper;
 using PimsWebReference;
+using PimsWebReference.ServiceXml;
+using PitServer.SDK.Service.DDC;
 using Xunit;
 
 namespace NorreNex.Tests
@@ -50,6 +57,46 @@ namespace NorreNex.Tests
             return Utilities.ComApp.OpenDesignFileForProgram(Path.Combine(dir, name), false);
         }
 
+        /// <summary>
+        /// The managers' entries take a DocModel (it holds WPF fields) and show a WPF progress window;
+        /// the tests set what ShowProgress sets and call the steps the managers join.
+        /// </summary>
+        private static void Begin(string drawingId, string indexCode)
+        {
+            ServerJobTests.SetProg(typeof(DrawingOperation));
+            var result = new OperationResult(indexCode);
+            DrawingOperation.OperationResults = new Dictionary<string, OperationResult> { { drawingId, result } };
+            typeof(DrawingOperation).GetField("CurrOperationResult", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, result);
+        }
+
+        [Fact]
+        public void UploadOfAPimsDrawingsDocumentFindsItsFileAndStoresItInPims()
+        {
+            // The seed's document of drawing DRW010101, downloaded where DownloadHelper.DownloadDocument puts it.
+            Install.Login();
+            CurrUser.UserWksPath = ServerJobTests.TempDir() + "\\";
+            var doc = new DocumentService().GetDocInfo("d006");
+            var file = new FileModel();
+            Assert.True(FileController.GetFileInfoById(doc.fileId, ref file));
+            file.LocalFullPath = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, doc.folderIndex, doc.versionSeq, doc.fileName);
+            Directory.CreateDirectory(Path.GetDirectoryName(file.LocalFullPath));
+            Assert.True(ServerJobTests.Download(file, FileController.DownloadWay.From8888));
+            Utilities.ComApp.OpenDesignFile(file.LocalFullPath, false);
+
+            // UploadDrawingSingle: the file at version 0 is merged, uploaded and saved with the drawing.
+            Begin("DRW010101", "T1-D01-01-EL");
+            object[] merge = { DocumentUtils.GetCombinePath(CurrUser.UserWksPath, doc.folderIndex, 0, doc.fileName), "" };
+            Assert.True(File.Exists((string)merge[0]), "找不到图纸文件！");
+            Assert.True((bool)ServerJobTests.Call(typeof(DrawingOperation), "MergeIntoMaster", null, merge));
+            Assert.True(DrawingOperation.UploadFile((string)merge[1], out string storeId));
+            PimsXmlModel drawing = PimsService.GetAllDataXml(true).GetItemFromID("DRW010101");
+            string msg = "";
+            Assert.True(PimsService.SaveDrawingAttrXml(storeId, "", drawing.VolumeInfo.ID, drawing.ID, SysUtils.getUTF8Code(drawing.Name), drawing.Code, drawing.MiniCode).ShowIsSuccess(ref msg), msg);
+
+            Assert.Equal(storeId, PimsService.GetAllDataXml(true).GetItemFromID("DRW010101").FileStoreID);
+            Assert.Equal(File.ReadAllBytes(file.LocalFullPath), PimsService.GetFileBytes(storeId, 0, PimsService.GetFileSize(storeId)));
+        }
+
         [Fact]
         public void FrameScanFindsVisibleTitleBlocksWithTheirKnownTags()
         {
@@ -85,6 +132,58 @@ namespace NorreNex.Tests
             // Signing with several frames prints one file per sheet.
             Assert.Equal(new[] { "T1-D01-01-EL-01.pdf", "T1-D01-01-EL-02.pdf" }, info.PrintInfos.Select(p => p.strPdfName));
             Assert.Equal(@"C:\w\T1-D01-01-EL-02.dgn", info.PrintInfos[1].strFilePath);
+        }
+
+        [Fact]
+        public void PdfGenerationStoresAPdfForTheDrawingInPims()
+        {
+            // ProducePDFSingle after its check, merge, upload and attribute save: the frames are printed and stored.
+            DesignFile file = NewDrawing("T1-D01-01-EL◎.dgn");
+            AddFrame(file, "A1", "ReviewTable", 0, 100, ("SCALE", "1:100"), ("NUMBER", "D01-01-EL"));
+            Begin("DRW010101", "T1-D01-01-EL");
+            var info = new PDFInfo(DrawingOperation.ScanFrameElements(file), file.Path + "\\", "T1-D01-01-EL", "青山220kV变电站工程", "DRW010101", "", file.FullName, false);
+            DrawingOperation.ProduceAndUploadPDF(new List<PDFInfo> { info }, false, 0.4);
+
+            Assert.Empty(DrawingOperation.OperationResults["DRW010101"].FailOperations);
+            var pims = new XmlDocument();
+            pims.Load(Path.Combine(Install.Store, "Pims", "PimsData.xml"));
+            var pdf = (XmlElement)pims.SelectSingleNode("//Drawing[@ID='DRW010101']/PDF");
+            Assert.Equal(info.Pdfxml, pdf.InnerText);
+            string id = pdf.GetAttribute("FileStoreIDs");
+            Assert.StartsWith("%PDF", Encoding.ASCII.GetString(PimsService.GetFileBytes(id, 0, PimsService.GetFileSize(id))));
+        }
+
+        [Fact]
+        public void PlacingAFrameFromALibraryCellFillsItsTitleBlockTagsFromThePimsRecord()
+        {
+            // The host's part: a cell library whose cell "A1" holds the frame, the review table and title-block tags.
+            string library = ServerJobTests.TempDir() + "\\A1.cel";
+            File.WriteAllText(library, "");
+            var cell = new CellElement("A1", P(0, 0)) { Range = new Range3d { High = P(0.841, 0.594) } };
+            cell.AppendToCellOfCurrentElement(new SharedCellElement("A1", P(0, 0)));
+            cell.AppendToCellOfCurrentElement(new SharedCellElement("ReviewTable", P(0.6, 0.005)));
+            foreach (string tag in new[] { "scale", "number", "project", "date" }) cell.AddTag(new TagElement("TITLE", tag, "", P(0.7, 0.01)));
+            Utilities.ComApp.OpenDesignFileForProgram(library, false).DefaultModelReference.AddElement(cell);
+            DesignFile file = Utilities.ComApp.OpenDesignFile(NewDrawing("T1-D01-01-EL◎.dgn").FullName, false);
+
+            // As CommandManager.InsertPicFrame starts the tool; the user answers its dialog and clicks in the view.
+            var tool = new InsertPicFrameTool();
+            var dialog = (Form)typeof(InsertPicFrameTool).GetField("m_DlgInsertFrame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tool);
+            dialog.Shown += (s, e) =>
+            {
+                TextBox[] boxes = dialog.Controls.OfType<TextBox>().ToArray();
+                boxes[0].Text = "50";
+                boxes[1].Text = library;
+                ((Button)dialog.AcceptButton).PerformClick();
+            };
+            Utilities.ComApp.CommandState.StartPrimitive(tool, false);
+            Point3d at = P(10, 20);
+            tool.DataPoint(ref at, new Bentley.Interop.MicroStationDGN.View());
+
+            FrameModel frame = Assert.Single(DrawingOperation.ScanFrameElements(file));
+            Assert.Equal(50, frame.OriginalScale);
+            Assert.Equal(new[] { "比例=1:50", "图号=D01-01-EL", "项目名称=青山220kV变电站", "日期=" + DateTime.Now.ToString("yyyy-MM-dd") },
+                frame.Tags.Select(t => t.TagDesc + "=" + t.TagValue));
         }
 
         [Fact]
@@ -131,6 +230,45 @@ namespace NorreNex.Tests
                 Assert.True(found.MoveNext());
                 Assert.Equal("0" + (i + 1), found.Current.AsTagElement().Value);
                 Assert.False(found.MoveNext());
+            }
+        }
+
+        [Fact]
+        public void SigningADrawingWithTwoFramesPlacesEachFramesSignaturesAtThatFramesPositions()
+        {
+            // SignSingle after the download, for drawing DRW010102 (three signers in the seed).
+            DesignFile file = NewDrawing("T1-D01-02-EL-01◎.dgn");
+            AddFrame(file, "A1", "ReviewTable", 0, 1, ("SHEET", "01"));
+            AddFrame(file, "A1", "ReviewTable", 200, 1, ("SHEET", "02"));
+            var args = new object[] { Utilities.ComApp.OpenDesignFile(file.FullName, false), null };
+            Assert.True((bool)ServerJobTests.Call(typeof(SignManager), "SplitCellFromFile", null, args));
+            var frames = (IList<FrameModel>)args[1];
+            // libgdiplus saves images under the literal path, without MONO_IOMAP's backslash mapping.
+            SysInfo.PATH_SIGNIMAGETMP = ServerJobTests.TempDir() + "/";
+            var signs = GW.List.Where(gw => PimsService.GetSignPicLengthXml("DRW010102", gw).GetSignImgLength()).ToList();
+            foreach (string gw in signs)
+                Assert.True((bool)ServerJobTests.Call(typeof(SignManager), "saveImageFromStreams", null, PimsService.GetSignPic("DRW010102", gw), GW.List.IndexOf(gw)));
+            var review = new SheetReviewCfgXml();
+            foreach (FrameModel frame in frames)
+            {
+                review.SetFrameParam(frame.OriginalScale, frame.OriginalPoint, frame.ReviewTableName);
+                Utilities.ComApp.OpenDesignFile(frame.FileFullName, false);
+                SysUtils.SetPrecision_TenthousandPerMeter();
+                foreach (string gw in signs)
+                    ServerJobTests.Call(typeof(SignManager), "doSign", null, GW.List.IndexOf(gw), review.DicPeople[gw], review.Scale, "DRW010102", gw, review.CellWidth, review.CellHeight);
+                SysUtils.SetPrimaryPrecision();
+                Utilities.ComApp.ActiveDesignFile.Save();
+            }
+
+            // Each sheet has its signatures in its own review table (origin x+60, 5), in 1/10000 m.
+            for (int i = 0; i < 2; i++)
+            {
+                ElementEnumerator all = Utilities.ComApp.OpenDesignFileForProgram(frames[i].FileFullName, true).DefaultModelReference.Scan(new ElementScanCriteriaClass());
+                var placed = new List<(double, double)>();
+                while (all.MoveNext())
+                    if (all.Current.Level?.Name == "签署") placed.Add((Math.Round(all.Current.Range.Low.X), Math.Round(all.Current.Range.Low.Y)));
+                double x = (i * 200 + 60.002) * 10000;
+                Assert.Equal(new[] { (x, 50010.0), (x, 50090.0), (x, 50250.0) }, placed);
             }
         }
     }

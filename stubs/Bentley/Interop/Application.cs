@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Bentley.MstnPlatformNET;
 
 namespace Bentley.Interop.MicroStationDGN
@@ -12,7 +13,7 @@ namespace Bentley.Interop.MicroStationDGN
     public class Application
     {
         private readonly List<IModalDialogEvents> _modalDialogHandlers = new List<IModalDialogEvents>();
-        private readonly List<string> _cells = new List<string>();
+        private readonly List<CellElement> _cells = new List<CellElement>();
 
         public Workspace ActiveWorkspace { get; } = new Workspace();
 
@@ -52,7 +53,8 @@ namespace Bentley.Interop.MicroStationDGN
 
         /// <summary>
         /// 宿主一侧：一个宿主模态对话框将要打开。依次交给各处理者，返回它们给出的结果；
-        /// 返回 default(MsdDialogBoxResult) 表示无人接管，宿主显示自己的对话框
+        /// 返回 default(MsdDialogBoxResult) 表示无人接管，宿主显示自己的对话框。
+        /// 打开/新建对话框答以确定时，打开文件列表键入所设的文件
         /// </summary>
         public MsdDialogBoxResult OpenModalDialog(string dialogBoxName)
         {
@@ -64,6 +66,13 @@ namespace Bentley.Interop.MicroStationDGN
             foreach (IModalDialogEvents handler in _modalDialogHandlers.ToArray())
             {
                 handler.OnDialogClosed(dialogBoxName, result);
+            }
+            if (result == MsdDialogBoxResult.msdDialogBoxResultOK && new[] { "Open", "File Open", "打开", "打开的文件", "New", "新建" }.Contains(dialogBoxName)
+                && !string.IsNullOrEmpty(CadInputQueue.DialogFileName))
+            {
+                string fileName = CadInputQueue.DialogDirectory + CadInputQueue.DialogFileName;
+                CadInputQueue.DialogFileName = null;
+                OpenDesignFile(fileName, false);
             }
             return result;
         }
@@ -135,13 +144,17 @@ namespace Bentley.Interop.MicroStationDGN
             return new Matrix3d();
         }
 
+        /// <summary>
+        /// 放置单元库中单元的副本（连同子元素和标记），按比例缩放后移到 origin
+        /// </summary>
         public CellElement CreateCellElement2(string cellName, ref Point3d origin, ref Point3d scale, bool trueScale, ref Matrix3d rotation)
         {
-            if (!_cells.Contains(cellName))
+            CellElement cell = _cells.FirstOrDefault(c => c.Name == cellName);
+            if (cell == null)
             {
                 throw new ArgumentException("Cell not found in the attached library: " + cellName);
             }
-            return new CellElement(cellName, origin);
+            return cell.Place(origin, scale);
         }
 
         public void DetachCellLibrary()
@@ -151,21 +164,21 @@ namespace Bentley.Interop.MicroStationDGN
         }
 
         /// <summary>
-        /// 附着单元库：库中的单元以文件名（不含扩展名）命名
+        /// 附着单元库：单元库是设计文件，库中的单元即其模型中的单元
         /// </summary>
         public void AttachCellLibrary(string fileName, MsdConversionMode mode)
         {
             DetachCellLibrary();
             if (File.Exists(fileName))
             {
-                _cells.Add(Path.GetFileNameWithoutExtension(fileName));
+                _cells.AddRange(DesignFile.Open(fileName).DefaultModelReference.Elements.OfType<CellElement>());
                 IsCellLibraryAttached = true;
             }
         }
 
         public CellInformationEnumerator GetCellInformationEnumerator(bool includePointCells, bool includeGraphicCells)
         {
-            return new CellInformationEnumerator(_cells);
+            return new CellInformationEnumerator(_cells.Select(c => c.Name));
         }
 
         public void SetCExpressionValue(string cExpression, object value, string taskId)
@@ -291,15 +304,56 @@ namespace Bentley.Interop.MicroStationDGN
     }
 
     /// <summary>
-    /// 键入队列：保存发出的键入命令
+    /// 键入队列：保存发出的键入命令；打印管理器的键入照宿主执行，每个加入的文件在输出目录得一个
+    /// 以其命名的 PDF（占位内容）
     /// </summary>
     public class CadInputQueue
     {
+        private readonly List<string> _printFiles = new List<string>();
+        private string _printDestination;
+
         public IList<string> SentKeyins { get; } = new List<string>();
+
+        /// <summary>
+        /// 文件对话框的目录与文件名（MGDSHOOK 的 fileList 键入所设）
+        /// </summary>
+        internal string DialogDirectory { get; private set; }
+
+        internal string DialogFileName { get; set; }
 
         public void SendKeyin(string keyin)
         {
             SentKeyins.Add(keyin);
+            string command = keyin.ToUpperInvariant();
+            if (command.StartsWith("MDL COMMAND MGDSHOOK,FILELIST_SETDIRECTORYCMD "))
+            {
+                DialogDirectory = keyin.Substring(46);
+            }
+            else if (command.StartsWith("MDL COMMAND MGDSHOOK,FILELIST_SETFILENAMECMD "))
+            {
+                DialogFileName = keyin.Substring(45);
+            }
+            else if (command == "PRINTORGANIZER NEW")
+            {
+                _printFiles.Clear();
+            }
+            else if (command.StartsWith("PRINTORGANIZER ADD FILE "))
+            {
+                // 文件名之后是图幅
+                _printFiles.Add(keyin.Substring(24, keyin.LastIndexOf(' ') - 24));
+            }
+            else if (command.StartsWith("PRINTORGANIZER PRINTDESTINATION "))
+            {
+                _printDestination = keyin.Substring(32);
+            }
+            else if (command == "PRINTORGANIZER PRINT ALL")
+            {
+                foreach (string file in _printFiles)
+                {
+                    string name = file.Substring(file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+                    File.WriteAllText(Path.Combine(_printDestination, Path.ChangeExtension(name, ".pdf")), "%PDF-1.4\n% " + name + "\n%%EOF\n");
+                }
+            }
         }
     }
 

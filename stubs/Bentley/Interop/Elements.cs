@@ -143,7 +143,24 @@ namespace Bentley.Interop.MicroStationDGN
         public DataBlock[] GetUserAttributeData(int attributeId)
         {
             List<DataBlock> blocks;
-            return _userData.TryGetValue(attributeId, out blocks) ? blocks.ToArray() : new DataBlock[0];
+            return _userData.TryGetValue(attributeId, out blocks) ? blocks.Select(b => b.Reread()).ToArray() : new DataBlock[0];
+        }
+
+        /// <summary>
+        /// 按比例缩放后平移：点 p 变为 origin + p × scale，标记随之
+        /// </summary>
+        internal virtual void Transform(Point3d origin, Point3d scale)
+        {
+            Range = new Range3d { Low = Transform(Range.Low, origin, scale), High = Transform(Range.High, origin, scale) };
+            foreach (TagElement tag in _tags)
+            {
+                tag.Transform(origin, scale);
+            }
+        }
+
+        internal static Point3d Transform(Point3d p, Point3d origin, Point3d scale)
+        {
+            return new Point3d { X = origin.X + p.X * scale.X, Y = origin.Y + p.Y * scale.Y, Z = origin.Z + p.Z * scale.Z };
         }
 
         /// <summary>
@@ -193,6 +210,26 @@ namespace Bentley.Interop.MicroStationDGN
             copy._subElements = _subElements.Select(e => e.Copy()).ToList();
             return copy;
         }
+
+        internal override void Transform(Point3d origin, Point3d scale)
+        {
+            base.Transform(origin, scale);
+            _subElements.ForEach(e => e.Transform(origin, scale));
+        }
+
+        /// <summary>
+        /// 单元库中单元的一个放置：副本连同标记，按比例缩放后移到 origin
+        /// </summary>
+        internal CellElement Place(Point3d origin, Point3d scale)
+        {
+            var copy = (CellElement)Copy();
+            foreach (TagElement tag in GetTags())
+            {
+                copy.AddTag((TagElement)tag.Copy());
+            }
+            copy.Transform(origin, scale);
+            return copy;
+        }
     }
 
     public class SharedCellElement : Element
@@ -208,7 +245,13 @@ namespace Bentley.Interop.MicroStationDGN
 
         public string Name { get; }
 
-        public Point3d Origin { get; }
+        public Point3d Origin { get; private set; }
+
+        internal override void Transform(Point3d origin, Point3d scale)
+        {
+            base.Transform(origin, scale);
+            Origin = Transform(Origin, origin, scale);
+        }
     }
 
     public class TagElement : Element
@@ -300,12 +343,22 @@ namespace Bentley.Interop.MicroStationDGN
     }
 
     /// <summary>
-    /// 用户数据块：按写入顺序保存双精度值，按同样顺序读出
+    /// 用户数据块：按写入顺序保存双精度值，按同样顺序读出；每次取用户数据都从头读
     /// </summary>
     public class DataBlock
     {
         private readonly List<double> _values = new List<double>();
         private int _readIndex;
+
+        /// <summary>
+        /// 同样的值，读位置在开头
+        /// </summary>
+        internal DataBlock Reread()
+        {
+            DataBlock block = new DataBlockClass();
+            block._values.AddRange(_values);
+            return block;
+        }
 
         public void CopyDouble(ref double value, bool copyToDataBlock)
         {
