@@ -51,6 +51,15 @@ namespace NorreNex.Tests
         }
 
         [Fact]
+        public void WorkspaceSortThatIsNoWholeNumberKeepsOkDisabled()
+        {
+            var software = new ObservableCollection<DictionaryModel> { new DictionaryModel { DictionarydataValue = "SC02" } };
+            var create = new NewWorkspaceViewModel(new DictionaryModel { DictionarydataValue = "WC01" }, software) { WorkspaceCode = "TST02", Sort = "1.5" };
+            create.Softwareversion = software[0];
+            Assert.False(create.CanSure);
+        }
+
+        [Fact]
         public void VariableValueDeletedInTheVariablesWindowIsGoneFromTheServer()
         {
             var vars = new WorkspaceVarViewModel("ws003");

@@ -8,7 +8,7 @@ namespace NorreNex.ViewModel.NewWorkspace
 {
     /// <summary>
     /// Dialog for creating a workspace, or editing one when built from a workspace id. OK is
-    /// enabled only when type, software version, code and sort are all set.
+    /// enabled only when type, software version and code are set and sort is a whole number.
     /// </summary>
     class NewWorkspaceViewModel : BaseViewModel
     {
@@ -49,7 +49,7 @@ namespace NorreNex.ViewModel.NewWorkspace
         {
             _softwareversionList = softwareversionList;
             // Loads the workspace into _default, replacing the new instance. If loading fails, the
-            // fields stay unset but the dialog is still in update mode with OK enabled.
+            // fields stay unset and OK stays disabled.
             if (WorkSpaceController.WorkspaceInfo(workspaceId, ref _default))
             {
                 _sort = _default.OrderId.ToString();
@@ -65,10 +65,10 @@ namespace NorreNex.ViewModel.NewWorkspace
                         break;
                     }
                 }
+
+                _canSure = true;
             }
             _saveOrUpdate = false;
-
-            _canSure = true;
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace NorreNex.ViewModel.NewWorkspace
                 }
                 else
                 {
-                    if (Softwareversion != null && !string.IsNullOrEmpty(WorkspaceCode) && !string.IsNullOrEmpty(Sort))
+                    if (Softwareversion != null && !string.IsNullOrEmpty(WorkspaceCode) && int.TryParse(Sort, out _))
                     {
                         CanSure = true;
                     }
@@ -118,7 +118,7 @@ namespace NorreNex.ViewModel.NewWorkspace
                 }
                 else
                 {
-                    if (WorkspaceType != null && Softwareversion != null && !string.IsNullOrEmpty(Sort))
+                    if (WorkspaceType != null && Softwareversion != null && int.TryParse(Sort, out _))
                     {
                         CanSure = true;
                     }
@@ -158,7 +158,7 @@ namespace NorreNex.ViewModel.NewWorkspace
                 }
                 else
                 {
-                    if (WorkspaceType != null && !string.IsNullOrEmpty(WorkspaceCode) && !string.IsNullOrEmpty(Sort))
+                    if (WorkspaceType != null && !string.IsNullOrEmpty(WorkspaceCode) && int.TryParse(Sort, out _))
                     {
                         CanSure = true;
                     }
@@ -178,7 +178,7 @@ namespace NorreNex.ViewModel.NewWorkspace
 
                 RaisePropertyChanged("Sort");
 
-                if (string.IsNullOrEmpty(value))
+                if (!int.TryParse(value, out _))
                 {
                     CanSure = false;
                 }
@@ -238,9 +238,8 @@ namespace NorreNex.ViewModel.NewWorkspace
                 {
                     sureClick = new BaseCommand(o =>
                     {
-                        // Sort is parsed as a whole number. Text such as "a" or "1.5" throws here,
-                        // because the setter only checks for empty. Example: "12" gives OrderId
-                        // 12.
+                        // Sort is parsed as a whole number; OK is enabled only when it parses.
+                        // Example: "12" gives OrderId 12.
                         _default.OrderId = int.Parse(Sort);
                         if (_saveOrUpdate)
                         {
