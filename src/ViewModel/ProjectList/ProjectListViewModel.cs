@@ -74,9 +74,12 @@ namespace NorreNex.ViewModel.ProjectList
                 {
                     mouseDoubleClick = new Common.BaseCommand(o =>
                     {
-                        // A double click on an empty area leaves SelectedProject null, and this
-                        // line would then throw. The chosen project is stored globally before the
-                        // dialog closes.
+                        // A double click on an empty area leaves SelectedProject null and is
+                        // ignored. The chosen project is stored globally before the dialog closes.
+                        if (SelectedProject == null)
+                        {
+                            return;
+                        }
                         CurrDocument.SelectedProjectId = SelectedProject.ProjectId;
                         this.DialogResult = true;
                     });
