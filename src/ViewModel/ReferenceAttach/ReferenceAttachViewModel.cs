@@ -249,6 +249,7 @@ namespace NorreNex.ViewModel.ReferenceAttach
                                 {
                                     SelectedDoc.File = fileModel;
                                     SelectedDocList.Add(SelectedDoc);
+                                    CanSure = true;
                                 }
                             }
                         }
