@@ -203,7 +203,9 @@ namespace NorreNex.ViewModel.ReferenceReattach
                 {
                     this.mouseDoubleClick = new BaseCommand(delegate (object o)
                     {
-                        if (SelectRefDoc())
+                        // Like the attach buttons, a double click needs a document that may be
+                        // referenced.
+                        if (CanSure && SelectRefDoc())
                         {
                             DialogResult = true;
                         }
