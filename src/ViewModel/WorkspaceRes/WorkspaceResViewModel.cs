@@ -285,13 +285,13 @@ namespace NorreNex.ViewModel.WorkspaceRes
             if (System.IO.File.Exists(Objs[0]))
             {
                 System.IO.FileInfo fi = new System.IO.FileInfo(Objs[0]);
-                rootPath = fi.DirectoryName + "\\";
+                rootPath = fi.DirectoryName.TrimEnd('\\') + "\\";
             }
             else if (System.IO.Directory.Exists(Objs[0]))
             {
                 System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(Objs[0]);
                 // A drive root has no Parent, so dropping a drive root throws here.
-                rootPath = di.Parent.FullName + "\\";
+                rootPath = di.Parent.FullName.TrimEnd('\\') + "\\";
             }
             /** ********************遍历获取文件相对目录************************ **/
             System.Collections.Generic.IList<string> uploadPaths = new System.Collections.Generic.List<string>();
