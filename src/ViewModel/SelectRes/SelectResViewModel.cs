@@ -28,7 +28,7 @@ namespace NorreNex.ViewModel.SelectRes
             if (WorkspacedirController.QueryTree(_workspace.WorkspaceId, ref wkDirs, null))
             {
                 _default.WorkDirs = wkDirs;
-                // This assumes QueryTree returns at least one folder. An empty tree throws here.
+                // QueryTree returns false for an empty tree, so there is a first folder here.
                 _selectedWorkDir = _default.WorkDirs[0];
                 ObservableCollection<WorkDirFileModel> wkDirFiles = new ObservableCollection<WorkDirFileModel>();
                 // The first folder's files are loaded into the fields directly, so no change
