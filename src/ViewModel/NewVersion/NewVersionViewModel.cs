@@ -104,12 +104,16 @@ namespace NorreNex.ViewModel.NewVersion
                 {
                     this.sureClick = new BaseCommand(delegate (object o)
                     {
-                        // Version is written into the caller's DocModel before the call, so it
-                        // keeps the new label even when AddVersion fails.
+                        // Version is written into the caller's DocModel before the call; when
+                        // AddVersion fails, the current label is put back.
                         this._default.Version = this.NewVersion;
                         if (DocumentController.AddVersion(_default))
                         {
                             DialogResult = true;
+                        }
+                        else
+                        {
+                            this._default.Version = this._currVersion;
                         }
                     });
                 }
