@@ -15,7 +15,7 @@ namespace NorreNex.ViewModel.Publish
         private bool _isPublish = false;
         private string _docName;
         public Visibility _labVisib = Visibility.Collapsed;
-        private Visibility _numRequired;
+        private Visibility _numRequired = Visibility.Hidden;
 
         private PublishModel _default = new PublishModel();
         private DictionaryModel _publishPurpose;
