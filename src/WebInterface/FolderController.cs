@@ -106,12 +106,13 @@ namespace NorreNex.WebInterface
                         }
 
                         proFolder.Highlight = false;
-                        // item.children is iterated without a null check, so a project bean with
-                        // null children throws NullReferenceException, which the catch below does
-                        // not handle.
-                        foreach (FolderBeanEx foldEx in item.children)
+                        // A project with no folders comes back with null children and is listed empty.
+                        if (item.children != null)
                         {
-                            ProFolTreeRec(foldEx, proFolder, ref selectedFol);
+                            foreach (FolderBeanEx foldEx in item.children)
+                            {
+                                ProFolTreeRec(foldEx, proFolder, ref selectedFol);
+                            }
                         }
 
                         treeList.Add(proFolder);
@@ -283,10 +284,13 @@ namespace NorreNex.WebInterface
                     proFolTree.ProjectId = treeEx[0].projectId;
                     proFolTree.IsExpanded = true;
                     proFolTree.Highlight = false;
-                    // treeEx[0].children is iterated without a null check.
-                    foreach (FolderBeanEx folEx in treeEx[0].children)
+                    // A project with no folders comes back with null children and gives an empty tree.
+                    if (treeEx[0].children != null)
                     {
-                        ProFolDocTreeRec(folEx, proFolTree, defFolderId, allDataXml);
+                        foreach (FolderBeanEx folEx in treeEx[0].children)
+                        {
+                            ProFolDocTreeRec(folEx, proFolTree, defFolderId, allDataXml);
+                        }
                     }
                 }
             }
