@@ -90,11 +90,14 @@ namespace NorreNex.WebInterface
                         workDir.IsSelected = false;
                     }
 
-                    // item.children and tasks are iterated without null checks; a null from the
-                    // server throws NullReferenceException, which is not caught here.
-                    foreach (WorkDirBean workDirBean in item.children)
+                    // A directory with no subdirectories comes back with null children and is
+                    // shown without them, as in QueryTreeRec.
+                    if (item.children != null)
                     {
-                        QueryTreeRec(workDirBean, workDir, selWorkdirId);
+                        foreach (WorkDirBean workDirBean in item.children)
+                        {
+                            QueryTreeRec(workDirBean, workDir, selWorkdirId);
+                        }
                     }
                     treeList.Add(workDir);
                 }

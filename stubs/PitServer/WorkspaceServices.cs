@@ -318,6 +318,8 @@ namespace PitServer.Replacement
             {
                 WorkDirBean bean = Ctx.Copy<WorkDirBean>(x);
                 bean.children = Tree(ctx, workspaceId, x.workdirId);
+                // 没有子目录时服务器返回的 children 为 null
+                bean.children = bean.children.Count > 0 ? bean.children : null;
                 return bean;
             }).ToList();
         }

@@ -118,6 +118,15 @@ namespace NorreNex.Tests
         }
 
         [Fact]
+        public void WorkspaceDirectoryWithoutSubdirectoriesIsListed()
+        {
+            // ws004 has only its root directory.
+            var tree = new ObservableCollection<WorkDirModel>();
+            Assert.True(WorkspacedirController.QueryTree("ws004", ref tree));
+            Assert.Equal("NX01SUB", Assert.Single(tree).WorkdirName);
+        }
+
+        [Fact]
         public void FastDfsUploadComesBackWholeInChunks()
         {
             byte[] data = RandomBytes(SDKConstants.PUT_THRESHOLD * 2 + 777);
