@@ -39,14 +39,17 @@ namespace NorreNex.WebInterface
             try
             {
                 fileBean = new FileService(FileServerApiInfo).GetFileInfoById(fileId);
-                fileModel.Crc32 = fileBean.crc32 == null ? default(long?) : (long)fileBean.crc32;
-                fileModel.CreateTime = fileBean.createTime;
-                fileModel.FileId = fileId;
-                fileModel.FileName = fileBean.fileName;
-                fileModel.FileSize = fileBean.fileSize;
-                fileModel.FullPath = fileBean.fullPath;
-                fileModel.Md5 = fileBean.md5;
-                fileModel.SourceIpAddr = fileBean.sourceIpAddr;
+                if (fileBean != null)
+                {
+                    fileModel.Crc32 = fileBean.crc32 == null ? default(long?) : (long)fileBean.crc32;
+                    fileModel.CreateTime = fileBean.createTime;
+                    fileModel.FileId = fileId;
+                    fileModel.FileName = fileBean.fileName;
+                    fileModel.FileSize = fileBean.fileSize;
+                    fileModel.FullPath = fileBean.fullPath;
+                    fileModel.Md5 = fileBean.md5;
+                    fileModel.SourceIpAddr = fileBean.sourceIpAddr;
+                }
             }
             catch (PitServer.SDK.Exceptions.PitServerSDKException ex)
             {

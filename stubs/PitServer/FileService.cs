@@ -3,6 +3,7 @@
 // add-in fetches them with GET http://{sourceIpAddr}:8888/{fullPath} and a Range header.
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -78,8 +79,9 @@ namespace PitServer.SDK.Service.File
         {
             return Store.Run(StoreApi, false, false, ctx =>
             {
-                FileRec f = ctx.File(fileId);
-                return new FileBean
+                // 没有此文件时服务器不返回文件信息
+                FileRec f = ctx.Data.files.FirstOrDefault(x => x.fileId == fileId);
+                return f == null ? null : new FileBean
                 {
                     fileName = f.fileName,
                     fileSize = f.fileSize,
@@ -110,7 +112,7 @@ namespace PitServer.SDK.Service.File
         /// </summary>
         public HttpWebResponse ChunkDownLoad(string fileId, string localPath, int length, int offset)
         {
-            FileBean info = GetFileInfoById(fileId);
+            FileBean info = GetFileInfoById(fileId) ?? throw new PitServerSDKException("文件不存在：" + fileId);
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("http://{0}:{1}/{2}", info.sourceIpAddr, FileHttpServer.Port, info.fullPath));

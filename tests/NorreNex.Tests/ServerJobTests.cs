@@ -118,6 +118,13 @@ namespace NorreNex.Tests
         }
 
         [Fact]
+        public void FileInfoOfAnUnknownFileIsNotFound()
+        {
+            var file = new FileModel();
+            Assert.False(FileController.GetFileInfoById("no_such_file", ref file));
+        }
+
+        [Fact]
         public void WorkspaceDirectoryWithoutSubdirectoriesIsListed()
         {
             // ws004 has only its root directory.
