@@ -575,6 +575,7 @@ namespace NorreNex.WebInterface
                         uploadModel.Size = fileSize;
                         uploadModel.LocalFullPath = strFullFilePath;
                         uploadModel.Md5 = strFileMd5;
+                        return true;
                     }
                 }
             }
@@ -583,7 +584,12 @@ namespace NorreNex.WebInterface
                 DealWithException(ex, SysMsg.DOC_UPLOAD_FAIL,ShowMsgType.NotShow);
                 return false;
             }
-            return true;
+            catch (IOException ex)
+            {
+                DealWithException(ex);
+                return false;
+            }
+            return false;
         }
         #endregion
         #endregion

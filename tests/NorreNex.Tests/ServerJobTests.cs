@@ -118,6 +118,13 @@ namespace NorreNex.Tests
         }
 
         [Fact]
+        public void UploadOfAMissingFileFails()
+        {
+            SetProg(typeof(FileController));
+            Assert.False((bool)Call(typeof(FileController), "StartUpload", null, Path.Combine(TempDir(), "gone.dgn"), 1, 1, new UploadModel()));
+        }
+
+        [Fact]
         public void FileInfoOfAnUnknownFileIsNotFound()
         {
             var file = new FileModel();
