@@ -428,7 +428,7 @@ namespace NorreNex.WebInterface
             }
             try
             {
-                // If the upload fails, nothing is sent and true is still returned.
+                // If the upload fails, nothing is sent and false is returned.
                 UploadModel model = new UploadModel();
                 if (FileController.UploadFileWithProg(replaceFileName, ref model))
                 {
@@ -447,6 +447,7 @@ namespace NorreNex.WebInterface
                     document.FileName = model.FileName;
                     #endregion
                     documentService.UpdateDetail(request);
+                    return true;
                 }
             }
             catch (PitServer.SDK.Exceptions.PitServerSDKException ex)
@@ -454,7 +455,7 @@ namespace NorreNex.WebInterface
                 ServerController.DealWithException(ex, SysMsg.DOC_EDIT_FAIL);
                 return false;
             }
-            return true;
+            return false;
         }
 
         /// <summary>
@@ -719,6 +720,7 @@ namespace NorreNex.WebInterface
                             model.ProjectId = folderModel.ProjectId;
                             model.ParentFolder = folderModel;
                         }
+                        return true;
                     }
                 }
                 catch (PitServer.SDK.Exceptions.PitServerSDKException ex)
@@ -726,8 +728,9 @@ namespace NorreNex.WebInterface
                     ServerController.DealWithException(ex, SysMsg.DOC_NEW_FAIL);
                     return false;
                 }
-                // Reached after a successful upload even when the file info lookup returned null.
-                return true;
+                // Reached after a successful upload when the file info lookup returned null: no
+                // document is saved.
+                return false;
             }
             return false;
         }
