@@ -190,10 +190,10 @@ namespace NorreNex.WebInterface
 
                 using (FileStream fileStream = new FileStream(fileModel.LocalFullPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
                 {
-                    int iCount = (int)fileModel.FileSize.Value / SDKConstants.PUT_THRESHOLD;
-                    int iYu = (int)fileModel.FileSize.Value % SDKConstants.PUT_THRESHOLD;
+                    int iCount = (int)(fileModel.FileSize.Value / SDKConstants.PUT_THRESHOLD);
+                    int iYu = (int)(fileModel.FileSize.Value % SDKConstants.PUT_THRESHOLD);
                     int iFileLen = SDKConstants.PUT_THRESHOLD;
-                    int startLoc = 0;
+                    long startLoc = 0;
 
                     long all = fileModel.FileSize.Value;
                     double cur = 0;
@@ -253,7 +253,7 @@ namespace NorreNex.WebInterface
             string fileName = "正在下载 \"" + Path.GetFileName(fileModel.LocalFullPath) + "\"";
             _prog.ReportProgress(SysInfo.ScheduleValue((currIndex - 1) / totalIndex), fileName);
             long fileLength = fileModel.FileSize == null ? 0 : (long)fileModel.FileSize;
-            int receiveLength = 0;
+            long receiveLength = 0;
 
             GC.Collect();
             HttpWebRequest request = null;
@@ -301,9 +301,9 @@ namespace NorreNex.WebInterface
                         }
                         catch (Exception e)
                         {
-                            if (response.StatusCode != HttpStatusCode.PartialContent)
+                            if (response == null || response.StatusCode != HttpStatusCode.PartialContent)
                             {
-                                response.Close();
+                                response?.Close();
                                 response = null;
                                 request.Abort();
                                 request = null;
@@ -380,19 +380,19 @@ namespace NorreNex.WebInterface
                         HttpWebResponse response = fileService.ChunkDownLoad(fileModel.FileId, fileModel.LocalFullPath, iFileLen, offset);
                         if (response != null)
                         {
-                            Stream stream = response.GetResponseStream();
-                            byte[] cbBuffer = new byte[1048576];
-                            int nRead = stream.Read(cbBuffer, 0, cbBuffer.Length);
-                            while (nRead > 0)
+                            using (Stream stream = response.GetResponseStream())
                             {
-                                fileStream.Write(cbBuffer, 0, nRead);
-                                cur += nRead;
-                                _prog.ReportProgress(SysInfo.ScheduleValue((currIndex - 1) / totalIndex) + SysInfo.ScheduleValue(cur / all / totalIndex), fileName);
-                                nRead = stream.Read(cbBuffer, 0, cbBuffer.Length);
+                                byte[] cbBuffer = new byte[1048576];
+                                int nRead = stream.Read(cbBuffer, 0, cbBuffer.Length);
+                                while (nRead > 0)
+                                {
+                                    fileStream.Write(cbBuffer, 0, nRead);
+                                    cur += nRead;
+                                    _prog.ReportProgress(SysInfo.ScheduleValue((currIndex - 1) / totalIndex) + SysInfo.ScheduleValue(cur / all / totalIndex), fileName);
+                                    nRead = stream.Read(cbBuffer, 0, cbBuffer.Length);
+                                }
+                                fileStream.Flush();
                             }
-                            fileStream.Flush();
-                            stream.Close();
-                            stream.Dispose();
                         }
                         offset += (int)SDKConstants.PUT_THRESHOLD;
                     }
@@ -401,19 +401,19 @@ namespace NorreNex.WebInterface
                         HttpWebResponse response = fileService.ChunkDownLoad(fileModel.FileId, fileModel.LocalFullPath, iYu, offset);
                         if (response != null)
                         {
-                            Stream stream = response.GetResponseStream();
-                            byte[] cbBuffer = new byte[1048576];
-                            int nRead = stream.Read(cbBuffer, 0, cbBuffer.Length);
-                            while (nRead > 0)
+                            using (Stream stream = response.GetResponseStream())
                             {
-                                fileStream.Write(cbBuffer, 0, nRead);
-                                cur += nRead;
-                                _prog.ReportProgress(SysInfo.ScheduleValue((currIndex - 1) / totalIndex) + SysInfo.ScheduleValue(cur / all / totalIndex), fileName);
-                                nRead = stream.Read(cbBuffer, 0, cbBuffer.Length);
+                                byte[] cbBuffer = new byte[1048576];
+                                int nRead = stream.Read(cbBuffer, 0, cbBuffer.Length);
+                                while (nRead > 0)
+                                {
+                                    fileStream.Write(cbBuffer, 0, nRead);
+                                    cur += nRead;
+                                    _prog.ReportProgress(SysInfo.ScheduleValue((currIndex - 1) / totalIndex) + SysInfo.ScheduleValue(cur / all / totalIndex), fileName);
+                                    nRead = stream.Read(cbBuffer, 0, cbBuffer.Length);
+                                }
+                                fileStream.Flush();
                             }
-                            fileStream.Flush();
-                            stream.Close();
-                            stream.Dispose();
                         }
                     }
                     fileStream.Close();

@@ -24,9 +24,12 @@ namespace NorreNex.WebInterface
         [System.Runtime.InteropServices.DllImport("advapi32.dll")]
         private static extern bool LogonUser(string lpszUsername, string lpszDomain, string lpszPassword, int dwLogonType, int dwLogonProvider, ref System.IntPtr phToken);
 
+        [System.Runtime.InteropServices.DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(System.IntPtr hObject);
+
         /// <summary>
         /// Checks a user name and password against the domain of the current Windows session; the
-        /// logon token is never closed here.
+        /// logon token is closed once the check has passed.
         /// </summary>
         public static bool ValidateDomainUser(string UserName, string Password)
         {
@@ -37,6 +40,7 @@ namespace NorreNex.WebInterface
                 string userDomainName = Environment.UserDomainName;
                 if (UserController.LogonUser(UserName, userDomainName, Password, LOGON32_LOGON_INTERACTIVE, LOGON32_PROVIDER_DEFAULT, ref tokenHandle))
                 {
+                    CloseHandle(tokenHandle);
                     return true;
                 }
             }
@@ -115,18 +119,19 @@ namespace NorreNex.WebInterface
                     {
                         using (DirectoryEntry entry = new DirectoryEntry(SysCfgXml.Instance().GetDominPath(), strUserName, strPassword))
                         {
-                            DirectorySearcher searcher = new DirectorySearcher(entry);
+                            using (DirectorySearcher searcher = new DirectorySearcher(entry))
+                            {
+                                //设置查询字符串
+                                searcher.Filter = "(&(&(objectCategory=person)(objectClass=user))" + "(samaccountname=" + EscapeLdapFilterValue(strUserName) + "))";
 
-                            //设置查询字符串
-                            searcher.Filter = "(&(&(objectCategory=person)(objectClass=user))" + "(samaccountname=" + EscapeLdapFilterValue(strUserName) + "))";
+                                //设置查询的属性列，“CN”为用户名属性（也是目录对象的显示名）
+                                searcher.PropertiesToLoad.Add("cn");
 
-                            //设置查询的属性列，“CN”为用户名属性（也是目录对象的显示名）
-                            searcher.PropertiesToLoad.Add("cn");
+                                searcher.SearchRoot = entry;
+                                searcher.SearchScope = SearchScope.Subtree;
 
-                            searcher.SearchRoot = entry;
-                            searcher.SearchScope = SearchScope.Subtree;
-
-                            result = searcher.FindOne();
+                                result = searcher.FindOne();
+                            }
                         }
                     }
                     catch (Exception ex)

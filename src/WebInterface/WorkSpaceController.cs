@@ -255,9 +255,9 @@ namespace NorreNex.WebInterface
             {
                 WorkSpaceService service = new WorkSpaceService();
                 beans = service.GetResourseByDocumentIdAndWorkspaceIds(workspaceIds,docId);
-                // If the service returns null, this foreach throws a NullReferenceException that
-                // is not caught here. The same applies to null fileResources or variableTables on
-                // an item.
+                // A null result is failure, as below. fileResources and variableTables of each
+                // item are read without null checks, here and by the callers.
+                if (beans == null) return false;
                 foreach (var item in beans)
                 {
                     foreach (var fileBean in item.fileResources)
