@@ -106,7 +106,8 @@ namespace NorreNex.WebInterface
                         }
 
                         proFolder.Highlight = false;
-                        // A project with no folders comes back with null children and is listed empty.
+                        // A project with no folders comes back with null children and is listed
+                        // without folders.
                         if (item.children != null)
                         {
                             foreach (FolderBeanEx foldEx in item.children)
@@ -284,7 +285,8 @@ namespace NorreNex.WebInterface
                     proFolTree.ProjectId = treeEx[0].projectId;
                     proFolTree.IsExpanded = true;
                     proFolTree.Highlight = false;
-                    // A project with no folders comes back with null children and gives an empty tree.
+                    // A project with no folders comes back with null children and gives an
+                    // empty tree.
                     if (treeEx[0].children != null)
                     {
                         foreach (FolderBeanEx folEx in treeEx[0].children)
