@@ -118,6 +118,29 @@ namespace NorreNex.Tests
         }
 
         [Fact]
+        public void UploadOfAMissingFileFails()
+        {
+            SetProg(typeof(FileController));
+            Assert.False((bool)Call(typeof(FileController), "StartUpload", null, Path.Combine(TempDir(), "gone.dgn"), 1, 1, new UploadModel()));
+        }
+
+        [Fact]
+        public void FileInfoOfAnUnknownFileIsNotFound()
+        {
+            var file = new FileModel();
+            Assert.False(FileController.GetFileInfoById("no_such_file", ref file));
+        }
+
+        [Fact]
+        public void WorkspaceDirectoryWithoutSubdirectoriesIsListed()
+        {
+            // ws004 has only its root directory.
+            var tree = new ObservableCollection<WorkDirModel>();
+            Assert.True(WorkspacedirController.QueryTree("ws004", ref tree));
+            Assert.Equal("NX01SUB", Assert.Single(tree).WorkdirName);
+        }
+
+        [Fact]
         public void FastDfsUploadComesBackWholeInChunks()
         {
             byte[] data = RandomBytes(SDKConstants.PUT_THRESHOLD * 2 + 777);
