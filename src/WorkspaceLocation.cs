@@ -850,7 +850,12 @@ namespace NorreNex
                         + zipUnfoldDir);
                         Directory.CreateDirectory(zipUnfoldDir);
                     }
-                    NorreNex.ZipHelper.UnZipFile(item.LocalFullPath, zipUnfoldDir);
+                    if (!NorreNex.ZipHelper.UnZipFile(item.LocalFullPath, zipUnfoldDir))
+                    {
+                        // Like a failed download, this ends processing of all packages through
+                        // the catch in UpdateWorkspaces, before the checker records the zip.
+                        throw new Exception("解压zip资源包失败");
+                    }
                     LogHelper.Debug("工作空间 -- 解压zip资源包成功");
                 }
                 else

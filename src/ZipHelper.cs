@@ -47,35 +47,43 @@ namespace NorreNex
             _prog = new ProgressFromViewModel(1);
             WindowManager.Register<Views.WinProgressForm>("WinProgressForm");
             // Extraction runs on a worker thread while ShowDialog below blocks the caller until
-            // _prog.Close is called. An exception inside the task skips that Close and leaves the
-            // dialog open.
+            // _prog.Close is called. Close runs in finally, so a failed extraction closes the
+            // dialog too.
+            bool bSucceed = false;
             Task.Run(async () =>
                     {
-                        await Task.Delay(0);
-                        var p = new ZipFile(FileToUpZip);
-                        for (int i = 0; i < p.Count; i++)
+                        try
                         {
-                            if (p[i].IsFile)
+                            await Task.Delay(0);
+                            var p = new ZipFile(FileToUpZip);
+                            for (int i = 0; i < p.Count; i++)
                             {
-                                // Sums the uncompressed sizes used as the progress denominator.
-                                // Each is read only once, before extraction starts.
-                                lTotal += p[i].Size;
+                                if (p[i].IsFile)
+                                {
+                                    // Sums the uncompressed sizes used as the progress denominator.
+                                    // Each is read only once, before extraction starts.
+                                    lTotal += p[i].Size;
+                                }
                             }
-                        }
-                        p.Close();
+                            p.Close();
                         
-                        fz.UseZip64 = UseZip64.On;
-                        fz.RestoreAttributesOnExtract = true;
-                        fz.RestoreDateTimeOnExtract = true;
-                        fz.ExtractZip(FileToUpZip, ZipedFolder, FastZip.Overwrite.Always,
-                            null, "", "", true);
-                        _prog.Close();
+                            fz.UseZip64 = UseZip64.On;
+                            fz.RestoreAttributesOnExtract = true;
+                            fz.RestoreDateTimeOnExtract = true;
+                            fz.ExtractZip(FileToUpZip, ZipedFolder, FastZip.Overwrite.Always,
+                                null, "", "", true);
+                            bSucceed = true;
+                        }
+                        finally
+                        {
+                            _prog.Close();
+                        }
                     }
                 );
             WindowManager.ShowDialog("WinProgressForm", _prog, null, true);
 
-            // Always returns true once the dialog closes, whether or not extraction succeeded.
-            return true;
+            // Returns whether the extraction finished once the dialog closes.
+            return bSucceed;
         }
         
         private static void ShowProgress(object sender, ICSharpCode.SharpZipLib.Core.ProgressEventArgs e)

@@ -85,6 +85,20 @@ namespace NorreNex.Tests
             Assert.Contains("%include ${CMS_WorkspacesDir}Proj0002\\Proj0002.cfg", cfg);
         }
 
+        /// <summary>
+        /// UnZipFile runs this extraction task behind a WPF progress window, which the task closes.
+        /// </summary>
+        private static Task Unzip(string zipFile, string folder)
+        {
+            ServerJobTests.SetProg(typeof(ZipHelper));
+            var task = typeof(ZipHelper).GetNestedTypes(BindingFlags.NonPublic).Single(t => t.GetField("FileToUpZip") != null);
+            object state = System.Activator.CreateInstance(task);
+            task.GetField("FileToUpZip").SetValue(state, zipFile);
+            task.GetField("ZipedFolder").SetValue(state, folder);
+            task.GetField("fz").SetValue(state, new FastZip(new FastZipEvents()));
+            return (Task)task.GetMethods(BindingFlags.NonPublic | BindingFlags.Instance).Single(m => m.ReturnType == typeof(Task)).Invoke(state, null);
+        }
+
         [Fact]
         public async Task BasePackageOfRunningProductDownloadsAndUnzips()
         {
@@ -98,17 +112,23 @@ namespace NorreNex.Tests
             zip.LocalFullPath = Path.Combine(dir, "basic.zip");
             Assert.True(ServerJobTests.Download(zip, FileController.DownloadWay.From8888));
 
-            // UnZipFile runs this extraction task behind a WPF progress window.
-            ServerJobTests.SetProg(typeof(ZipHelper));
-            var task = typeof(ZipHelper).GetNestedTypes(BindingFlags.NonPublic).Single(t => t.GetField("FileToUpZip") != null);
-            object state = System.Activator.CreateInstance(task);
-            task.GetField("FileToUpZip").SetValue(state, zip.LocalFullPath);
-            task.GetField("ZipedFolder").SetValue(state, Path.Combine(dir, "files"));
-            task.GetField("fz").SetValue(state, new FastZip(new FastZipEvents()));
-            await (Task)task.GetMethods(BindingFlags.NonPublic | BindingFlags.Instance).Single(m => m.ReturnType == typeof(Task)).Invoke(state, null);
+            await Unzip(zip.LocalFullPath, Path.Combine(dir, "files"));
 
             Assert.Contains("SC02", File.ReadAllText(Path.Combine(dir, "files", "Organization", "Standards", "company.cfg")));
             Assert.True(File.Exists(Path.Combine(dir, "files", "Organization", "Cell", "company.cel")));
+        }
+
+        [Fact]
+        public async Task CorruptPackageStillClosesTheUnzipProgress()
+        {
+            string zip = Path.Combine(ServerJobTests.TempDir(), "broken.zip");
+            File.WriteAllText(zip, "not a zip");
+
+            await Assert.ThrowsAnyAsync<System.Exception>(() => Unzip(zip, Path.Combine(Path.GetDirectoryName(zip), "files")));
+
+            // The caller waits in the progress window until the task closes it.
+            var prog = (NorreNex.ViewModel.ProgressFrom.ProgressFromViewModel)typeof(ZipHelper).GetField("_prog", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.True(prog.DialogResult);
         }
 
         [Fact]
