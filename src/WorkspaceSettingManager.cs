@@ -622,8 +622,8 @@ namespace NorreNex
         }
 
         /// <summary>
-        /// The name table is filled inside MapSoftware. A non-empty name that is not in it throws
-        /// KeyNotFoundException.
+        /// The name table is filled inside MapSoftware, which runs on both branches. A non-empty
+        /// name that is not in it throws KeyNotFoundException.
         /// </summary>
         public SoftNameID GetSoftNameID(string softName_, bool isFromServer)
         {
@@ -635,6 +635,8 @@ namespace NorreNex
             }
             else
             {
+                // A local name is looked up in the same table, so the table is filled first.
+                MapSoftware("");
                 soft = softName_;
             }
             if (soft != "")

@@ -64,6 +64,12 @@ namespace NorreNex.Tests
         }
 
         [Fact]
+        public void RunningProductIdIsKnownBeforeAnyServerCodeIsMapped()
+        {
+            Assert.Equal(WorkspaceSettingManager.SoftNameID.MS_CE, new WorkspaceSettingManager().GetSoftwareID());
+        }
+
+        [Fact]
         public void OpenedWorkspacesAreRecordedForThisProcessAndIncludedInProjectCfg()
         {
             WorkspaceSettingManager manager = NewSettingManager();
