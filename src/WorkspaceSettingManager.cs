@@ -957,9 +957,11 @@ namespace NorreNex
             }
             else
             {
-                // maxIdx starts at one past the first live entry's number and moves up while the
-                // numbers follow on. The walk stops at the first number above maxIdx, which reuses
-                // a gap. With no live entries the name ends in 01.
+                // The live entries are walked in ascending order of their numbers. maxIdx starts
+                // at one past the lowest number and moves up while the numbers follow on. The walk
+                // stops at the first number above maxIdx, which reuses a gap. With no live entries
+                // the name ends in 01.
+                GoodPids = GoodPids.OrderBy(pid => dictPids[pid].projName).ToList();
                 int maxIdx = 1;
                 for (int idx = 0; idx < GoodPids.Count; idx++)
                 {

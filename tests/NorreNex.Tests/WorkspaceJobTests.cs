@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -9,6 +10,7 @@ using ICSharpCode.SharpZipLib.Zip;
 using NorreNex.ViewModel.Model;
 using NorreNex.WebInterface;
 using PitServer.SDK.Bean.Response.DDC;
+using PitServer.SDK.Utils;
 using Xunit;
 
 namespace NorreNex.Tests
@@ -103,6 +105,31 @@ namespace NorreNex.Tests
             task.GetField("ZipedFolder").SetValue(state, folder);
             task.GetField("fz").SetValue(state, new FastZip(new FastZipEvents()));
             return (Task)task.GetMethods(BindingFlags.NonPublic | BindingFlags.Instance).Single(m => m.ReturnType == typeof(Task)).Invoke(state, null);
+        }
+
+        [Fact]
+        public void NewHostTakesAProjectNameNoRunningHostHolds()
+        {
+            // Two running hosts hold matrix02 and matrix01, recorded in that order.
+            string host = Path.Combine(ServerJobTests.TempDir(), "ustation");
+            File.Copy("/bin/sleep", host);
+            var running = new[] { "02", "01" }.Select(n => new SharedValue
+            {
+                pid = Process.Start(new ProcessStartInfo(host, "60") { UseShellExecute = false }).Id,
+                projName = "matrix" + n,
+                workspaceIds = new List<string>()
+            }).ToList();
+            try
+            {
+                Directory.CreateDirectory(CurrUser.UserWksPath + "/CE");
+                File.WriteAllText(CurrUser.UserWksPath + "/CE/1.lock", JsonUtils.SerializeObject(running));
+
+                Assert.Equal("matrix03", NewSettingManager().GetProjectName());
+            }
+            finally
+            {
+                running.ForEach(r => Process.GetProcessById(r.pid).Kill());
+            }
         }
 
         [Fact]
