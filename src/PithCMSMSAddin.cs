@@ -69,7 +69,7 @@ namespace NorreNex
                     int curPid = Process.GetCurrentProcess().Id;
                     // Only the shared settings entry whose pid matches this host process is used,
                     // so workspaces of other running instances are left alone.
-                    SharedValue SV = svs.Where(t => t.pid == curPid).First();
+                    SharedValue SV = svs.Where(t => t.pid == curPid).FirstOrDefault();
                     if (SV != null)
                     {
                         IList<string> Folders = new List<string>();
