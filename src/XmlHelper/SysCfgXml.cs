@@ -24,8 +24,8 @@ namespace NorreNex.XmlHelper
         private static SysCfgXml _instance;
 
         /// <summary>
-        /// A missing file and malformed XML both reach the catch. The catch then builds a default
-        /// document and saves it over the existing file, so an unreadable file loses its contents.
+        /// A missing file and malformed XML both reach the catch. The catch builds and saves a
+        /// default document only when the file is missing, so an unreadable file keeps its contents.
         /// </summary>
         private SysCfgXml()
         {
@@ -40,9 +40,9 @@ namespace NorreNex.XmlHelper
             }
             catch
             {
-                // If the directory still does not exist, the document stays empty, _xmlRoot ends
-                // up null, and every accessor returns its default.
-                if (Directory.Exists(CfgPath))
+                // If the directory still does not exist, or the file is there but could not be
+                // loaded, no default is built or saved, so the file keeps its contents.
+                if (Directory.Exists(CfgPath) && !File.Exists(CfgFullName))
                 {
                     // The declaration has to be appended before the root element, or the saved
                     // file would have no valid prolog.
@@ -127,7 +127,7 @@ namespace NorreNex.XmlHelper
             }
             catch
             {
-                if (Directory.Exists(CfgPath))
+                if (Directory.Exists(CfgPath) && !File.Exists(CfgFullName))
                 {
                     XmlNode xmlNode = _xmlDoc.CreateXmlDeclaration("1.0", "utf-8", "no");
                     _xmlDoc.AppendChild(xmlNode);
@@ -235,7 +235,7 @@ namespace NorreNex.XmlHelper
                 }
                 catch
                 {
-                    bRet = true;
+                    bRet = false;
                 }
             }
             return bRet;
@@ -520,7 +520,7 @@ namespace NorreNex.XmlHelper
 
                     _xmlDoc.Save(CfgFullName);
                 }
-                catch { bRet = true; }
+                catch { bRet = false; }
             }
             return bRet;
         }
