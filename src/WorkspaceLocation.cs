@@ -629,7 +629,8 @@ namespace NorreNex
                 // 添加到资源集合
                 wkLs.Insert(0, itm);
 
-                bSucceed = true;
+                // A failed lookup of the bound packages stays a failure.
+                bSucceed = bSucceed || wkIds.Count == 0;
             }
 
             return bSucceed;
@@ -919,11 +920,11 @@ namespace NorreNex
             else
             {
                 // dest keeps the top folder of the location, but source drops it, because the
-                // unpacked zip holds the contents without that folder. Replace removes every
-                // occurrence of the head text.
+                // unpacked zip holds the contents without that folder. Only the first occurrence
+                // of the head text, the top folder, is removed.
                 string dest = wkDir + fileRes.location.Replace('/', '\\');
                 string head = GetZipHeadPath(fileRes.location);
-                string source = zipUnfoldDir + (fileRes.location.Length > 0 ? fileRes.location.Replace('/', '\\').Replace(head, "") : "");
+                string source = zipUnfoldDir + (fileRes.location.Length > 0 ? new Regex(Regex.Escape(head)).Replace(fileRes.location.Replace('/', '\\'), "", 1) : "");
                 // Either path resolving outside its root skips the file.
                 if (!IsPathInsideDir(wkDir, dest) || !IsPathInsideDir(zipUnfoldDir, source))
                 {

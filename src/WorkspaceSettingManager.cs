@@ -151,20 +151,22 @@ namespace NorreNex
             try
             {
                 string tmpFilePath = filePath + ".t";
-                StreamWriter sw = new StreamWriter(tmpFilePath);
-                StreamReader sr = new StreamReader(filePath);
-                string oneLine = "";
-
-                while ((oneLine = sr.ReadLine()) != null)
+                using (StreamWriter sw = new StreamWriter(tmpFilePath))
+                using (StreamReader sr = new StreamReader(filePath))
                 {
-                    foreach (var pair in keyWords)
+                    string oneLine = "";
+
+                    while ((oneLine = sr.ReadLine()) != null)
                     {
-                        oneLine = oneLine.Replace(pair.Key, pair.Value);
+                        foreach (var pair in keyWords)
+                        {
+                            oneLine = oneLine.Replace(pair.Key, pair.Value);
+                        }
+                        sw.WriteLine(oneLine);
                     }
-                    sw.WriteLine(oneLine);
+                    sr.Close();
+                    sw.Close();
                 }
-                sr.Close();
-                sw.Close();
 
                 if (File.Exists(filePath))
                 {
@@ -174,6 +176,9 @@ namespace NorreNex
             }
             catch (Exception)
             {
+                // The failure reaches the caller (UpdateWorkspaces then reports the package as
+                // failed). A temporary file left behind is overwritten by the next run.
+                throw;
             }
         }
 
@@ -704,7 +709,7 @@ namespace NorreNex
             string regPath = string.Empty;
             regPath = @"SOFTWARE\Bentley\"+ soft ;
 
-            Microsoft.Win32.RegistryKey serverKey;
+            Microsoft.Win32.RegistryKey serverKey = null;
             try
             {
                 serverKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath);
@@ -723,6 +728,7 @@ namespace NorreNex
                             break;
                         }
                     }
+                    versionColor.Close();
                     if (bFind)
                         break;
                 }
@@ -730,6 +736,11 @@ namespace NorreNex
             catch
             {
                 throw new Exception("不能从注册表读取到工作空间默认的位置");
+            }
+            finally
+            {
+                if (serverKey != null)
+                    serverKey.Close();
             }
 
             return retStr;
@@ -850,7 +861,8 @@ namespace NorreNex
         public IList<string> GetOpeningWorkspaces(bool bIncludeSelf = false)
         {
             string str = mprocessor.GetValue();
-            IList<SharedValue> PidProjNames = JsonUtils.DeserializeJsonToObject<IList<SharedValue>>(str);
+            // An empty or unreadable shared value means no instance has stored entries yet.
+            IList<SharedValue> PidProjNames = JsonUtils.DeserializeJsonToObject<IList<SharedValue>>(str) ?? new List<SharedValue>();
             int curPid = System.Diagnostics.Process.GetCurrentProcess().Id;
 
             IList<string> idStr = new List<string>();
