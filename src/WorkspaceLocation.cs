@@ -629,7 +629,8 @@ namespace NorreNex
                 // 添加到资源集合
                 wkLs.Insert(0, itm);
 
-                bSucceed = true;
+                // A failed lookup of the bound packages stays a failure.
+                bSucceed = bSucceed || wkIds.Count == 0;
             }
 
             return bSucceed;
@@ -850,7 +851,12 @@ namespace NorreNex
                         + zipUnfoldDir);
                         Directory.CreateDirectory(zipUnfoldDir);
                     }
-                    NorreNex.ZipHelper.UnZipFile(item.LocalFullPath, zipUnfoldDir);
+                    if (!NorreNex.ZipHelper.UnZipFile(item.LocalFullPath, zipUnfoldDir))
+                    {
+                        // Like a failed download, this ends processing of all packages through
+                        // the catch in UpdateWorkspaces, before the checker records the zip.
+                        throw new Exception("解压zip资源包失败");
+                    }
                     LogHelper.Debug("工作空间 -- 解压zip资源包成功");
                 }
                 else
@@ -914,11 +920,11 @@ namespace NorreNex
             else
             {
                 // dest keeps the top folder of the location, but source drops it, because the
-                // unpacked zip holds the contents without that folder. Replace removes every
-                // occurrence of the head text.
+                // unpacked zip holds the contents without that folder. Only the first occurrence
+                // of the head text, the top folder, is removed.
                 string dest = wkDir + fileRes.location.Replace('/', '\\');
                 string head = GetZipHeadPath(fileRes.location);
-                string source = zipUnfoldDir + (fileRes.location.Length > 0 ? fileRes.location.Replace('/', '\\').Replace(head, "") : "");
+                string source = zipUnfoldDir + (fileRes.location.Length > 0 ? new Regex(Regex.Escape(head)).Replace(fileRes.location.Replace('/', '\\'), "", 1) : "");
                 // Either path resolving outside its root skips the file.
                 if (!IsPathInsideDir(wkDir, dest) || !IsPathInsideDir(zipUnfoldDir, source))
                 {

@@ -151,20 +151,22 @@ namespace NorreNex
             try
             {
                 string tmpFilePath = filePath + ".t";
-                StreamWriter sw = new StreamWriter(tmpFilePath);
-                StreamReader sr = new StreamReader(filePath);
-                string oneLine = "";
-
-                while ((oneLine = sr.ReadLine()) != null)
+                using (StreamWriter sw = new StreamWriter(tmpFilePath))
+                using (StreamReader sr = new StreamReader(filePath))
                 {
-                    foreach (var pair in keyWords)
+                    string oneLine = "";
+
+                    while ((oneLine = sr.ReadLine()) != null)
                     {
-                        oneLine = oneLine.Replace(pair.Key, pair.Value);
+                        foreach (var pair in keyWords)
+                        {
+                            oneLine = oneLine.Replace(pair.Key, pair.Value);
+                        }
+                        sw.WriteLine(oneLine);
                     }
-                    sw.WriteLine(oneLine);
+                    sr.Close();
+                    sw.Close();
                 }
-                sr.Close();
-                sw.Close();
 
                 if (File.Exists(filePath))
                 {
@@ -174,6 +176,9 @@ namespace NorreNex
             }
             catch (Exception)
             {
+                // The failure reaches the caller (UpdateWorkspaces then reports the package as
+                // failed). A temporary file left behind is overwritten by the next run.
+                throw;
             }
         }
 
@@ -622,8 +627,8 @@ namespace NorreNex
         }
 
         /// <summary>
-        /// The name table is filled inside MapSoftware. A non-empty name that is not in it throws
-        /// KeyNotFoundException.
+        /// The name table is filled inside MapSoftware, which runs on both branches. A non-empty
+        /// name that is not in it throws KeyNotFoundException.
         /// </summary>
         public SoftNameID GetSoftNameID(string softName_, bool isFromServer)
         {
@@ -635,6 +640,8 @@ namespace NorreNex
             }
             else
             {
+                // A local name is looked up in the same table, so the table is filled first.
+                MapSoftware("");
                 soft = softName_;
             }
             if (soft != "")
@@ -702,7 +709,7 @@ namespace NorreNex
             string regPath = string.Empty;
             regPath = @"SOFTWARE\Bentley\"+ soft ;
 
-            Microsoft.Win32.RegistryKey serverKey;
+            Microsoft.Win32.RegistryKey serverKey = null;
             try
             {
                 serverKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath);
@@ -721,6 +728,7 @@ namespace NorreNex
                             break;
                         }
                     }
+                    versionColor.Close();
                     if (bFind)
                         break;
                 }
@@ -728,6 +736,11 @@ namespace NorreNex
             catch
             {
                 throw new Exception("不能从注册表读取到工作空间默认的位置");
+            }
+            finally
+            {
+                if (serverKey != null)
+                    serverKey.Close();
             }
 
             return retStr;
@@ -848,7 +861,8 @@ namespace NorreNex
         public IList<string> GetOpeningWorkspaces(bool bIncludeSelf = false)
         {
             string str = mprocessor.GetValue();
-            IList<SharedValue> PidProjNames = JsonUtils.DeserializeJsonToObject<IList<SharedValue>>(str);
+            // An empty or unreadable shared value means no instance has stored entries yet.
+            IList<SharedValue> PidProjNames = JsonUtils.DeserializeJsonToObject<IList<SharedValue>>(str) ?? new List<SharedValue>();
             int curPid = System.Diagnostics.Process.GetCurrentProcess().Id;
 
             IList<string> idStr = new List<string>();
@@ -955,9 +969,11 @@ namespace NorreNex
             }
             else
             {
-                // maxIdx starts at one past the first live entry's number and moves up while the
-                // numbers follow on. The walk stops at the first number above maxIdx, which reuses
-                // a gap. With no live entries the name ends in 01.
+                // The live entries are walked in ascending order of their numbers. maxIdx starts
+                // at one past the lowest number and moves up while the numbers follow on. The walk
+                // stops at the first number above maxIdx, which reuses a gap. With no live entries
+                // the name ends in 01.
+                GoodPids = GoodPids.OrderBy(pid => dictPids[pid].projName).ToList();
                 int maxIdx = 1;
                 for (int idx = 0; idx < GoodPids.Count; idx++)
                 {

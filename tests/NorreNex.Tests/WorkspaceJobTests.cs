@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -9,6 +10,7 @@ using ICSharpCode.SharpZipLib.Zip;
 using NorreNex.ViewModel.Model;
 using NorreNex.WebInterface;
 using PitServer.SDK.Bean.Response.DDC;
+using PitServer.SDK.Utils;
 using Xunit;
 
 namespace NorreNex.Tests
@@ -64,6 +66,12 @@ namespace NorreNex.Tests
         }
 
         [Fact]
+        public void RunningProductIdIsKnownBeforeAnyServerCodeIsMapped()
+        {
+            Assert.Equal(WorkspaceSettingManager.SoftNameID.MS_CE, new WorkspaceSettingManager().GetSoftwareID());
+        }
+
+        [Fact]
         public void OpenedWorkspacesAreRecordedForThisProcessAndIncludedInProjectCfg()
         {
             WorkspaceSettingManager manager = NewSettingManager();
@@ -85,6 +93,45 @@ namespace NorreNex.Tests
             Assert.Contains("%include ${CMS_WorkspacesDir}Proj0002\\Proj0002.cfg", cfg);
         }
 
+        /// <summary>
+        /// UnZipFile runs this extraction task behind a WPF progress window, which the task closes.
+        /// </summary>
+        private static Task Unzip(string zipFile, string folder)
+        {
+            ServerJobTests.SetProg(typeof(ZipHelper));
+            var task = typeof(ZipHelper).GetNestedTypes(BindingFlags.NonPublic).Single(t => t.GetField("FileToUpZip") != null);
+            object state = System.Activator.CreateInstance(task);
+            task.GetField("FileToUpZip").SetValue(state, zipFile);
+            task.GetField("ZipedFolder").SetValue(state, folder);
+            task.GetField("fz").SetValue(state, new FastZip(new FastZipEvents()));
+            return (Task)task.GetMethods(BindingFlags.NonPublic | BindingFlags.Instance).Single(m => m.ReturnType == typeof(Task)).Invoke(state, null);
+        }
+
+        [Fact]
+        public void NewHostTakesAProjectNameNoRunningHostHolds()
+        {
+            // Two running hosts hold matrix02 and matrix01, recorded in that order.
+            string host = Path.Combine(ServerJobTests.TempDir(), "ustation");
+            File.Copy("/bin/sleep", host);
+            var running = new[] { "02", "01" }.Select(n => new SharedValue
+            {
+                pid = Process.Start(new ProcessStartInfo(host, "60") { UseShellExecute = false }).Id,
+                projName = "matrix" + n,
+                workspaceIds = new List<string>()
+            }).ToList();
+            try
+            {
+                Directory.CreateDirectory(CurrUser.UserWksPath + "/CE");
+                File.WriteAllText(CurrUser.UserWksPath + "/CE/1.lock", JsonUtils.SerializeObject(running));
+
+                Assert.Equal("matrix03", NewSettingManager().GetProjectName());
+            }
+            finally
+            {
+                running.ForEach(r => Process.GetProcessById(r.pid).Kill());
+            }
+        }
+
         [Fact]
         public async Task BasePackageOfRunningProductDownloadsAndUnzips()
         {
@@ -98,17 +145,23 @@ namespace NorreNex.Tests
             zip.LocalFullPath = Path.Combine(dir, "basic.zip");
             Assert.True(ServerJobTests.Download(zip, FileController.DownloadWay.From8888));
 
-            // UnZipFile runs this extraction task behind a WPF progress window.
-            ServerJobTests.SetProg(typeof(ZipHelper));
-            var task = typeof(ZipHelper).GetNestedTypes(BindingFlags.NonPublic).Single(t => t.GetField("FileToUpZip") != null);
-            object state = System.Activator.CreateInstance(task);
-            task.GetField("FileToUpZip").SetValue(state, zip.LocalFullPath);
-            task.GetField("ZipedFolder").SetValue(state, Path.Combine(dir, "files"));
-            task.GetField("fz").SetValue(state, new FastZip(new FastZipEvents()));
-            await (Task)task.GetMethods(BindingFlags.NonPublic | BindingFlags.Instance).Single(m => m.ReturnType == typeof(Task)).Invoke(state, null);
+            await Unzip(zip.LocalFullPath, Path.Combine(dir, "files"));
 
             Assert.Contains("SC02", File.ReadAllText(Path.Combine(dir, "files", "Organization", "Standards", "company.cfg")));
             Assert.True(File.Exists(Path.Combine(dir, "files", "Organization", "Cell", "company.cel")));
+        }
+
+        [Fact]
+        public async Task CorruptPackageStillClosesTheUnzipProgress()
+        {
+            string zip = Path.Combine(ServerJobTests.TempDir(), "broken.zip");
+            File.WriteAllText(zip, "not a zip");
+
+            await Assert.ThrowsAnyAsync<System.Exception>(() => Unzip(zip, Path.Combine(Path.GetDirectoryName(zip), "files")));
+
+            // The caller waits in the progress window until the task closes it.
+            var prog = (NorreNex.ViewModel.ProgressFrom.ProgressFromViewModel)typeof(ZipHelper).GetField("_prog", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.True(prog.DialogResult);
         }
 
         [Fact]
