@@ -22,11 +22,12 @@ namespace NorreNex
             }
             catch
             {
+                return false;
             }
 
             if (File.Exists(strFileFullName))
             {
-                SQLDBHelper db = new SQLDBHelper();
+                using (SQLDBHelper db = new SQLDBHelper())
                 if (db.IniFactory(strFileFullName))
                 {
                     db.BeginTransaction();

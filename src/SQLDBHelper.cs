@@ -171,22 +171,21 @@ namespace NorreNex
         /// <returns></returns>
         private int ExecuteSql(string sql, SQLiteParameter[] parameters)
         {
-            // Returns the affected row count, or 0 when the command throws; the exception is
-            // swallowed, so callers cannot tell a failed insert from one that wrote nothing.
+            // Returns the affected row count; a failing command throws on to the export, which
+            // then commits nothing.
             int count = 0;
             DbCommand cmd = null;
             try
             {
                 cmd = this.mconn.CreateCommand();
                 cmd.CommandText = sql;
-                // AddRange throws on a null array, which is also caught and turned into 0.
                 cmd.Parameters.AddRange(parameters);
                 count = cmd.ExecuteNonQuery();
                 return count;
             }
             catch (Exception)
             {
-                count = 0;
+                throw;
             }
             finally
             {
@@ -508,7 +507,6 @@ namespace NorreNex
                 list.Add(new SQLiteParameter("@" + kv.Key, kv.Value));
             }
 
-            // Failures are reported only through a 0 return, which no caller in this file checks.
             return ExecuteSql(sbInsert.ToString(), list.ToArray());
 
         }
@@ -637,11 +635,16 @@ namespace NorreNex
             {
                 // Completes synchronously, so the export starts at once on the thread-pool thread.
                 await Task.Delay(0);
-                bRes = StartCreate(strFileFullName, SpecialtyCode, dicDataModel);
-                // The dialog is closed only after the export returns; an exception inside
-                // StartCreate skips Close and leaves the dialog open.
-                _prog.ReportProgress(SysInfo.ScheduleValue(1), "导出完成！", 1);
-                _prog.Close();
+                try
+                {
+                    bRes = StartCreate(strFileFullName, SpecialtyCode, dicDataModel);
+                    _prog.ReportProgress(SysInfo.ScheduleValue(1), "导出完成！", 1);
+                }
+                finally
+                {
+                    // 导出抛出异常时也关闭进度窗口，bRes 保持 false
+                    _prog.Close();
+                }
             });
 
             // Blocks until _prog.Close ends the dialog, which is why bRes holds the export result
@@ -668,9 +671,16 @@ namespace NorreNex
             var task = Task.Run(async () =>
             {
                 await Task.Delay(0);
-                bRes = StartCreateABD(strFileFullName, SpecialtyCode, dicDataModel);
-                _prog.ReportProgress(SysInfo.ScheduleValue(1), "导出完成！", 1);
-                _prog.Close();
+                try
+                {
+                    bRes = StartCreateABD(strFileFullName, SpecialtyCode, dicDataModel);
+                    _prog.ReportProgress(SysInfo.ScheduleValue(1), "导出完成！", 1);
+                }
+                finally
+                {
+                    // 导出抛出异常时也关闭进度窗口，bRes 保持 false
+                    _prog.Close();
+                }
             });
 
             WindowManager.ShowDialog("WinProgressForm", _prog, null, forceShow: true);
@@ -692,21 +702,20 @@ namespace NorreNex
 
             try
             {
-                // Overwrites any existing target file; copy errors are ignored, and the
-                // File.Exists check below decides whether to go on.
+                // Overwrites any existing target file; a failed copy ends the export, so rows are
+                // never appended to an old target file.
                 File.Copy(SeedBimPath, strFileFullName, true);
             }
             catch
             {
+                return false;
             }
 
-            // An old target file left in place after a failed copy still passes this check, and
-            // new rows are then appended to it.
             if (File.Exists(strFileFullName))
             {
-                // The helper is never disposed here, so its connection stays open after the export
-                // returns.
-                SQLDBHelper db = new SQLDBHelper();
+                // Disposing the helper closes its connection, which also rolls back an uncommitted
+                // transaction when an insert throws.
+                using (SQLDBHelper db = new SQLDBHelper())
                 if (db.IniFactory(strFileFullName))
                 {
                     //启用事务
@@ -789,7 +798,7 @@ namespace NorreNex
                                 {
                                     // Indexes vertex[0..7], bottom[0..3] and alignPoint[0..1]
                                     // directly; shorter arrays throw out of the loop and the
-                                    // transaction is never committed.
+                                    // transaction is rolled back.
                                     db.MakeABDElements(
                                         item.id.ToString(),
                                         item.modelName,
@@ -1024,9 +1033,9 @@ namespace NorreNex
                             }
 
                             //插入到Types表
-                            if (!elementTypes.Contains(item.catalogInstanceName + item.catalogItemName + item.familyName + item.partName))
+                            if (!elementTypes.Contains(string.Join("\0", item.catalogInstanceName, item.catalogItemName, item.familyName, item.partName)))
                             {
-                                elementTypes.Add(item.catalogInstanceName + item.catalogItemName + item.familyName + item.partName);
+                                elementTypes.Add(string.Join("\0", item.catalogInstanceName, item.catalogItemName, item.familyName, item.partName));
                                 {
                                     db.MakeTypes(
                                         item.catalogInstanceName,
@@ -1042,8 +1051,7 @@ namespace NorreNex
                     db.Commit();
 
 
-                    // Returns true once Commit is called, even if individual inserts failed and
-                    // returned 0.
+                    // Returns true once Commit is called; a failed insert throws before it.
                     return true;
                 }
             }

@@ -99,5 +99,65 @@ namespace NorreNex.Tests
 
             Assert.Equal((2L, 25.0), CountAndVolume(target, "ABDElements"));
         }
+
+        /// <summary>
+        /// Runs the ABD export of the elements with the seed at the given path, as CreateBimFileABD does.
+        /// </summary>
+        private static bool ExportAbd(string seed, string target, params ABDNativeCode.ADataModel[] elements)
+        {
+            typeof(SQLDBHelper).GetField("_prog", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new ProgressFromViewModel(1));
+            FieldInfo seedPath = typeof(SQLDBHelper).GetField("SeedBimPath", BindingFlags.NonPublic | BindingFlags.Static);
+            object shipped = seedPath.GetValue(null);
+            seedPath.SetValue(null, seed ?? shipped);
+            try
+            {
+                var models = new Dictionary<string, IList<ABDNativeCode.ADataModel>> { { "Default", new List<ABDNativeCode.ADataModel>(elements) } };
+                return SQLDBHelper.StartCreateABD(target, "", models);
+            }
+            finally
+            {
+                seedPath.SetValue(null, shipped);
+            }
+        }
+
+        [Fact]
+        public void AbdExportWithoutItsSeedDoesNotReuseAnOldTarget()
+        {
+            string target = Path.Combine(Install.Store, Guid.NewGuid().ToString("N") + ".b");
+            File.WriteAllText(target, "");
+
+            Assert.False(ExportAbd(Path.Combine(Install.Store, "missing.bim"), target, new ABDNativeCode.ADataModel { id = 1, modelName = "Default" }));
+        }
+
+        [Fact]
+        public void AbdExportIntoASeedLackingAColumnFails()
+        {
+            // An older seed whose ABDElements table has no modelName column.
+            string seed = Path.Combine(Install.Store, Guid.NewGuid().ToString("N") + ".bim");
+            using (var conn = new SQLiteConnection("Data Source = " + seed))
+            {
+                conn.Open();
+                new SQLiteCommand("create table ABDElements (elementId)", conn).ExecuteNonQuery();
+            }
+            string target = Path.Combine(Install.Store, Guid.NewGuid().ToString("N") + ".b");
+
+            Assert.Throws<SQLiteException>(() => ExportAbd(seed, target, new ABDNativeCode.ADataModel { id = 1, modelName = "Default" }));
+        }
+
+        [Fact]
+        public void AbdExportOfAnElementWithTooFewBottomPointsLeavesTheFileFree()
+        {
+            string target = Path.Combine(Install.Store, Guid.NewGuid().ToString("N") + ".b");
+            var written = new ABDNativeCode.ADataModel { id = 1, modelName = "Default" };
+            var element = new ABDNativeCode.ADataModel { id = 2, modelName = "Default", bottom = new ABDNativeCode.APoint3d[3] };
+
+            Assert.Throws<IndexOutOfRangeException>(() => ExportAbd(null, target, written, element));
+
+            using (var conn = new SQLiteConnection("Data Source = " + target + "; Default Timeout = 1"))
+            {
+                conn.Open();
+                new SQLiteCommand("begin immediate; rollback;", conn).ExecuteNonQuery();
+            }
+        }
     }
 }

@@ -1147,10 +1147,9 @@ namespace NorreNex.ViewModel.ProFolDocTree
                                     }
                                     modelGroups[model.modelName].Add(model);
                                 }
-                                SQLDBHelper.CreateBimFile(bimFilePath, SelectedDoc.ParentFolder.SpecialtyCode, modelGroups);
-                                // CreateBimFile's success is judged only by a file existing at
-                                // bimFilePath afterwards.
-                                if (File.Exists(bimFilePath))
+                                bool bimCreated = SQLDBHelper.CreateBimFile(bimFilePath, SelectedDoc.ParentFolder.SpecialtyCode, modelGroups);
+                                // CreateBimFile must succeed and leave the file at bimFilePath.
+                                if (bimCreated && File.Exists(bimFilePath))
                                 {
                                     UploadModel upload = new UploadModel();
                                     if (FileController.UploadFileWithProg(bimFilePath, ref upload))
@@ -1323,8 +1322,8 @@ namespace NorreNex.ViewModel.ProFolDocTree
                                 }
                                 // The ABD variant writes its groups with CreateBimFileABD. The
                                 // steps after this point match the non-ABD command.
-                                SQLDBHelper.CreateBimFileABD(bimFilePath, SelectedDoc.ParentFolder.SpecialtyCode, modelGroups);
-                                if (File.Exists(bimFilePath))
+                                bool bimCreated = SQLDBHelper.CreateBimFileABD(bimFilePath, SelectedDoc.ParentFolder.SpecialtyCode, modelGroups);
+                                if (bimCreated && File.Exists(bimFilePath))
                                 {
                                     UploadModel upload = new UploadModel();
                                     if (FileController.UploadFileWithProg(bimFilePath, ref upload))
