@@ -76,14 +76,18 @@ namespace NorreNex
                                     strNum = ce.Name.Substring(index + 1);
                                     if (ce.Name.Substring(0, index).ToLower().Equals(strCellName.ToLower()))
                                     {
-                                        // int.Parse throws on a non-numeric suffix, and
-                                        // Dictionary.Add throws on a suffix already seen.
-                                        dic.Add(int.Parse(strNum), ce.Name);
+                                        // A non-numeric suffix takes no number; a repeated one is
+                                        // kept once.
+                                        int nNum;
+                                        if (int.TryParse(strNum, out nNum))
+                                        {
+                                            dic[nNum] = ce.Name;
+                                        }
+                                        // 只统计同类型的图框
+                                        listElem.Add(ce);
+                                        nCount++;
                                     }
                                 }
-
-                                listElem.Add(ce);
-                                nCount++;
 
                                 break;
                             }
@@ -113,9 +117,9 @@ namespace NorreNex
                     }
                 }
             }
-            // Looks for the lowest suffix from 1 to m_nCount that no existing frame uses. If all
-            // are taken, the name falls back to "@001".
-            for (int i = 1; i < m_nCount+1; i++)
+            // Looks for the lowest suffix that no existing frame uses; one of 1 to dic.Count + 1
+            // is always free, e.g. "@011" after ten frames "@001" to "@010".
+            for (int i = 1; i < Math.Max(m_nCount, dic.Count + 1) + 1; i++)
             {
                 if (!dic.ContainsKey(i))
                 {
@@ -125,11 +129,11 @@ namespace NorreNex
                     }
                     else if (i > 9 && i < 100)
                     {
-                        strCellName = strCellName + "@0" + m_nCount;
+                        strCellName = strCellName + "@0" + i;
                     }
                     else
                     {
-                        strCellName = strCellName + "@" + m_nCount;
+                        strCellName = strCellName + "@" + i;
                     }
                     return nCount + 1;
                 }
@@ -219,7 +223,7 @@ namespace NorreNex
                     {
                         tm = miniCode;
                     }
-                    if (miniCode == "")
+                    if (string.IsNullOrEmpty(miniCode))
                     {
                         str2 = fmsName;
                     }

@@ -187,6 +187,21 @@ namespace NorreNex.Tests
         }
 
         [Fact]
+        public void ANewFrameIsNumberedAfterTheFramesOfItsOwnType()
+        {
+            DesignFile file = NewDrawing("T1-D01-03-EL◎.dgn");
+            // Ten A1 frames, one of their numbers again, one A1 frame named by hand and an A3 frame.
+            foreach (string name in Enumerable.Range(1, 10).Select(n => "A1@0" + n.ToString("00")).Concat(new[] { "A1@005", "A1@old", "A3@001" }))
+                AddFrame(file, name.Substring(0, 2), "REVIEW1", 0, 1, ("SHEET", "01")).Name = name;
+
+            var args = new object[] { file, "A1" };
+            int index = (int)ServerJobTests.Call(typeof(InsertPicFrameTool), "CheckCellName", new InsertPicFrameTool(), args);
+
+            Assert.Equal("A1@011", args[1]);
+            Assert.Equal(13, index);
+        }
+
+        [Fact]
         public void UploadedDrawingDownloadsWholeInOneOrManyChunks()
         {
             var random = new Random(7);
