@@ -53,14 +53,14 @@ namespace NorreNex.PimsOperation
 
             string folderPath = designFile.Path + "\\"; //保存文件夹
             string seedFilePath = PIMSApp.GetSeedFileFullPath();
-            // Declared outside the loop, so a frame without the page tag reuses the previous
-            // frame's page number.
             string pageNumber = "";
+            IList<string> v_Pages = new List<string>();
 
             foreach (FrameModel v_Frame in v_Frames)
             {
                 Point3d rangeHigh = v_Frame.Range.High;
                 Point3d rangeLow = v_Frame.Range.Low;
+                pageNumber = "";
                 foreach (TagModel tag in v_Frame.Tags)
                 {
                     if (tag.TagDesc == "图纸当前页数")
@@ -69,6 +69,13 @@ namespace NorreNex.PimsOperation
                         break;
                     }
                 }
+                // 页码缺失或与前面的图框重复时加上图框序号，各图框各有文件；PDFInfo 按 Sheet 取同一名字
+                if (v_Pages.Contains(pageNumber))
+                {
+                    pageNumber += "_" + (v_Pages.Count + 1);
+                }
+                v_Pages.Add(pageNumber);
+                v_Frame.Sheet = pageNumber;
 
                 // 四个点围成的面就是fence
                 Point3d[] pts = new Point3d[4];
@@ -86,12 +93,12 @@ namespace NorreNex.PimsOperation
                 pts[3].Z = 0;
 
                 string fileName = designFile.Name;
-                // Assumes the name ends in the five characters ".dgn"; a shorter name throws here
-                // and any other extension loses its last five characters.
-                fileName = fileName.Remove(fileName.Length - 5, 5); // 移除.dgn扩展名
-                // Frame files land beside the source file as name-page.dgn, e.g. A01.dgn with page
-                // 3 gives A01-3.dgn; two frames with the same page value map to the same file
-                // name.
+                // PIMS drawing files are named "<index code>◎.dgn", so the last five characters
+                // "◎.dgn" are removed; a shorter name throws here.
+                fileName = fileName.Remove(fileName.Length - 5, 5); // 移除◎.dgn
+                // Frame files land beside the source file as name-page.dgn, e.g. A01◎.dgn with page
+                // 3 gives A01-3.dgn; a repeated or missing page gets the frame's ordinal, e.g.
+                // A01-3_2.dgn.
                 fileName = string.Format(@"{0}{1}-{2}.dgn", folderPath, fileName, pageNumber);
 
                 // 创建新图纸
@@ -171,10 +178,12 @@ namespace NorreNex.PimsOperation
                 return false;
             }
 
-            MemoryStream Img = new MemoryStream(binaryStreams);
-            // The file name carries the index so doSign can find the image for the same index.
-            Image.FromStream(Img).Save(SysInfo.PATH_SIGNIMAGETMP + @"SignImg" + index + ".JPEG", System.Drawing.Imaging.ImageFormat.Jpeg);
-            Img.Close();
+            using (MemoryStream Img = new MemoryStream(binaryStreams))
+            using (Image v_Image = Image.FromStream(Img))
+            {
+                // The file name carries the index so doSign can find the image for the same index.
+                v_Image.Save(SysInfo.PATH_SIGNIMAGETMP + @"SignImg" + index + ".JPEG", System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
 
             return true;
         }

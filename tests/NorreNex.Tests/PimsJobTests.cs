@@ -249,6 +249,22 @@ namespace NorreNex.Tests
         }
 
         [Fact]
+        public void SigningTwoFramesWithTheSamePageKeepsBothSheets()
+        {
+            DesignFile file = NewDrawing("T1-D01-04-EL◎.dgn");
+            AddFrame(file, "A1", "REVIEW1", 0, 1, ("SHEET", "01"));
+            AddFrame(file, "A1", "REVIEW1", 200, 1, ("SHEET", "01"));
+
+            var args = new object[] { file, null };
+            Assert.True((bool)ServerJobTests.Call(typeof(SignManager), "SplitCellFromFile", null, args));
+            var frames = (IList<FrameModel>)args[1];
+
+            Assert.NotEqual(frames[0].FileFullName, frames[1].FileFullName);
+            foreach (FrameModel frame in frames)
+                Assert.Equal(frame.Range.Low.X, Assert.Single(DrawingOperation.ScanFrameElements(Utilities.ComApp.OpenDesignFileForProgram(frame.FileFullName, true))).Range.Low.X);
+        }
+
+        [Fact]
         public void SigningADrawingWithTwoFramesPlacesEachFramesSignaturesAtThatFramesPositions()
         {
             // SignSingle after the download, for drawing DRW010102 (three signers in the seed).
