@@ -29,11 +29,10 @@ namespace NorreNex
         }
 
         
-        public void Upload(byte[] buffer, string extname)
+        public string[] Upload(byte[] buffer, string extname)
         {            
-            // The file id returned by upload_file is discarded, so the caller cannot locate the
-            // uploaded file afterwards.
-            storageClient.upload_file(buffer, extname, null);
+            // Returns {group, remote file name}, by which Download finds the file again.
+            return storageClient.upload_file(buffer, extname, null);
         }
 
         

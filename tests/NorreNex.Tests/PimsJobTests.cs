@@ -220,6 +220,17 @@ namespace NorreNex.Tests
         }
 
         [Fact]
+        public void FileStoreUploadGivesTheIdToDownloadItBy()
+        {
+            byte[] content = Encoding.UTF8.GetBytes("PIMS 图纸");
+            var helper = new FastDfsHelper();
+            string[] id = helper.Upload(content, "dgn");
+
+            Assert.Equal(content, helper.Download(id[0] + "/" + id[1], 0, 0));
+            helper.Close();
+        }
+
+        [Fact]
         public void SigningSplitsADrawingIntoOneFilePerSheet()
         {
             DesignFile file = NewDrawing("T1-D01-02-EL◎.dgn");

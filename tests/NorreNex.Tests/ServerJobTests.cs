@@ -127,7 +127,7 @@ namespace NorreNex.Tests
             helper.Upload(data, "dgn");
             helper.Close();
 
-            // Upload drops the id the store returns; the new file is found in the folder client.conf names.
+            // The new file is found in the folder client.conf names.
             string stored = Directory.GetFiles(group, "*", SearchOption.AllDirectories).Except(before)
                 .Single(f => new FileInfo(f).Length == data.Length);
             var file = new FileModel
