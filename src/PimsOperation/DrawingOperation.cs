@@ -226,9 +226,7 @@ namespace NorreNex.PimsOperation
                                 }
                                 else
                                 {
-                                    // The defaults make a failed parse pass silently. If the small
-                                    // number does not parse, 0 and 2 stay and no error is raised.
-                                    // If only the tag fails to parse, the sheet count stays 2. For
+                                    // A small number or tag that does not parse is flagged. For
                                     // example, small number "3" with tag "2" is flagged, and any
                                     // total of 1 or less is flagged.
                                     int tagCurrPage = 0;
@@ -240,6 +238,7 @@ namespace NorreNex.PimsOperation
                                     }
                                     catch
                                     {
+                                        tagSheetCount = 0;
                                     }
 
                                     if (tagCurrPage > tagSheetCount || tagSheetCount <= 1)
@@ -705,6 +704,11 @@ namespace NorreNex.PimsOperation
                     while ((rByteSize = fs.Read(bufferBag, 0, bufferBag.Length)) != 0)
                     {
                         bufferSize += rByteSize;
+                        // 末段不足一块时只发送读到的字节
+                        if (rByteSize < bufferBag.Length)
+                        {
+                            Array.Resize(ref bufferBag, rByteSize);
+                        }
 
                         if (fileStoreID == "")
                         {
@@ -750,8 +754,14 @@ namespace NorreNex.PimsOperation
                 byte[] bufferBag = new byte[5242880]; 
                 if (fs.Length > bufferBag.Length)
                 {
-                    while (fs.Read(bufferBag, 0, bufferBag.Length) != 0)
+                    int rByteSize;
+                    while ((rByteSize = fs.Read(bufferBag, 0, bufferBag.Length)) != 0)
                     {
+                        // 末段不足一块时只发送读到的字节
+                        if (rByteSize < bufferBag.Length)
+                        {
+                            Array.Resize(ref bufferBag, rByteSize);
+                        }
                         if (strFileID == "")
                         {
                             strFileID = PimsService.SaveFile(strFileName, bufferBag, fs.Length);

@@ -442,10 +442,11 @@ namespace NorreNex.PimsOperation
                         // File names split on "-" give the specialty code at index 3 and, with
                         // five or more parts, the volume number as the last part. For example,
                         // "P-V-X-EL-07" gives "EL" and "07". Names with fewer than four parts
-                        // throw here.
+                        // are registered with an empty specialty code.
                         if (strNames.Length >= 5)
                             volNum = strNames[strNames.Length - 1];
-                        specCode = strNames[3];  //专业代码
+                        if (strNames.Length >= 4)
+                            specCode = strNames[3];  //专业代码
                         ServiceXml.SaveDrawingAttrXml xml = PimsService.SaveDrawingAttrXml("", "", strPrjId, "", "", specCode, volNum);
                         string msg = "";
                         if (xml.ShowIsSuccess(ref msg))
