@@ -13,9 +13,9 @@ namespace NorreNex
     class ABDEncodingTool
     {
         /// <summary>
-        /// Counts generated codes per prefix so each element sharing a prefix gets the next
-        /// sequence number; reset on every DoEncoding call, so numbering restarts at 1 for each
-        /// file.
+        /// Counts codes per prefix so each element sharing a prefix gets the next sequence number;
+        /// reset on every DoEncoding call and started from the highest sequence already coded in
+        /// the file.
         /// </summary>
         private static IDictionary<string, int> _dicCodes;
         
@@ -79,6 +79,16 @@ namespace NorreNex
             _dicCodes = new Dictionary<string, int>();
             //获取对应的模型信息
             AEffModel[] efflists = ABDFunctions.ScanEffectModel(strFullName, isActiveFile);
+            // 已编码元素的序号计入其前缀，新元素接着最大序号编号
+            foreach (AEffModel item in efflists)
+            {
+                int seq;
+                if (!string.IsNullOrEmpty(item.kksCode) && item.kksCode.Length > 6 && int.TryParse(item.kksCode.Substring(item.kksCode.Length - 6), out seq))
+                {
+                    key = item.kksCode.Substring(0, item.kksCode.Length - 6);
+                    _dicCodes[key] = _dicCodes.ContainsKey(key) ? System.Math.Max(_dicCodes[key], seq) : seq;
+                }
+            }
             IList<ACodeModel> modelcodes = new List<ACodeModel>();
             IDictionary<string, IList<AIdToCode>> dics = new Dictionary<string, IList<AIdToCode>>();
 

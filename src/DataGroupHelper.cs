@@ -71,9 +71,8 @@ namespace NorreNex
             {
                 string _name = item.GetAttribute(Xpath.Attributes.attributeNAME, "");
                 string _displayName = DataGroupDocument.Instance.GetDisplayName(_name);
-                // The display name is used as both code and name, so two catalog items with the
-                // same display name produce duplicate codes.
-                _cat = new DSAttributeType(_displayName, _displayName);
+                // The item name is the code and the display name the name.
+                _cat = new DSAttributeType(_name, _displayName);
                 foreach (XPathNavigator item1 in item.SelectChildren(Xpath.Elements.elementDEFAULTS, ""))
                 {
                     foreach (XPathNavigator item2 in item1.SelectChildren(Xpath.Elements.elementPROPERTY, ""))
