@@ -187,6 +187,21 @@ namespace NorreNex.Tests
         }
 
         [Fact]
+        public void ANewFrameIsNumberedAfterTheFramesOfItsOwnType()
+        {
+            DesignFile file = NewDrawing("T1-D01-03-EL◎.dgn");
+            // Ten A1 frames, one of their numbers again, one A1 frame named by hand and an A3 frame.
+            foreach (string name in Enumerable.Range(1, 10).Select(n => "A1@0" + n.ToString("00")).Concat(new[] { "A1@005", "A1@old", "A3@001" }))
+                AddFrame(file, name.Substring(0, 2), "REVIEW1", 0, 1, ("SHEET", "01")).Name = name;
+
+            var args = new object[] { file, "A1" };
+            int index = (int)ServerJobTests.Call(typeof(InsertPicFrameTool), "CheckCellName", new InsertPicFrameTool(), args);
+
+            Assert.Equal("A1@011", args[1]);
+            Assert.Equal(13, index);
+        }
+
+        [Fact]
         public void UploadedDrawingDownloadsWholeInOneOrManyChunks()
         {
             var random = new Random(7);
@@ -202,6 +217,17 @@ namespace NorreNex.Tests
 
                 Assert.Equal(content, File.ReadAllBytes(target));
             }
+        }
+
+        [Fact]
+        public void FileStoreUploadGivesTheIdToDownloadItBy()
+        {
+            byte[] content = Encoding.UTF8.GetBytes("PIMS 图纸");
+            var helper = new FastDfsHelper();
+            string[] id = helper.Upload(content, "dgn");
+
+            Assert.Equal(content, helper.Download(id[0] + "/" + id[1], 0, 0));
+            helper.Close();
         }
 
         [Fact]
@@ -231,6 +257,22 @@ namespace NorreNex.Tests
                 Assert.Equal("0" + (i + 1), found.Current.AsTagElement().Value);
                 Assert.False(found.MoveNext());
             }
+        }
+
+        [Fact]
+        public void SigningTwoFramesWithTheSamePageKeepsBothSheets()
+        {
+            DesignFile file = NewDrawing("T1-D01-04-EL◎.dgn");
+            AddFrame(file, "A1", "REVIEW1", 0, 1, ("SHEET", "01"));
+            AddFrame(file, "A1", "REVIEW1", 200, 1, ("SHEET", "01"));
+
+            var args = new object[] { file, null };
+            Assert.True((bool)ServerJobTests.Call(typeof(SignManager), "SplitCellFromFile", null, args));
+            var frames = (IList<FrameModel>)args[1];
+
+            Assert.NotEqual(frames[0].FileFullName, frames[1].FileFullName);
+            foreach (FrameModel frame in frames)
+                Assert.Equal(frame.Range.Low.X, Assert.Single(DrawingOperation.ScanFrameElements(Utilities.ComApp.OpenDesignFileForProgram(frame.FileFullName, true))).Range.Low.X);
         }
 
         [Fact]
