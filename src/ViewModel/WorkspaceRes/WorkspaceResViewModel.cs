@@ -290,8 +290,8 @@ namespace NorreNex.ViewModel.WorkspaceRes
             else if (System.IO.Directory.Exists(Objs[0]))
             {
                 System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(Objs[0]);
-                // A drive root has no Parent, so dropping a drive root throws here.
-                rootPath = di.Parent.FullName.TrimEnd('\\') + "\\";
+                // A drive root has no Parent and is its own root.
+                rootPath = (di.Parent ?? di).FullName.TrimEnd('\\') + "\\";
             }
             /** ********************遍历获取文件相对目录************************ **/
             System.Collections.Generic.IList<string> uploadPaths = new System.Collections.Generic.List<string>();
