@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using Bentley.MstnPlatformNET.InteropServices;
@@ -115,7 +116,7 @@ namespace NorreNex.Tests
             File.Copy("/bin/sleep", host);
             var running = new[] { "02", "01" }.Select(n => new SharedValue
             {
-                pid = Process.Start(new ProcessStartInfo(host, "60") { UseShellExecute = false }).Id,
+                pid = StartHost(host),
                 projName = "matrix" + n,
                 workspaceIds = new List<string>()
             }).ToList();
@@ -130,6 +131,14 @@ namespace NorreNex.Tests
             {
                 running.ForEach(r => Process.GetProcessById(r.pid).Kill());
             }
+        }
+
+        /// <summary>Waits until the started copy runs under its own name, not yet the name of its parent.</summary>
+        static int StartHost(string host)
+        {
+            var process = Process.Start(new ProcessStartInfo(host, "60") { UseShellExecute = false });
+            SpinWait.SpinUntil(() => { process.Refresh(); return process.ProcessName == "ustation"; }, 5000);
+            return process.Id;
         }
 
         [Fact]
