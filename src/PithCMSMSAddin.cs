@@ -264,10 +264,10 @@ namespace NorreNex
                     }
 
                     break;
-                case "5":
+                case TestFunc.Informataion:
                     DataGroupHelper.Informataion();
                     break;
-                case "6":
+                case TestFunc.ScanEffectModel:
 
                     break;
                 case TestFunc.Test:
@@ -303,9 +303,9 @@ namespace NorreNex
            
 
                 ViewModel.WindowManager.Register<Views.WinOpenFile>("WinOpenFile");
-                bool? filmDialog = ViewModel.WindowManager.ShowDialog("WinOpenFile", new ViewModel.OpenFile.OpenFileViewModel());
+                bool? result = ViewModel.WindowManager.ShowDialog("WinOpenFile", new ViewModel.OpenFile.OpenFileViewModel());
 
-                if (filmDialog == true)
+                if (result == true)
                 {
                     // Returning OK tells the host its own Open dialog was answered, so the
                     // add-in's window fully replaces it; on cancel the result is left unchanged.
@@ -328,8 +328,8 @@ namespace NorreNex
                 if (Program.IsSubstation || CurrDocument.ActiveDoc != null)
                 {
                     ViewModel.WindowManager.Register<Views.WinReferenceAttach>("WinReferenceAttach");
-                    bool? filmDialog = ViewModel.WindowManager.ShowDialog("WinReferenceAttach", new ViewModel.ReferenceAttach.ReferenceAttachViewModel());
-                    if (filmDialog == true)
+                    bool? result = ViewModel.WindowManager.ShowDialog("WinReferenceAttach", new ViewModel.ReferenceAttach.ReferenceAttachViewModel());
+                    if (result == true)
                     {
                         ProhibitnNextInformation = true;
                         dialogResult = MsdDialogBoxResult.msdDialogBoxResultOK;
@@ -341,8 +341,8 @@ namespace NorreNex
                 if (Program.IsSubstation || CurrDocument.ActiveDoc != null)
                 {
                     ViewModel.WindowManager.Register<Views.WinReferenceReattach>("WinReferenceReattach");
-                    bool? filmDialog = ViewModel.WindowManager.ShowDialog("WinReferenceReattach", new ViewModel.ReferenceReattach.ReferenceReattachViewModel());
-                    if (filmDialog == true)
+                    bool? result = ViewModel.WindowManager.ShowDialog("WinReferenceReattach", new ViewModel.ReferenceReattach.ReferenceReattachViewModel());
+                    if (result == true)
                     {
                         dialogResult = MsdDialogBoxResult.msdDialogBoxResultOK;
                     }
@@ -354,8 +354,8 @@ namespace NorreNex
                 // after the dialog closes with OK.
                 ViewModel.NewDocment.NewDocmentViewModel nd = new NorreNex.ViewModel.NewDocment.NewDocmentViewModel(null);
                 ViewModel.WindowManager.Register<Views.WinNewDocment>("WinNewDocment");
-                bool? filmDialog = ViewModel.WindowManager.ShowDialog("WinNewDocment", nd);
-                if (filmDialog == true)
+                bool? result = ViewModel.WindowManager.ShowDialog("WinNewDocment", nd);
+                if (result == true)
                 {
                     ProhibitnNextInformation = true;
                     dialogResult = MsdDialogBoxResult.msdDialogBoxResultOK;
