@@ -72,8 +72,7 @@ namespace NorreNex
                                 int index = ce.Name.LastIndexOf('@');
                                 if (index > 0)
                                 {
-                                    string strNum = null;
-                                    strNum = ce.Name.Substring(index + 1);
+                                    string strNum = ce.Name.Substring(index + 1);
                                     if (ce.Name.Substring(0, index).ToLower().Equals(strCellName.ToLower()))
                                     {
                                         // A non-numeric suffix takes no number; a repeated one is
@@ -163,8 +162,7 @@ namespace NorreNex
         public void Dynamics(ref Bentley.Interop.MicroStationDGN.Point3d Point, Bentley.Interop.MicroStationDGN.View View, Bentley.Interop.MicroStationDGN.MsdDrawingMode DrawMode)
         {
             Matrix3d matrix = app.Matrix3dIdentity();
-            object obj = app.CreateCellElement2(m_strDefault, ref Point, ref m_ptScale, true, ref matrix);
-            CellElement cell = (CellElement)obj;
+            CellElement cell = app.CreateCellElement2(m_strDefault, ref Point, ref m_ptScale, true, ref matrix);
             cell.Redraw(DrawMode);
 
             // In preview modes the cell is only redrawn as transient; nothing is added to the
@@ -376,8 +374,7 @@ namespace NorreNex
                             cell.AppendToCellOfCurrentElement(elem);
                             cell.Rewrite();
 
-                            Element elemt = app.ActiveModelReference.GetElementByID64(id);
-                            app.ActiveModelReference.RemoveElement(elemt);
+                            app.ActiveModelReference.RemoveElement(app.ActiveModelReference.GetElementByID64(id));
                         }
                     }
                     if (System.IO.Directory.Exists(SysInfo.PATH_SIGNIMAGETMP))
