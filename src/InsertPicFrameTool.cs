@@ -191,17 +191,17 @@ namespace NorreNex
 
                 if (cell.HasAnyTags)
                 {
-                    string fmsName = app.ActiveDesignFile.Name;
+                    string indexCode = app.ActiveDesignFile.Name;
                     // Drops the last five characters of the design file name to get the index code
                     // looked up in the project data. A name shorter than five characters throws.
-                    fmsName = fmsName.Remove(fmsName.Length - 5, 5);
+                    indexCode = indexCode.Remove(indexCode.Length - 5, 5);
 
-                    PimsWebReference.ServiceXml.PimsXmlModel pimsXml = PimsService.GetAllDataXml(false).GetItemFromIndexCode(fmsName);
+                    PimsWebReference.ServiceXml.PimsXmlModel pimsXml = PimsService.GetAllDataXml(false).GetItemFromIndexCode(indexCode);
 
                     string version = "";
-                    string str2 = "";
+                    string number = "";
                     string date = "";
-                    string tm = "";
+                    string sheet = "";
                     string projName = pimsXml.ProjectInfo.Name;
                     // Strips a trailing "工程" (two characters) from the project name.
                     if (projName != "" && projName.EndsWith("工程"))
@@ -215,27 +215,27 @@ namespace NorreNex
                     {
                         // Without a mini code, the sheet falls back to the frame index padded to
                         // two digits, e.g. 3 gives "03".
-                        tm = (nIndex > 9) ? nIndex.ToString() : "0" + nIndex;
+                        sheet = (nIndex > 9) ? nIndex.ToString() : "0" + nIndex;
                     }
                     else
                     {
-                        tm = miniCode;
+                        sheet = miniCode;
                     }
                     if (string.IsNullOrEmpty(miniCode))
                     {
-                        str2 = fmsName;
+                        number = indexCode;
                     }
                     else
                     {
                         // With a mini code, the text after the last '-' is cut off, so
                         // "ABCD-01-02" becomes "ABCD-01". With no '-' in the name, LastIndexOf
                         // returns -1 and Remove throws.
-                        str2 = fmsName.Remove(fmsName.LastIndexOf('-'));
+                        number = indexCode.Remove(indexCode.LastIndexOf('-'));
                     }
 
                     // Drops the first three characters of the number text. A string shorter than
                     // three characters throws ArgumentOutOfRangeException.
-                    str2 = str2.Substring(3, str2.Length - 3);
+                    number = number.Substring(3, number.Length - 3);
 
                     DataBlock dataBlock = new DataBlockClass();
                     double dBlockScale = m_DlgInsertFrame.m_dScale;
@@ -261,10 +261,10 @@ namespace NorreNex
                                 tagelems[i].Value = "";
                                 break;
                             case "number":
-                                tagelems[i].Value = str2;
+                                tagelems[i].Value = number;
                                 break;
                             case "sheet":
-                                tagelems[i].Value = tm;
+                                tagelems[i].Value = sheet;
                                 break;
                             case "sheets":
                                 tagelems[i].Value = (nIndex > 9) ? nIndex.ToString() : "0" + nIndex;
