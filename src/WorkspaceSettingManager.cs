@@ -530,8 +530,7 @@ namespace NorreNex
         /// </summary>
         public string GetWorkSpaceRootCE()
         {
-            string settingName = _USTN_WORKSPACEROOT;
-            _USTN_PROJECT = settingName;
+            _USTN_PROJECT = _USTN_WORKSPACEROOT;
             return GetProjectsDir();
         }
 
@@ -541,8 +540,7 @@ namespace NorreNex
         /// </summary>
         public string GetWorkSetName()
         {
-            string settingName = _USTN_WORKSETNAME;
-            _USTN_PROJECTNAME = settingName;
+            _USTN_PROJECTNAME = _USTN_WORKSETNAME;
             return GetProjectName();
         }
         public string GetWorkSpaceNameCE()
@@ -577,7 +575,6 @@ namespace NorreNex
             if (ProjectName == string.Empty)
             {
                 string soft = GetSoftware().Replace("_CE", "");
-                string settingName = string.Empty;
                 string ret = WorkspaceLocationHelper.GetValue(xml, string.Format("/Main/WorkspaceRoots/WorkspaceRoot[@Type=\"{0}\"]/ProjectName", soft));
                 if (ret == string.Empty || ret == null)
                 {
@@ -674,8 +671,7 @@ namespace NorreNex
 
         public SoftNameID GetSoftwareID()
         {
-            string soft = GetSoftware();
-            return GetSoftNameID(soft, false);
+            return GetSoftNameID(GetSoftware(), false);
         }
 
         public string GetSoftwareIDStr()
