@@ -705,26 +705,26 @@ namespace NorreNex
             string regPath = string.Empty;
             regPath = @"SOFTWARE\Bentley\"+ soft ;
 
-            Microsoft.Win32.RegistryKey serverKey = null;
+            Microsoft.Win32.RegistryKey softwareKey = null;
             try
             {
-                serverKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath);
-                var versions = serverKey.GetSubKeyNames();
+                softwareKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath);
+                var versions = softwareKey.GetSubKeyNames();
                 foreach (var version in versions)
                 {
-                    Microsoft.Win32.RegistryKey versionColor = serverKey.OpenSubKey(version);
-                    var valueNames = versionColor.GetValueNames();
+                    Microsoft.Win32.RegistryKey versionKey = softwareKey.OpenSubKey(version);
+                    var valueNames = versionKey.GetValueNames();
                     bool bFind = false;
                     foreach (var valueName in valueNames)
                     {
                         if (valueName == "WorkspacePath" || valueName == "ConfigurationPath")
                         {
-                            retStr = versionColor.GetValue(valueName) as string;
+                            retStr = versionKey.GetValue(valueName) as string;
                             bFind = true;
                             break;
                         }
                     }
-                    versionColor.Close();
+                    versionKey.Close();
                     if (bFind)
                         break;
                 }
@@ -735,8 +735,8 @@ namespace NorreNex
             }
             finally
             {
-                if (serverKey != null)
-                    serverKey.Close();
+                if (softwareKey != null)
+                    softwareKey.Close();
             }
 
             return retStr;
