@@ -260,7 +260,7 @@ namespace NorreNex
             {
                 // Called for its side effect, which creates the temporary directory environment
                 // entry; the returned name is not used.
-                string wkName = _settingManager.GetWorkspaceName(item.workspaceId, true); // 创建临时目录环境变量
+                _settingManager.GetWorkspaceName(item.workspaceId, true); // 创建临时目录环境变量
             }
 
             // 从SDK中得到具体资源关系
@@ -590,7 +590,7 @@ namespace NorreNex
         private bool GetWorkspaceList(string fileId, IList<WKBindWorkspaceItem> wkItms,
             ref IList<WorkspaceLocationBean> wkLs)
         {
-            var bindWk = (WKBindWorkspaceItem)null;
+            WKBindWorkspaceItem bindWk = null;
             List<string> wkIds = new List<string>();
             foreach (var wkItm in wkItms)
             {
@@ -1281,7 +1281,7 @@ namespace NorreNex
         {
             // Stores the new version before the setting file is saved; the returned value is not
             // used.
-            var localVersion = _settingManager.GetVersion(wkId, true, version); // 更新版本
+            _settingManager.GetVersion(wkId, true, version); // 更新版本
             _settingManager.UpdateSettingFile();
         }
     }
