@@ -117,7 +117,7 @@ namespace NorreNex
         /// The P01 to P03 codes are sent as the check-in purpose. The comments give the Chinese
         /// meaning.
         /// </summary>
-        public const string RaiseCapital = "P01"; //征求意见
+        public const string SolicitOpinions = "P01"; //征求意见
         public const string Proofreading = "P02"; //校审修改
         public const string PrintOff = "P03"; //下发刻图
     }
