@@ -186,7 +186,7 @@ namespace NorreNex.PimsOperation
                                 return false;
                             }
                             string currPath = "";
-                            IList<string> existFiles = new List<string>();
+                            IList<string> existFolders = new List<string>();
                             DirectoryInfo fouder = new DirectoryInfo(_strOutputPath);
                             DirectoryInfo[] subfouders = fouder.GetDirectories();
 
@@ -194,18 +194,18 @@ namespace NorreNex.PimsOperation
                             // user chooses one. If none match, the search for the volume continues
                             // in the root folder.
                             currPath = strPrjName;
-                            existFiles.Clear();
+                            existFolders.Clear();
                             foreach (DirectoryInfo dirInfo in subfouders)
                             {
                                 if (dirInfo.Name.StartsWith(currPath))
                                 {
-                                    existFiles.Add(dirInfo.Name);
+                                    existFolders.Add(dirInfo.Name);
                                 }
                             }
-                            bool isClose = false;
-                            if (existFiles.Count > 1)//存在多个
+                            bool isFound = false;
+                            if (existFolders.Count > 1)//存在多个
                             {
-                                DlgChooseFolder dlgChoose = new DlgChooseFolder(existFiles);
+                                DlgChooseFolder dlgChoose = new DlgChooseFolder(existFolders);
                                 dlgChoose.AttachAsTopLevelForm(Program.Addin, false);
 
                                 dlgChoose.ShowDialog();
@@ -214,9 +214,9 @@ namespace NorreNex.PimsOperation
                                 if (dlgChoose.DialogResult == System.Windows.Forms.DialogResult.OK)
                                     _strOutputPath = _strOutputPath + dlgChoose.SelectedFolderPath;
                             }
-                            else if (existFiles.Count == 1)
+                            else if (existFolders.Count == 1)
                             {
-                                _strOutputPath = _strOutputPath + existFiles[0];
+                                _strOutputPath = _strOutputPath + existFolders[0];
                             }
 
                             DirectoryInfo fouder2 = new DirectoryInfo(_strOutputPath);
@@ -227,12 +227,12 @@ namespace NorreNex.PimsOperation
                                 if (dirInfo.Name.StartsWith(strVolCode))
                                 {
                                     _strOutputPath = _strOutputPath + @"\" + dirInfo.Name;
-                                    isClose = true;
+                                    isFound = true;
                                     break;
                                 }
                             }
 
-                            if (!isClose)
+                            if (!isFound)
                             {
                                 System.Windows.Forms.MessageBox.Show("没有找到对应的文件存储目录，处理失败！", PIMSApp.MESSAGE_TYPE_ERROR, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                                 return false;
@@ -411,11 +411,11 @@ namespace NorreNex.PimsOperation
                 // The result is discarded and nothing is enumerated from it.
                 System.IO.Directory.GetFiles(strPath, "*.dgn", System.IO.SearchOption.TopDirectoryOnly);
 
-                int curr = aSuccessModels.Length;
-                int allnum = 0;
+                int allNum = aSuccessModels.Length;
+                int currNum = 0;
                 foreach (ASuccessModel cur in aSuccessModels)
                 {
-                    allnum++;
+                    currNum++;
                     bool bConflict = false;
                     // A master that already exists is skipped when its source name contains the
                     // index code of an existing drawing in the volume.
@@ -432,7 +432,7 @@ namespace NorreNex.PimsOperation
                     }
                     // Registration fills the last 40% of the bar. For example, the 2nd of 4 files
                     // reports 0.6 + 0.5 × 0.4 = 0.8.
-                    _prog.ReportProgress(SysInfo.ScheduleValue(0.6 + ((double)allnum / (double)curr) * 0.4));
+                    _prog.ReportProgress(SysInfo.ScheduleValue(0.6 + ((double)currNum / (double)allNum) * 0.4));
 
                     if (!bConflict)
                     {
