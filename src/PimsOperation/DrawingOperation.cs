@@ -200,15 +200,15 @@ namespace NorreNex.PimsOperation
                                 }
                                 break;
                             case "图纸当前页数":
-                                bool validCurrPage = false;
+                                bool invalidCurrPage = false;
                                 // The current-page tag is flagged only when a small number exists
                                 // and differs from the tag text. Without a small number it is
                                 // never checked.
                                 if (!string.IsNullOrEmpty(strMiniCode) && strMiniCode != tagModel.TagValue.ToString())
                                 {
-                                    validCurrPage = true;
+                                    invalidCurrPage = true;
                                 }
-                                if (validCurrPage)
+                                if (invalidCurrPage)
                                 {
                                     errFrm.ErrTags.Add(tagModel.TagDesc);
                                 }
@@ -229,11 +229,11 @@ namespace NorreNex.PimsOperation
                                     // A small number or tag that does not parse is flagged. For
                                     // example, small number "3" with tag "2" is flagged, and any
                                     // total of 1 or less is flagged.
-                                    int tagCurrPage = 0;
+                                    int miniCodePage = 0;
                                     int tagSheetCount = 2;
                                     try
                                     {
-                                        tagCurrPage = int.Parse(strMiniCode);
+                                        miniCodePage = int.Parse(strMiniCode);
                                         tagSheetCount = int.Parse(tagModel.TagValue.ToString());
                                     }
                                     catch
@@ -241,7 +241,7 @@ namespace NorreNex.PimsOperation
                                         tagSheetCount = 0;
                                     }
 
-                                    if (tagCurrPage > tagSheetCount || tagSheetCount <= 1)
+                                    if (miniCodePage > tagSheetCount || tagSheetCount <= 1)
                                     {
                                         errFrm.ErrTags.Add(tagModel.TagDesc);
                                     }

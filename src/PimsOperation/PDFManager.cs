@@ -21,7 +21,7 @@ namespace NorreNex.PimsOperation
     /// </summary>
     class PDFInfo
     {
-        public PDFInfo(IList<FrameModel> frames, string dirPath, string fileName, string project, string strFileID, string oldFileStoreID, string combineFileName, bool isSignOrPdf)
+        public PDFInfo(IList<FrameModel> frames, string dirPath, string fileName, string project, string drawingID, string oldFileStoreID, string combineFileName, bool isSignOrPdf)
         {
             PrintInfos = new List<PrintInfo>();
             PrintInfo tmp;
@@ -124,7 +124,7 @@ namespace NorreNex.PimsOperation
                 pdfXml += "/>◎";
             }
             pdfXml = pdfXml.Remove(pdfXml.Length - 1, 1);
-            DrawingID = strFileID;
+            DrawingID = drawingID;
             Pdfxml = pdfXml;
             SavePath = dirPath;
             SourceFileStoreID = oldFileStoreID;
@@ -273,9 +273,9 @@ namespace NorreNex.PimsOperation
                                 // The title stored for the volume is the item text with the
                                 // "<code> " prefix removed. For example, "D01 Plan" becomes
                                 // "Plan".
-                                string strVolMig = strDocTitle.Replace(d_code + " ", string.Empty);
+                                string strDgnName = strDocTitle.Replace(d_code + " ", string.Empty);
                                 string strMiniCode = model.PimsDgnInfo.MiniCode;/*微缩记录*/
-                                ServiceXml.SaveDrawingAttrXml xml = PimsService.SaveDrawingAttrXml(strFileStoreId, "", strIPrjid, strDocmentId, SysUtils.getUTF8Code(strVolMig), d_code, strMiniCode);
+                                ServiceXml.SaveDrawingAttrXml xml = PimsService.SaveDrawingAttrXml(strFileStoreId, "", strIPrjid, strDocmentId, SysUtils.getUTF8Code(strDgnName), d_code, strMiniCode);
                                 string msg = "";
                                 if (!xml.ShowIsSuccess(ref msg))
                                 {
