@@ -258,15 +258,15 @@ namespace NorreNex.PimsOperation
                 if (v_PimsRes.ShowIsSuccess(ref v_StatusMsg))
                 {
                     _prog.ReportProgress(SysInfo.ScheduleValue(0.1), "正在下载图纸文件...", 1);
-                    string v_RelativePath;
-                    v_RelativePath = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, selectedDoc.FolderIndex, 0, selectedDoc.FileName);
+                    string v_FullPath;
+                    v_FullPath = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, selectedDoc.FolderIndex, 0, selectedDoc.FileName);
 
-                    string v_FolderPath = Path.GetDirectoryName(v_RelativePath) + @"\";
+                    string v_FolderPath = Path.GetDirectoryName(v_FullPath) + @"\";
 
                     string v_FileStoreID = selectedDoc.PimsDgnInfo.FileStoreID;
                     // A file in use locally is not overwritten; the result records the message and
                     // nothing else runs.
-                    if (File.Exists(v_RelativePath) && SysUtils.IsFileInUse(v_RelativePath))
+                    if (File.Exists(v_FullPath) && SysUtils.IsFileInUse(v_FullPath))
                     {
                         CurrOperationResult.StatusMsg = "图纸文件被打开或被占用！";
                     }
@@ -286,8 +286,8 @@ namespace NorreNex.PimsOperation
                         }
                         else
                         {
-                            DrawingOperation.DownloadFile(v_FileStoreID, v_RelativePath, true);
-                            dic.Add(v_FileStoreID, v_RelativePath);
+                            DrawingOperation.DownloadFile(v_FileStoreID, v_FullPath, true);
+                            dic.Add(v_FileStoreID, v_FullPath);
                         }
                         // Records the downloaded files in shared memory for use outside this
                         // method.
@@ -298,13 +298,13 @@ namespace NorreNex.PimsOperation
                         // Set before every OpenDesignFile, including each frame file opened below.
                         TmpDocument.IsPimsDgnOpr = true;
 
-                        DesignFile v_DesignFile = Utilities.ComApp.OpenDesignFile(v_RelativePath, false);
+                        DesignFile v_DesignFile = Utilities.ComApp.OpenDesignFile(v_FullPath, false);
                         IList<FrameModel> v_Frames = new List<FrameModel>();
                         if (SplitCellFromFile(v_DesignFile, ref v_Frames))
                         {
                             List<PDFInfo> v_PDFInfos = new List<PDFInfo>();
                             PDFInfo v_PDFInfo = new PDFInfo(v_Frames, v_FolderPath, v_IndexCode,
-                                selectedDoc.PimsDgnInfo.ProjectInfo.Name, v_PimsID, v_FileStoreID, v_RelativePath, true);
+                                selectedDoc.PimsDgnInfo.ProjectInfo.Name, v_PimsID, v_FileStoreID, v_FullPath, true);
                             v_PDFInfos.Add(v_PDFInfo);
 
                             // 下载签名图片
@@ -316,7 +316,7 @@ namespace NorreNex.PimsOperation
                             SheetReviewCfgXml v_StampModel_Rep = new SheetReviewCfgXml();
                             string v_SheetID2 = selectedDoc.PimsDgnInfo.ID;
                             int v_index = 0;
-                            IDictionary<int, String> dic2 = new Dictionary<int, string>();
+                            IDictionary<int, String> dicSignImages = new Dictionary<int, string>();
                             foreach (String GWType in GW.List)
                             {
                                 // The key is the position in GW.List, matching the SignImg index
@@ -330,7 +330,7 @@ namespace NorreNex.PimsOperation
 
                                     if (saveImageFromStreams(SignPicStream, v_index))
                                     {
-                                        dic2.Add(v_index, GWType);
+                                        dicSignImages.Add(v_index, GWType);
                                     }
                                 }
                             }
@@ -348,7 +348,7 @@ namespace NorreNex.PimsOperation
                                 // restored before saving.
                                 SysUtils.SetPrecision_TenthousandPerMeter();
 
-                                foreach (KeyValuePair<int, string> V_StampInfos in dic2)
+                                foreach (KeyValuePair<int, string> V_StampInfos in dicSignImages)
                                 {
                                     // Looks up the stamp point by reviewer type; a type missing
                                     // from DicPeople throws and goes to the catch.
@@ -422,10 +422,10 @@ namespace NorreNex.PimsOperation
                     string v_IndexCode = selectedDoc.PimsDgnInfo.IndexCode;
                     string v_PimsID = selectedDoc.PimsDgnInfo.ID;
 
-                    string v_RelativePath;
-                    v_RelativePath = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, selectedDoc.FolderIndex, 0, selectedDoc.FileName);
+                    string v_FullPath;
+                    v_FullPath = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, selectedDoc.FolderIndex, 0, selectedDoc.FileName);
 
-                    string v_FolderPath = Path.GetDirectoryName(v_RelativePath) + @"\";
+                    string v_FolderPath = Path.GetDirectoryName(v_FullPath) + @"\";
 
                     string v_FileStoreID = selectedDoc.PimsDgnInfo.FileStoreID;
 
@@ -446,7 +446,7 @@ namespace NorreNex.PimsOperation
                         _prog.ReportProgress( SysInfo.ScheduleValue(((executeNum - 1) + 0.2) * progress) , "正在下载图纸文件...", executeNum);
 
                         // 下载文件
-                        if (File.Exists(v_RelativePath) && SysUtils.IsFileInUse(v_RelativePath))
+                        if (File.Exists(v_FullPath) && SysUtils.IsFileInUse(v_FullPath))
                         {
                             CurrOperationResult.StatusMsg = "图纸文件被打开或被占用！";
                             // Skips this document; its folder and images stay until a later
@@ -466,8 +466,8 @@ namespace NorreNex.PimsOperation
                         }
                         else
                         {
-                            DrawingOperation.DownloadFile(v_FileStoreID, v_RelativePath, true);
-                            dic.Add(v_FileStoreID, v_RelativePath);
+                            DrawingOperation.DownloadFile(v_FileStoreID, v_FullPath, true);
+                            dic.Add(v_FileStoreID, v_FullPath);
                         }
                         ShareMemLib.SetDownloadedFile(dic);
 
@@ -476,7 +476,7 @@ namespace NorreNex.PimsOperation
 
                         TmpDocument.IsPimsDgnOpr = true;
 
-                        DesignFile v_DesignFile = Utilities.ComApp.OpenDesignFile(v_RelativePath, false);
+                        DesignFile v_DesignFile = Utilities.ComApp.OpenDesignFile(v_FullPath, false);
                         Directory.CreateDirectory(SysInfo.PATH_SIGNIMAGETMP);
 
                         IList<FrameModel> v_Frames = new List<FrameModel>();
@@ -487,7 +487,7 @@ namespace NorreNex.PimsOperation
                             #region
 
                             v_PDFInfo = new PDFInfo(v_Frames, v_FolderPath, v_IndexCode,
-                                selectedDoc.PimsDgnInfo.ProjectInfo.Name, v_PimsID, v_FileStoreID, v_RelativePath, true);
+                                selectedDoc.PimsDgnInfo.ProjectInfo.Name, v_PimsID, v_FileStoreID, v_FullPath, true);
                             v_PDFInfos.Add(v_PDFInfo);
 
                             #endregion
@@ -499,7 +499,7 @@ namespace NorreNex.PimsOperation
 
                             string v_SheetID2 = selectedDoc.PimsDgnInfo.ID;
                             int v_index = 0;
-                            IDictionary<int, String> dic2 = new Dictionary<int, string>();
+                            IDictionary<int, String> dicSignImages = new Dictionary<int, string>();
                             foreach (String GWType in GW.List)
                             {
                                 v_index = GW.List.IndexOf(GWType);
@@ -509,7 +509,7 @@ namespace NorreNex.PimsOperation
 
                                     if (saveImageFromStreams(SignPicStream, v_index))
                                     {
-                                        dic2.Add(v_index, GWType);
+                                        dicSignImages.Add(v_index, GWType);
                                     }
                                 }
                             }
@@ -528,7 +528,7 @@ namespace NorreNex.PimsOperation
                                 v_DesignFile = Utilities.ComApp.OpenDesignFile(v_Frame.FileFullName, false);
 
                                 SysUtils.SetPrecision_TenthousandPerMeter();
-                                foreach (KeyValuePair<int, string> V_StampInfos in dic2)
+                                foreach (KeyValuePair<int, string> V_StampInfos in dicSignImages)
                                 {
                                     doSign(V_StampInfos.Key, v_StampModel_Rep.DicPeople[V_StampInfos.Value],
                                         v_StampModel_Rep.Scale, v_SheetID2, V_StampInfos.Value, v_StampModel_Rep.CellWidth, v_StampModel_Rep.CellHeight);

@@ -47,8 +47,8 @@ namespace NorreNex.PimsOperation
             { 
                 string v_IndexCode = selectedDoc.PimsDgnInfo.IndexCode;
                 string v_PimsID = selectedDoc.PimsDgnInfo.ID;
-                string v_RelativePath;
-                v_RelativePath = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, selectedDoc.FolderIndex, 0, selectedDoc.FileName);
+                string v_FullPath;
+                v_FullPath = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, selectedDoc.FolderIndex, 0, selectedDoc.FileName);
 
                 CurrOperationResult = new OperationResult(v_IndexCode);
                 OperationResults.Add(selectedDoc.PimsDgnInfo.ID, CurrOperationResult);
@@ -58,14 +58,14 @@ namespace NorreNex.PimsOperation
                 // 上传校验
                 _prog.ReportProgress(0, "正在校验上传图纸流程...", 1);
                 // Fills v_Frames and gates the merge, upload and attribute save.
-                if (DrawingOperation.ValidityCheck(v_RelativePath, selectedDoc, PIMSApp.CHECK_Upload, ref v_Frames))
+                if (DrawingOperation.ValidityCheck(v_FullPath, selectedDoc, PIMSApp.CHECK_Upload, ref v_Frames))
                 {
                     // 合并文件
                     _prog.ReportProgress( SysInfo.ScheduleValue(0.3) , "正在合并图纸文件...", 1);
                     string v_FileStoreID = "";
                     string v_MasterFileFullPath = "";
                     // The merged master file, not the local file, is what gets uploaded.
-                    if (DrawingOperation.MergeIntoMaster(v_RelativePath, ref v_MasterFileFullPath))
+                    if (DrawingOperation.MergeIntoMaster(v_FullPath, ref v_MasterFileFullPath))
                     {
                         // 保存文件
                         _prog.ReportProgress( SysInfo.ScheduleValue(0.7) , "正在上传图纸文件...", 1);
@@ -117,8 +117,8 @@ namespace NorreNex.PimsOperation
                 {
                     string v_IndexCode = selectedDoc.PimsDgnInfo.IndexCode;
                     string v_PimsID = selectedDoc.PimsDgnInfo.ID;
-                    string v_RelativePath;
-                    v_RelativePath = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, selectedDoc.FolderIndex, 0, selectedDoc.FileName);
+                    string v_FullPath;
+                    v_FullPath = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, selectedDoc.FolderIndex, 0, selectedDoc.FileName);
 
                     CurrOperationResult = new OperationResult(v_IndexCode);
                     OperationResults.Add(v_PimsID, CurrOperationResult);
@@ -129,12 +129,12 @@ namespace NorreNex.PimsOperation
                     IList<FrameModel> v_Frames = null;
                     // 上传校验
                     _prog.ReportProgress( SysInfo.ScheduleValue((executeNum - 1) * progress), "正在校验上传图纸流程...", executeNum);
-                    if (DrawingOperation.ValidityCheck(v_RelativePath, selectedDoc, PIMSApp.CHECK_Upload, ref v_Frames))
+                    if (DrawingOperation.ValidityCheck(v_FullPath, selectedDoc, PIMSApp.CHECK_Upload, ref v_Frames))
                     {
                         // 合并文件
                         _prog.ReportProgress( SysInfo.ScheduleValue(((executeNum - 1) + 0.3) * progress) , "正在合并图纸文件...", executeNum);
                         string v_MasterFileFullPath = "";
-                        if (DrawingOperation.MergeIntoMaster(v_RelativePath, ref v_MasterFileFullPath))
+                        if (DrawingOperation.MergeIntoMaster(v_FullPath, ref v_MasterFileFullPath))
                         {
                             // 保存文件
                             _prog.ReportProgress( SysInfo.ScheduleValue(((executeNum - 1) + 0.6) * progress), "正在上传图纸文件...", executeNum);
