@@ -43,13 +43,13 @@ namespace NorreNex.PimsOperation
                 string msg = null;
                 if (xml.ShowIsSuccess(ref msg))
                 {
-                    System.Windows.Forms.Form wnd = new DlgNewDrawing(folModel);
+                    DlgNewDrawing wnd = new DlgNewDrawing(folModel);
                     wnd.ShowDialog();
                     if (wnd.DialogResult == System.Windows.Forms.DialogResult.OK)
                     {
                         // newDoc is written only when the dialog returns OK. On cancel or any
                         // failure the caller's reference is left as it was.
-                        newDoc = (wnd as DlgNewDrawing).NewDoc;
+                        newDoc = wnd.NewDoc;
                         return true;
                     }
                 }
@@ -432,7 +432,7 @@ namespace NorreNex.PimsOperation
                     }
                     // Registration fills the last 40% of the bar. For example, the 2nd of 4 files
                     // reports 0.6 + 0.5 × 0.4 = 0.8.
-                    _prog.ReportProgress(SysInfo.ScheduleValue(0.6 + ((double)currNum / (double)allNum) * 0.4));
+                    _prog.ReportProgress(SysInfo.ScheduleValue(0.6 + ((double)currNum / allNum) * 0.4));
 
                     if (!bConflict)
                     {

@@ -145,7 +145,7 @@ namespace NorreNex.PimsOperation
                         TagElement v_Tag = EltCollection.Current.AsTagElement();
                         if (v_Tag != null)
                         {
-                            pimsFile.DefaultModelReference.CopyElement((Element)v_Tag, copyCtx);
+                            pimsFile.DefaultModelReference.CopyElement(v_Tag, copyCtx);
                         }
                     }
                 }
