@@ -698,12 +698,9 @@ namespace NorreNex.PimsOperation
                 }
                 else
                 {
-                    double totalSize = fs.Length;
-                    double bufferSize = 0;
                     int rByteSize;
                     while ((rByteSize = fs.Read(bufferBag, 0, bufferBag.Length)) != 0)
                     {
-                        bufferSize += rByteSize;
                         // 末段不足一块时只发送读到的字节
                         if (rByteSize < bufferBag.Length)
                         {

@@ -156,8 +156,7 @@ namespace NorreNex.PimsOperation
                                 System.Windows.Forms.MessageBox.Show("PW服务器上没有对应的图册目录，处理失败！", PIMSApp.MESSAGE_TYPE_ERROR, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                                 return false;
                             }
-                            DirectoryInfo dir = new DirectoryInfo(_strOutputPath);
-                            foreach (FileInfo fileInfo in dir.GetFiles("*.dgn"))
+                            foreach (FileInfo fileInfo in new DirectoryInfo(_strOutputPath).GetFiles("*.dgn"))
                             {
                                 if (fileInfo.Name.StartsWith(strHeader))
                                 {
@@ -187,8 +186,7 @@ namespace NorreNex.PimsOperation
                             }
                             string currPath = "";
                             IList<string> existFolders = new List<string>();
-                            DirectoryInfo fouder = new DirectoryInfo(_strOutputPath);
-                            DirectoryInfo[] subfouders = fouder.GetDirectories();
+                            DirectoryInfo[] subfouders = new DirectoryInfo(_strOutputPath).GetDirectories();
 
                             // Project folders are matched by name prefix. If several match, the
                             // user chooses one. If none match, the search for the volume continues
@@ -219,8 +217,7 @@ namespace NorreNex.PimsOperation
                                 _strOutputPath = _strOutputPath + existFolders[0];
                             }
 
-                            DirectoryInfo fouder2 = new DirectoryInfo(_strOutputPath);
-                            foreach (DirectoryInfo dirInfo in fouder2.GetDirectories())
+                            foreach (DirectoryInfo dirInfo in new DirectoryInfo(_strOutputPath).GetDirectories())
                             {
                                 // The first subfolder whose name starts with the volume code is
                                 // taken, and the search stops there.

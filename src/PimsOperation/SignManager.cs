@@ -30,8 +30,6 @@ namespace NorreNex.PimsOperation
         /// <returns></returns>
         private static bool SplitCellFromFile(DesignFile designFile, ref IList<FrameModel> frames)
         {
-            bool v_Result = false;
-
             // 按图框元素切割图纸
             IList<FrameModel> v_Frames = ScanFrameElements(designFile);
             int v_FrameCount = v_Frames.Count;
@@ -40,15 +38,14 @@ namespace NorreNex.PimsOperation
             // added.
             if (v_FrameCount < 1) // 图纸内无图框
             {
-                return v_Result;
+                return false;
             }
             if (v_FrameCount == 1) //如果文件里只有1个图框，则不需要切割文件
             {
                 // A single frame is signed in the downloaded file itself rather than in a copy.
                 v_Frames[0].FileFullName = designFile.FullName;
                 frames = v_Frames;
-                v_Result = true;
-                return v_Result;
+                return true;
             }
 
             string folderPath = designFile.Path + "\\"; //保存文件夹
@@ -158,9 +155,8 @@ namespace NorreNex.PimsOperation
             }
 
             frames = v_Frames;
-            v_Result = true;
 
-            return v_Result;
+            return true;
         }
 
 
@@ -202,8 +198,7 @@ namespace NorreNex.PimsOperation
             // Point and scale are passed by reference and may be adjusted before insertion.
             SysUtils.SetPrecisionScale(ref point, ref scale);
 
-            ADPoint3d v_Point = new ADPoint3d(point.X, point.Y, point.Z);
-            Functions.InsertSignPic(SysInfo.PATH_SIGNIMAGETMP + @"SignImg" + index + ".JPEG", "签署", v_Point, scale, width, height);
+            Functions.InsertSignPic(SysInfo.PATH_SIGNIMAGETMP + @"SignImg" + index + ".JPEG", "签署", new ADPoint3d(point.X, point.Y, point.Z), scale, width, height);
         }
 
         /// <summary>
@@ -326,9 +321,7 @@ namespace NorreNex.PimsOperation
                                 // stamped.
                                 if (PimsService.GetSignPicLengthXml(v_SheetID2, GWType).GetSignImgLength())
                                 {
-                                    byte[] SignPicStream = PimsService.GetSignPic(v_SheetID2, GWType);
-
-                                    if (saveImageFromStreams(SignPicStream, v_index))
+                                    if (saveImageFromStreams(PimsService.GetSignPic(v_SheetID2, GWType), v_index))
                                     {
                                         dicSignImages.Add(v_index, GWType);
                                     }
@@ -505,9 +498,7 @@ namespace NorreNex.PimsOperation
                                 v_index = GW.List.IndexOf(GWType);
                                 if (PimsService.GetSignPicLengthXml(v_SheetID2, GWType).GetSignImgLength())
                                 {
-                                    byte[] SignPicStream = PimsService.GetSignPic(v_SheetID2, GWType);
-
-                                    if (saveImageFromStreams(SignPicStream, v_index))
+                                    if (saveImageFromStreams(PimsService.GetSignPic(v_SheetID2, GWType), v_index))
                                     {
                                         dicSignImages.Add(v_index, GWType);
                                     }

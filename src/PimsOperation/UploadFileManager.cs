@@ -123,7 +123,6 @@ namespace NorreNex.PimsOperation
                     CurrOperationResult = new OperationResult(v_IndexCode);
                     OperationResults.Add(v_PimsID, CurrOperationResult);
 
-                    string v_PimsFullID = selectedDoc.PimsDgnInfo.FullNodeID;
                     string v_ItemText = selectedDoc.PimsDgnInfo.ItemText;
 
                     IList<FrameModel> v_Frames = null;
