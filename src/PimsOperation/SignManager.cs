@@ -30,8 +30,6 @@ namespace NorreNex.PimsOperation
         /// <returns></returns>
         private static bool SplitCellFromFile(DesignFile designFile, ref IList<FrameModel> frames)
         {
-            bool v_Result = false;
-
             // 按图框元素切割图纸
             IList<FrameModel> v_Frames = ScanFrameElements(designFile);
             int v_FrameCount = v_Frames.Count;
@@ -40,15 +38,14 @@ namespace NorreNex.PimsOperation
             // added.
             if (v_FrameCount < 1) // 图纸内无图框
             {
-                return v_Result;
+                return false;
             }
             if (v_FrameCount == 1) //如果文件里只有1个图框，则不需要切割文件
             {
                 // A single frame is signed in the downloaded file itself rather than in a copy.
                 v_Frames[0].FileFullName = designFile.FullName;
                 frames = v_Frames;
-                v_Result = true;
-                return v_Result;
+                return true;
             }
 
             string folderPath = designFile.Path + "\\"; //保存文件夹
@@ -145,7 +142,7 @@ namespace NorreNex.PimsOperation
                         TagElement v_Tag = EltCollection.Current.AsTagElement();
                         if (v_Tag != null)
                         {
-                            pimsFile.DefaultModelReference.CopyElement((Element)v_Tag, copyCtx);
+                            pimsFile.DefaultModelReference.CopyElement(v_Tag, copyCtx);
                         }
                     }
                 }
@@ -158,9 +155,8 @@ namespace NorreNex.PimsOperation
             }
 
             frames = v_Frames;
-            v_Result = true;
 
-            return v_Result;
+            return true;
         }
 
 
@@ -202,8 +198,7 @@ namespace NorreNex.PimsOperation
             // Point and scale are passed by reference and may be adjusted before insertion.
             SysUtils.SetPrecisionScale(ref point, ref scale);
 
-            ADPoint3d v_Point = new ADPoint3d(point.X, point.Y, point.Z);
-            Functions.InsertSignPic(SysInfo.PATH_SIGNIMAGETMP + @"SignImg" + index + ".JPEG", "签署", v_Point, scale, width, height);
+            Functions.InsertSignPic(SysInfo.PATH_SIGNIMAGETMP + @"SignImg" + index + ".JPEG", "签署", new ADPoint3d(point.X, point.Y, point.Z), scale, width, height);
         }
 
         /// <summary>
@@ -258,15 +253,15 @@ namespace NorreNex.PimsOperation
                 if (v_PimsRes.ShowIsSuccess(ref v_StatusMsg))
                 {
                     _prog.ReportProgress(SysInfo.ScheduleValue(0.1), "正在下载图纸文件...", 1);
-                    string v_RelativePath;
-                    v_RelativePath = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, selectedDoc.FolderIndex, 0, selectedDoc.FileName);
+                    string v_FullPath;
+                    v_FullPath = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, selectedDoc.FolderIndex, 0, selectedDoc.FileName);
 
-                    string v_FolderPath = Path.GetDirectoryName(v_RelativePath) + @"\";
+                    string v_FolderPath = Path.GetDirectoryName(v_FullPath) + @"\";
 
                     string v_FileStoreID = selectedDoc.PimsDgnInfo.FileStoreID;
                     // A file in use locally is not overwritten; the result records the message and
                     // nothing else runs.
-                    if (File.Exists(v_RelativePath) && SysUtils.IsFileInUse(v_RelativePath))
+                    if (File.Exists(v_FullPath) && SysUtils.IsFileInUse(v_FullPath))
                     {
                         CurrOperationResult.StatusMsg = "图纸文件被打开或被占用！";
                     }
@@ -286,8 +281,8 @@ namespace NorreNex.PimsOperation
                         }
                         else
                         {
-                            DrawingOperation.DownloadFile(v_FileStoreID, v_RelativePath, true);
-                            dic.Add(v_FileStoreID, v_RelativePath);
+                            DrawingOperation.DownloadFile(v_FileStoreID, v_FullPath, true);
+                            dic.Add(v_FileStoreID, v_FullPath);
                         }
                         // Records the downloaded files in shared memory for use outside this
                         // method.
@@ -298,13 +293,13 @@ namespace NorreNex.PimsOperation
                         // Set before every OpenDesignFile, including each frame file opened below.
                         TmpDocument.IsPimsDgnOpr = true;
 
-                        DesignFile v_DesignFile = Utilities.ComApp.OpenDesignFile(v_RelativePath, false);
+                        DesignFile v_DesignFile = Utilities.ComApp.OpenDesignFile(v_FullPath, false);
                         IList<FrameModel> v_Frames = new List<FrameModel>();
                         if (SplitCellFromFile(v_DesignFile, ref v_Frames))
                         {
                             List<PDFInfo> v_PDFInfos = new List<PDFInfo>();
                             PDFInfo v_PDFInfo = new PDFInfo(v_Frames, v_FolderPath, v_IndexCode,
-                                selectedDoc.PimsDgnInfo.ProjectInfo.Name, v_PimsID, v_FileStoreID, v_RelativePath, true);
+                                selectedDoc.PimsDgnInfo.ProjectInfo.Name, v_PimsID, v_FileStoreID, v_FullPath, true);
                             v_PDFInfos.Add(v_PDFInfo);
 
                             // 下载签名图片
@@ -316,7 +311,7 @@ namespace NorreNex.PimsOperation
                             SheetReviewCfgXml v_StampModel_Rep = new SheetReviewCfgXml();
                             string v_SheetID2 = selectedDoc.PimsDgnInfo.ID;
                             int v_index = 0;
-                            IDictionary<int, String> dic2 = new Dictionary<int, string>();
+                            IDictionary<int, String> dicSignImages = new Dictionary<int, string>();
                             foreach (String GWType in GW.List)
                             {
                                 // The key is the position in GW.List, matching the SignImg index
@@ -326,11 +321,9 @@ namespace NorreNex.PimsOperation
                                 // stamped.
                                 if (PimsService.GetSignPicLengthXml(v_SheetID2, GWType).GetSignImgLength())
                                 {
-                                    byte[] SignPicStream = PimsService.GetSignPic(v_SheetID2, GWType);
-
-                                    if (saveImageFromStreams(SignPicStream, v_index))
+                                    if (saveImageFromStreams(PimsService.GetSignPic(v_SheetID2, GWType), v_index))
                                     {
-                                        dic2.Add(v_index, GWType);
+                                        dicSignImages.Add(v_index, GWType);
                                     }
                                 }
                             }
@@ -348,7 +341,7 @@ namespace NorreNex.PimsOperation
                                 // restored before saving.
                                 SysUtils.SetPrecision_TenthousandPerMeter();
 
-                                foreach (KeyValuePair<int, string> V_StampInfos in dic2)
+                                foreach (KeyValuePair<int, string> V_StampInfos in dicSignImages)
                                 {
                                     // Looks up the stamp point by reviewer type; a type missing
                                     // from DicPeople throws and goes to the catch.
@@ -422,10 +415,10 @@ namespace NorreNex.PimsOperation
                     string v_IndexCode = selectedDoc.PimsDgnInfo.IndexCode;
                     string v_PimsID = selectedDoc.PimsDgnInfo.ID;
 
-                    string v_RelativePath;
-                    v_RelativePath = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, selectedDoc.FolderIndex, 0, selectedDoc.FileName);
+                    string v_FullPath;
+                    v_FullPath = DocumentUtils.GetCombinePath(CurrUser.UserWksPath, selectedDoc.FolderIndex, 0, selectedDoc.FileName);
 
-                    string v_FolderPath = Path.GetDirectoryName(v_RelativePath) + @"\";
+                    string v_FolderPath = Path.GetDirectoryName(v_FullPath) + @"\";
 
                     string v_FileStoreID = selectedDoc.PimsDgnInfo.FileStoreID;
 
@@ -446,7 +439,7 @@ namespace NorreNex.PimsOperation
                         _prog.ReportProgress( SysInfo.ScheduleValue(((executeNum - 1) + 0.2) * progress) , "正在下载图纸文件...", executeNum);
 
                         // 下载文件
-                        if (File.Exists(v_RelativePath) && SysUtils.IsFileInUse(v_RelativePath))
+                        if (File.Exists(v_FullPath) && SysUtils.IsFileInUse(v_FullPath))
                         {
                             CurrOperationResult.StatusMsg = "图纸文件被打开或被占用！";
                             // Skips this document; its folder and images stay until a later
@@ -466,8 +459,8 @@ namespace NorreNex.PimsOperation
                         }
                         else
                         {
-                            DrawingOperation.DownloadFile(v_FileStoreID, v_RelativePath, true);
-                            dic.Add(v_FileStoreID, v_RelativePath);
+                            DrawingOperation.DownloadFile(v_FileStoreID, v_FullPath, true);
+                            dic.Add(v_FileStoreID, v_FullPath);
                         }
                         ShareMemLib.SetDownloadedFile(dic);
 
@@ -476,7 +469,7 @@ namespace NorreNex.PimsOperation
 
                         TmpDocument.IsPimsDgnOpr = true;
 
-                        DesignFile v_DesignFile = Utilities.ComApp.OpenDesignFile(v_RelativePath, false);
+                        DesignFile v_DesignFile = Utilities.ComApp.OpenDesignFile(v_FullPath, false);
                         Directory.CreateDirectory(SysInfo.PATH_SIGNIMAGETMP);
 
                         IList<FrameModel> v_Frames = new List<FrameModel>();
@@ -487,7 +480,7 @@ namespace NorreNex.PimsOperation
                             #region
 
                             v_PDFInfo = new PDFInfo(v_Frames, v_FolderPath, v_IndexCode,
-                                selectedDoc.PimsDgnInfo.ProjectInfo.Name, v_PimsID, v_FileStoreID, v_RelativePath, true);
+                                selectedDoc.PimsDgnInfo.ProjectInfo.Name, v_PimsID, v_FileStoreID, v_FullPath, true);
                             v_PDFInfos.Add(v_PDFInfo);
 
                             #endregion
@@ -499,17 +492,15 @@ namespace NorreNex.PimsOperation
 
                             string v_SheetID2 = selectedDoc.PimsDgnInfo.ID;
                             int v_index = 0;
-                            IDictionary<int, String> dic2 = new Dictionary<int, string>();
+                            IDictionary<int, String> dicSignImages = new Dictionary<int, string>();
                             foreach (String GWType in GW.List)
                             {
                                 v_index = GW.List.IndexOf(GWType);
                                 if (PimsService.GetSignPicLengthXml(v_SheetID2, GWType).GetSignImgLength())
                                 {
-                                    byte[] SignPicStream = PimsService.GetSignPic(v_SheetID2, GWType);
-
-                                    if (saveImageFromStreams(SignPicStream, v_index))
+                                    if (saveImageFromStreams(PimsService.GetSignPic(v_SheetID2, GWType), v_index))
                                     {
-                                        dic2.Add(v_index, GWType);
+                                        dicSignImages.Add(v_index, GWType);
                                     }
                                 }
                             }
@@ -528,7 +519,7 @@ namespace NorreNex.PimsOperation
                                 v_DesignFile = Utilities.ComApp.OpenDesignFile(v_Frame.FileFullName, false);
 
                                 SysUtils.SetPrecision_TenthousandPerMeter();
-                                foreach (KeyValuePair<int, string> V_StampInfos in dic2)
+                                foreach (KeyValuePair<int, string> V_StampInfos in dicSignImages)
                                 {
                                     doSign(V_StampInfos.Key, v_StampModel_Rep.DicPeople[V_StampInfos.Value],
                                         v_StampModel_Rep.Scale, v_SheetID2, V_StampInfos.Value, v_StampModel_Rep.CellWidth, v_StampModel_Rep.CellHeight);
