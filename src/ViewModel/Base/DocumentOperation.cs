@@ -241,7 +241,7 @@ namespace NorreNex.ViewModel.Base
             else
             {
                 ObservableCollection<DocdetailModel> docdetail = new ObservableCollection<DocdetailModel>();
-                if (!DocumentController.DocVersionRecord(doc.DocumentId, 1, 2, ref docdetail))
+                if (!DocumentController.DocVersionRecord(doc.DocumentId, PublishStatus.Published, 2, ref docdetail))
                 {
                     return false;
                 }

@@ -77,7 +77,7 @@ namespace NorreNex.ViewModel.FileRecording
             else if (flag == ViewType.PublishRecord)
             {
                 _title = "发布版本记录 - " + docModel.DocName;
-                if (DocumentController.DocVersionRecord(docModel.DocumentId, 1, 1, ref docInfos))
+                if (DocumentController.DocVersionRecord(docModel.DocumentId, PublishStatus.Published, 1, ref docInfos))
                     _default.DocInfos = docInfos;
                 BtnContent = "还原至此版本";
                 CannotReturn = docModel.DocStatus == StatusIndex.Published ? "* 该设计文档已经发布，不能还原！" : "";
@@ -88,7 +88,7 @@ namespace NorreNex.ViewModel.FileRecording
             else if (flag == ViewType.HistroyRecord)
             {
                 _title = "历史发布版本 - " + docModel.DocName;
-                if (DocumentController.DocVersionRecord(docModel.DocumentId, 1, 0, ref docInfos))
+                if (DocumentController.DocVersionRecord(docModel.DocumentId, PublishStatus.Published, 0, ref docInfos))
                     _default.DocInfos = docInfos;
                 SeeRef = Visibility.Hidden;
                 BtnContent = "参考此版本";

@@ -283,7 +283,7 @@ namespace NorreNex.ViewModel.ReferenceAttach
                         else//文件没编辑过未发布或者是别人编辑发布的
                         {
                             ObservableCollection<DocdetailModel> docdetail = new ObservableCollection<DocdetailModel>();
-                            if (!DocumentController.DocVersionRecord(this.SelectedDoc.DocumentId, 1, 2, ref docdetail))
+                            if (!DocumentController.DocVersionRecord(this.SelectedDoc.DocumentId, PublishStatus.Published, 2, ref docdetail))
                             {
                                 return;
                             }

@@ -244,7 +244,7 @@ namespace NorreNex.ViewModel.ReferenceReattach
                                 // Requests the first record of the version history with arguments
                                 // 1 and 2; the first entry's DocumentId is taken as the latest
                                 // published version.
-                                if (!DocumentController.DocVersionRecord(this.SelectedDoc.DocumentId, 1, 2, ref docdetail))
+                                if (!DocumentController.DocVersionRecord(this.SelectedDoc.DocumentId, PublishStatus.Published, 2, ref docdetail))
                                 {
                                     return;
                                 }
