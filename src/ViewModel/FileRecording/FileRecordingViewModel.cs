@@ -337,16 +337,16 @@ namespace NorreNex.ViewModel.FileRecording
                             break;
 
                         case ViewType.PublishRecord:
-                            var Model = new PublishViewModel(_docModel.DocName, null, false);
+                            var returnModel = new PublishViewModel(_docModel.DocName, null, false);
                             WindowManager.Register<WinReturn>("WinReturn");
-                            if (WindowManager.ShowDialog("WinReturn", Model) == true)
+                            if (WindowManager.ShowDialog("WinReturn", returnModel) == true)
                             {
                                 if (CurrDocument.ActiveDoc != null && CurrDocument.ActiveDoc.OrigId == SelDocdetail.OrigId)
                                 {
                                     SelDocModel = new DocModel();
                                     // A publish restore uses only the document id; no detail id is
                                     // passed.
-                                    if (DocumentController.DocRest(SelDocdetail.DocumentId, Model.Describe,
+                                    if (DocumentController.DocRest(SelDocdetail.DocumentId, returnModel.Describe,
                                         _docModel.ParentFolder, ref SelDocModel))
                                     {
                                         CurrDocument.ActiveDoc = null;
@@ -357,7 +357,7 @@ namespace NorreNex.ViewModel.FileRecording
                                 else
                                 {
                                     SelDocModel = new DocModel();
-                                    if (DocumentController.DocRest(SelDocdetail.DocumentId, Model.Describe,
+                                    if (DocumentController.DocRest(SelDocdetail.DocumentId, returnModel.Describe,
                                         _docModel.ParentFolder, ref SelDocModel))
                                     {
                                         IsAskOpen = true;
