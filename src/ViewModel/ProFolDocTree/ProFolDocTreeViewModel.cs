@@ -643,10 +643,9 @@ namespace NorreNex.ViewModel.ProFolDocTree
                         {
                             FileRecordingViewModel recordingVm = new FileRecordingViewModel(SelectedDoc, FileRecordingViewModel.ViewType.HistroyRecord);
                             WindowManager.Register<WinPublishedFiles>("WinPublishedFiles");
-                            var result = WindowManager.ShowDialog("WinPublishedFiles", recordingVm, null, true);
                             // Reference runs only when the dialog returned true, and it uses the
                             // version chosen in the dialog, not SelectedDoc.
-                            if (result == true && Reference(recordingVm.SelDocModel, false))
+                            if (WindowManager.ShowDialog("WinPublishedFiles", recordingVm, null, true) == true && Reference(recordingVm.SelDocModel, false))
                             {
                                 UpdateDocList();
                             }
@@ -694,10 +693,9 @@ namespace NorreNex.ViewModel.ProFolDocTree
                         // The dialog checks in the active document, not SelectedDoc. Its title
                         // uses the active document's name.
                         WindowManager.Register<WinCheckinFile>("WinCheckinFile2");
-                        var result = WindowManager.ShowDialog("WinCheckinFile2",
+                        if (WindowManager.ShowDialog("WinCheckinFile2",
                             new CheckinFileViewModel(CheckinFileViewModel.CheckInType.CheckInNotUpdateStatus),
-                            "检入 - " + CurrDocument.ActiveDoc.DocName, false);
-                        if (result == true)
+                            "检入 - " + CurrDocument.ActiveDoc.DocName, false) == true)
                         {
                             UpdateDocList();
                             MessageBox.Show(SysMsg.DOC_CHECKIN_SUCCESS, SysMsg.TYPE_PROMPT,
@@ -797,8 +795,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
                             newDocVm = new NewDocmentViewModel(null);
                         }
                         WindowManager.Register<WinNewDocment>("WinNewDocment");
-                        var result = WindowManager.ShowDialog("WinNewDocment", newDocVm, null, true);
-                        if (result == true)
+                        if (WindowManager.ShowDialog("WinNewDocment", newDocVm, null, true) == true)
                         {
                             // The tree selection follows the folder chosen in the dialog before
                             // the new document is opened for editing.
@@ -829,8 +826,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
                         if (SelectedDoc != null)
                         {
                             WindowManager.Register<WinNewVersion>("WinNewVersion");
-                            var result = WindowManager.ShowDialog("WinNewVersion", new NewVersionViewModel(SelectedDoc), null, true);
-                            if (result == true)
+                            if (WindowManager.ShowDialog("WinNewVersion", new NewVersionViewModel(SelectedDoc), null, true) == true)
                             {
                                 UpdateDocList();
                             }
@@ -895,8 +891,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
                         if (SelectedDoc != null)
                         {
                             WindowManager.Register<WinRenameDocument>("WinRenameDocument");
-                            var result = WindowManager.ShowDialog("WinRenameDocument", new RenameDocumentViewModel(SelectedDoc), null, true);
-                            if (result == true)
+                            if (WindowManager.ShowDialog("WinRenameDocument", new RenameDocumentViewModel(SelectedDoc), null, true) == true)
                             {
                                 UpdateDocList();
                             }
@@ -1103,8 +1098,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
 
                         PublishViewModel publishVm = new PublishViewModel(SelectedDoc.DocName, SelectedDoc.ProjectId, true);
                         WindowManager.Register<WinPublish>("WinPublish");
-                        var result = WindowManager.ShowDialog("WinPublish", publishVm, null, true);
-                        if (result != true)
+                        if (WindowManager.ShowDialog("WinPublish", publishVm, null, true) != true)
                         {
                             return;
                         }
@@ -1285,8 +1279,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
                         // returns anything but true.
                         PublishViewModel publishVm = new PublishViewModel(SelectedDoc.DocName, SelectedDoc.ProjectId, true);
                         WindowManager.Register<WinPublish>("WinPublish");
-                        var result = WindowManager.ShowDialog("WinPublish", publishVm, null, true);
-                        if (result != true)
+                        if (WindowManager.ShowDialog("WinPublish", publishVm, null, true) != true)
                         {
                             return;
                         }
@@ -1425,8 +1418,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
                         }
                         FileRecordingViewModel recordingVm = new FileRecordingViewModel(SelectedDoc, FileRecordingViewModel.ViewType.PublishRecord);
                         WindowManager.Register<WinPublishedFiles>("WinPublishedFiles");
-                        var result = WindowManager.ShowDialog("WinPublishedFiles", recordingVm, null, true);
-                        if (result == true)
+                        if (WindowManager.ShowDialog("WinPublishedFiles", recordingVm, null, true) == true)
                         {
                             // When IsAskOpen is set and the user declines, the tree is only
                             // refreshed. When IsAskOpen is not set, or the user accepts, the
@@ -1467,8 +1459,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
                         // The key passed to Register must match the one passed to ShowDialog
                         // exactly, spelling included.
                         WindowManager.Register<WinPublishedFiles>("WinFileRocording");
-                        var result = WindowManager.ShowDialog("WinFileRocording", recordingVm, null, true);
-                        if (result == true)
+                        if (WindowManager.ShowDialog("WinFileRocording", recordingVm, null, true) == true)
                         {
                             if (recordingVm.IsAskOpen && MessageBox.Show("还原成功，是否打开该文档?", SysMsg.TYPE_QUESTION,
                                 MessageBoxButton.OKCancel, MessageBoxImage.Question) != MessageBoxResult.OK)
@@ -2077,9 +2068,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
                     projectListClick = new BaseCommand(o =>
                     {
                         WindowManager.Register<WinOpenFile>("WinOpenFile");
-                        var result = WindowManager.ShowDialog("WinOpenFile", new OpenFileViewModel(false), null, true);
-
-                        if (result == true)
+                        if (WindowManager.ShowDialog("WinOpenFile", new OpenFileViewModel(false), null, true) == true)
                         {
                             UpdateDocList();//刷新列表
                         }

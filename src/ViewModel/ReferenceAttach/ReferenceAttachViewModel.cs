@@ -333,8 +333,7 @@ namespace NorreNex.ViewModel.ReferenceAttach
                     {
                         FileRecordingViewModel viewModel = new FileRecordingViewModel(this.SelectedDoc,FileRecordingViewModel.ViewType.HistroyRecord);
                         WindowManager.Register<WinPublishedFiles>("WinPublishedFiles");
-                        bool? dialogResult = WindowManager.ShowDialog("WinPublishedFiles", viewModel, null, true);
-                        if (dialogResult == true)
+                        if (WindowManager.ShowDialog("WinPublishedFiles", viewModel, null, true) == true)
                         {
                             if (!SelectedDocList.Contains(viewModel.SelDocModel))
                             {

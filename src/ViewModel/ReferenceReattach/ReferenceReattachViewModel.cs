@@ -317,8 +317,7 @@ namespace NorreNex.ViewModel.ReferenceReattach
                     {
                         FileRecordingViewModel viewModel = new FileRecordingViewModel(this.SelectedDoc, FileRecordingViewModel.ViewType.HistroyRecord);
                         WindowManager.Register<WinPublishedFiles>("WinPublishedFiles");
-                        bool? dialogResult = WindowManager.ShowDialog("WinPublishedFiles", viewModel, null, true);
-                        if (dialogResult == true)
+                        if (WindowManager.ShowDialog("WinPublishedFiles", viewModel, null, true) == true)
                         {
                             IDictionary<string, string> dicFiles = new Dictionary<string, string>();
                             if (DownloadHelper.DownloadDocument(viewModel.SelDocModel, downloadReference: true, false, false, ref dicFiles))

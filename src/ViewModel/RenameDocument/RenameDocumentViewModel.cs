@@ -168,10 +168,9 @@ namespace NorreNex.ViewModel.RenameDocument
                         dialog.Multiselect = false;
                         dialog.RestoreDirectory = true;
                         dialog.DefaultExt = "Dgn";
-                        bool? result = dialog.ShowDialog();
                         // ShowDialog returns a nullable bool, so both false and null mean the user
                         // cancelled and the previous choice is kept.
-                        if (result == true)
+                        if (dialog.ShowDialog() == true)
                         {
                             ReplaceFileName = dialog.FileName;
                         }

@@ -148,8 +148,7 @@ namespace NorreNex.ViewModel.WorkspaceRes
                             bool isDir = false;
                             for (int j = 0; j < objs.Length; j++)
                             {
-                                string objpath = objs[j];
-                                if (System.IO.Directory.Exists(objpath))
+                                if (System.IO.Directory.Exists(objs[j]))
                                 {
                                     isDir = true;
                                     break;
@@ -201,8 +200,7 @@ namespace NorreNex.ViewModel.WorkspaceRes
                             bool isDir = false;
                             for (int j = 0; j < objs.Length; j++)
                             {
-                                string objpath = objs[j];
-                                if (System.IO.Directory.Exists(objpath))
+                                if (System.IO.Directory.Exists(objs[j]))
                                 {
                                     isDir = true;
                                     break;
