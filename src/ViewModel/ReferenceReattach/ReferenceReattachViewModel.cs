@@ -244,7 +244,7 @@ namespace NorreNex.ViewModel.ReferenceReattach
                                 // Requests the first record of the version history with arguments
                                 // 1 and 2; the first entry's DocumentId is taken as the latest
                                 // published version.
-                                if (!DocumentController.DocVersionRecord(this.SelectedDoc.DocumentId, 1, 2, ref docdetail))
+                                if (!DocumentController.DocVersionRecord(this.SelectedDoc.DocumentId, PublishStatus.Published, 2, ref docdetail))
                                 {
                                     return;
                                 }
@@ -317,8 +317,7 @@ namespace NorreNex.ViewModel.ReferenceReattach
                     {
                         FileRecordingViewModel viewModel = new FileRecordingViewModel(this.SelectedDoc, FileRecordingViewModel.ViewType.HistroyRecord);
                         WindowManager.Register<WinPublishedFiles>("WinPublishedFiles");
-                        bool? dialogResult = WindowManager.ShowDialog("WinPublishedFiles", viewModel, null, true);
-                        if (dialogResult == true)
+                        if (WindowManager.ShowDialog("WinPublishedFiles", viewModel, null, true) == true)
                         {
                             IDictionary<string, string> dicFiles = new Dictionary<string, string>();
                             if (DownloadHelper.DownloadDocument(viewModel.SelDocModel, downloadReference: true, false, false, ref dicFiles))
