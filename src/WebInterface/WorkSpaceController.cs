@@ -28,10 +28,10 @@ namespace NorreNex.WebInterface
                 WorkSpaceService service = new WorkSpaceService();
                 // The second and third arguments are passed as fixed strings. The same query runs
                 // again below with "2", and both result lists are appended in that order.
-                var resvu = service.Page(classifyId, "1", "3");
-                if (resvu != null && resvu.list != null)
+                var firstResult = service.Page(classifyId, "1", "3");
+                if (firstResult != null && firstResult.list != null)
                 {
-                    foreach (var item in resvu.list)
+                    foreach (var item in firstResult.list)
                     {
                         WorkspaceModel entry = new WorkspaceModel();
                         entry.WorkspaceType.DictionarydataName = item.classifyValue;
@@ -48,7 +48,7 @@ namespace NorreNex.WebInterface
                         // collection. Entries from the second query start again at 1. IndexOf
                         // finds the first equal element, so a repeated item would get the earlier
                         // position.
-                        entry.Ordinal = resvu.list.IndexOf(item) + 1;
+                        entry.Ordinal = firstResult.list.IndexOf(item) + 1;
                         workspaces.Add(entry);
                     }
                 }

@@ -68,8 +68,8 @@ namespace NorreNex.WebInterface
             try
             {
                 WorkspacedirService workDirSrv = new WorkspacedirService(ServerController.ServerApiInfo);
-                IList<WorkDirBean> tasks = workDirSrv.QueryTree(workspaceId);
-                foreach (var item in tasks)
+                IList<WorkDirBean> workDirBeans = workDirSrv.QueryTree(workspaceId);
+                foreach (var item in workDirBeans)
                 {
                     WorkDirModel workDir = new WorkDirModel();
                     workDir.DirImage = ImageIndex.Folder;

@@ -22,24 +22,24 @@ namespace NorreNex.WebInterface
             try
             {
                 WorkspacedirfileService workDirFileSrv = new WorkspacedirfileService(ServerController.ServerApiInfo);
-                PitServer.SDK.Bean.Response.Base.PageBean<WorkDirFileBean> tasks = workDirFileSrv.GetWorkDirFiles(workdirId);
-                if (tasks != null && tasks.list != null)
+                PitServer.SDK.Bean.Response.Base.PageBean<WorkDirFileBean> filePage = workDirFileSrv.GetWorkDirFiles(workdirId);
+                if (filePage != null && filePage.list != null)
                 {
-                    foreach (var item in tasks.list)
+                    foreach (var item in filePage.list)
                     {
-                        WorkDirFileModel task = new WorkDirFileModel();
+                        WorkDirFileModel fileModel = new WorkDirFileModel();
                         // IndexOf is a linear search per item, so numbering is quadratic in list
                         // size; equal items would also get the number of the first match.
-                        task.Ordinal = tasks.list.IndexOf(item) + 1;
-                        task.FileMd5 = item.fileMd5;
-                        task.WorkdirFileId = item.workdirFileId;
-                        task.WorkspaceId = item.workspaceId;
-                        task.WorkdirId = item.workdirId;
-                        task.WorkdirFileName = item.workdirFileName;
-                        task.WorkdirFileDesc = item.workdirFileDesc;
-                        task.FileId = item.fileId;
-                        task.WorkdirFileRelativepath = item.workdirFileRelativepath;
-                        workDirFiles.Add(task);
+                        fileModel.Ordinal = filePage.list.IndexOf(item) + 1;
+                        fileModel.FileMd5 = item.fileMd5;
+                        fileModel.WorkdirFileId = item.workdirFileId;
+                        fileModel.WorkspaceId = item.workspaceId;
+                        fileModel.WorkdirId = item.workdirId;
+                        fileModel.WorkdirFileName = item.workdirFileName;
+                        fileModel.WorkdirFileDesc = item.workdirFileDesc;
+                        fileModel.FileId = item.fileId;
+                        fileModel.WorkdirFileRelativepath = item.workdirFileRelativepath;
+                        workDirFiles.Add(fileModel);
                     }
                 }
             }
