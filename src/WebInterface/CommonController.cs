@@ -20,18 +20,18 @@ namespace NorreNex.WebInterface
             // Example: newRefVersion true, publishStatus 1, versionSeq 3, docName "A" gives
             // "[参考有更新][发布][3] A"; a null versionSeq leaves empty brackets.
             doc.DisplayDocName = (newRefVersion==true ? "[参考有更新]":"") +
-                                ((publishStatus != null && publishStatus==1)? "[发布]" : "[工作]") + string.Format("[{0}] ", versionSeq) + docName;
+                                ((publishStatus != null && publishStatus==PublishStatus.Published)? "[发布]" : "[工作]") + string.Format("[{0}] ", versionSeq) + docName;
             // Published status wins over checkout: a published document shows as published even
             // when checkoutStatus is true.
-            doc.DocStatus = (publishStatus != null && publishStatus==1) ? StatusIndex.Published : 
+            doc.DocStatus = (publishStatus != null && publishStatus==PublishStatus.Published) ? StatusIndex.Published : 
                 ((checkoutStatus!=null && checkoutStatus==true) ? StatusIndex.CheckOut : StatusIndex.CheckIn);
             doc.HaveUpdate = newRefVersion == true;
-            doc.Tooltip = (publishStatus != null && publishStatus == 1) ? "发布状态" : ((checkoutStatus != null && checkoutStatus == true) ? "检出状态" : "检入状态");
-            doc.DocImage = (publishStatus != null && publishStatus==1) ? ImageIndex.Publish : 
+            doc.Tooltip = (publishStatus != null && publishStatus == PublishStatus.Published) ? "发布状态" : ((checkoutStatus != null && checkoutStatus == true) ? "检出状态" : "检入状态");
+            doc.DocImage = (publishStatus != null && publishStatus==PublishStatus.Published) ? ImageIndex.Publish : 
                 ((checkoutStatus != null && checkoutStatus == true) ? ImageIndex.CheckOut : ImageIndex.CheckIn);
             // Any publishStatus other than 1, including null, counts as unpublished.
-            doc.HavePublished = (publishStatus != null && publishStatus==1) ? true : false;
-            doc.PublishedString = (publishStatus != null && publishStatus==1) ? "已发布" : "未发布";
+            doc.HavePublished = (publishStatus != null && publishStatus==PublishStatus.Published) ? true : false;
+            doc.PublishedString = (publishStatus != null && publishStatus==PublishStatus.Published) ? "已发布" : "未发布";
         }
     }
 }

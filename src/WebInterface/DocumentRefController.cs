@@ -15,8 +15,8 @@ namespace NorreNex.WebInterface
         {
             DocRefModel current = new DocRefModel();
             current = ServerController.AutoMapping<DocumentRefBean, DocRefModel>(bean);
-            current.DocStatus = bean.publishStatus == 1 ? StatusIndex.Locked : (bean.checkoutStatus == true ? StatusIndex.CheckOut : StatusIndex.CheckIn);
-            current.DocImage = bean.publishStatus == 1 ? ImageIndex.masterFrameLockIndex : (bean.checkoutStatus == true ? ImageIndex.masterFrameCheckoutIndex : ImageIndex.masterFrame);
+            current.DocStatus = bean.publishStatus == PublishStatus.Published ? StatusIndex.Locked : (bean.checkoutStatus == true ? StatusIndex.CheckOut : StatusIndex.CheckIn);
+            current.DocImage = bean.publishStatus == PublishStatus.Published ? ImageIndex.masterFrameLockIndex : (bean.checkoutStatus == true ? ImageIndex.masterFrameCheckoutIndex : ImageIndex.masterFrame);
 
             if (bean.children != null && bean.children.Count > 0)
             {
@@ -46,8 +46,8 @@ namespace NorreNex.WebInterface
                         DocRefModel refModle = new DocRefModel();
                         refModle = ServerController.AutoMapping<DocumentRefBean, DocRefModel>(bean);
                         refModle.Ordinal = docRefBeanList.IndexOf(bean) + 1;
-                        refModle.DocStatus = bean.publishStatus == 1 ? StatusIndex.Locked : (bean.checkoutStatus == true ? StatusIndex.CheckOut : StatusIndex.CheckIn);
-                        refModle.DocImage = bean.publishStatus == 1 ? ImageIndex.masterFrameLockIndex : (bean.checkoutStatus == true ? ImageIndex.masterFrameCheckoutIndex : ImageIndex.masterFrame);
+                        refModle.DocStatus = bean.publishStatus == PublishStatus.Published ? StatusIndex.Locked : (bean.checkoutStatus == true ? StatusIndex.CheckOut : StatusIndex.CheckIn);
+                        refModle.DocImage = bean.publishStatus == PublishStatus.Published ? ImageIndex.masterFrameLockIndex : (bean.checkoutStatus == true ? ImageIndex.masterFrameCheckoutIndex : ImageIndex.masterFrame);
 
                         if (bean.children != null)
                         {

@@ -28,7 +28,7 @@ namespace NorreNex.WebInterface
                 WorkSpaceService service = new WorkSpaceService();
                 // The second and third arguments are passed as fixed strings. The same query runs
                 // again below with "2", and both result lists are appended in that order.
-                var firstResult = service.Page(classifyId, "1", "3");
+                var firstResult = service.Page(classifyId, "1", ShowType.ShowAll);
                 if (firstResult != null && firstResult.list != null)
                 {
                     foreach (var item in firstResult.list)
@@ -55,7 +55,7 @@ namespace NorreNex.WebInterface
 
                 // Runs even when the first query returned nothing, so the collection can be filled
                 // from this call alone.
-                var result = service.Page(classifyId, "2", "3");
+                var result = service.Page(classifyId, "2", ShowType.ShowAll);
                 if (result != null && result.list != null)
                 {
                     foreach (var item in result.list)
@@ -102,7 +102,7 @@ namespace NorreNex.WebInterface
                 request.softwareversionCode = workspaceModel.Softwareversion.DictionarydataValue;
                 // workspaceType is always sent as 1 on create. Update does not send it, so it is
                 // not changed after creation.
-                request.workspaceType = 1;
+                request.workspaceType = CreateWSType.Workspace;
                 service.Save(request);
             }
             catch (PitServer.SDK.Exceptions.PitServerSDKException ex)
