@@ -207,7 +207,7 @@ namespace NorreNex.WebInterface
                         cur += iFileLen;
                         _prog.ReportProgress(SysInfo.ScheduleValue((currIndex - 1) / totalIndex) + SysInfo.ScheduleValue(cur / all / totalIndex), fileName);
                         fileStream.Flush();
-                        startLoc += (int)SDKConstants.PUT_THRESHOLD;
+                        startLoc += SDKConstants.PUT_THRESHOLD;
                     }
                     if (iYu > 0)
                     {
@@ -394,7 +394,7 @@ namespace NorreNex.WebInterface
                                 fileStream.Flush();
                             }
                         }
-                        offset += (int)SDKConstants.PUT_THRESHOLD;
+                        offset += SDKConstants.PUT_THRESHOLD;
                     }
                     if (iYu > 0)
                     {

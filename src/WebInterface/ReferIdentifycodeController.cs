@@ -77,11 +77,9 @@ namespace NorreNex.WebInterface
 
                 if (beans != null && beans.Count > 0)
                 {
-                    IdenfyTypeCodeModel codeInfo;
                     foreach (var item in beans)
                     {
-                        codeInfo = AutoMapping<IdenfyTypeCodeBean, IdenfyTypeCodeModel>(item);
-                        codeInfoModels.Add(codeInfo);
+                        codeInfoModels.Add(AutoMapping<IdenfyTypeCodeBean, IdenfyTypeCodeModel>(item));
                     }
                     return true;
                 }

@@ -37,8 +37,7 @@ namespace NorreNex.WebInterface
             {
                 System.IntPtr tokenHandle = new System.IntPtr(0);
                 tokenHandle = System.IntPtr.Zero;
-                string userDomainName = Environment.UserDomainName;
-                if (UserController.LogonUser(UserName, userDomainName, Password, LOGON32_LOGON_INTERACTIVE, LOGON32_PROVIDER_DEFAULT, ref tokenHandle))
+                if (UserController.LogonUser(UserName, Environment.UserDomainName, Password, LOGON32_LOGON_INTERACTIVE, LOGON32_PROVIDER_DEFAULT, ref tokenHandle))
                 {
                     CloseHandle(tokenHandle);
                     return true;

@@ -194,8 +194,7 @@ namespace NorreNex.WebInterface
             try
             {
                 WorkSpaceService service = new WorkSpaceService();
-                IList<WorkspaceLocationBean> resBean = service.DownloadResources(docId);
-                workspaceRess = resBean;
+                workspaceRess = service.DownloadResources(docId);
             }
             catch (PitServer.SDK.Exceptions.PitServerSDKException ex)
             {
