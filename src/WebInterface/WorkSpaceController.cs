@@ -28,10 +28,10 @@ namespace NorreNex.WebInterface
                 WorkSpaceService service = new WorkSpaceService();
                 // The second and third arguments are passed as fixed strings. The same query runs
                 // again below with "2", and both result lists are appended in that order.
-                var resvu = service.Page(classifyId, "1", "3");
-                if (resvu != null && resvu.list != null)
+                var firstResult = service.Page(classifyId, "1", ShowType.ShowAll);
+                if (firstResult != null && firstResult.list != null)
                 {
-                    foreach (var item in resvu.list)
+                    foreach (var item in firstResult.list)
                     {
                         WorkspaceModel entry = new WorkspaceModel();
                         entry.WorkspaceType.DictionarydataName = item.classifyValue;
@@ -48,14 +48,14 @@ namespace NorreNex.WebInterface
                         // collection. Entries from the second query start again at 1. IndexOf
                         // finds the first equal element, so a repeated item would get the earlier
                         // position.
-                        entry.Ordinal = resvu.list.IndexOf(item) + 1;
+                        entry.Ordinal = firstResult.list.IndexOf(item) + 1;
                         workspaces.Add(entry);
                     }
                 }
 
                 // Runs even when the first query returned nothing, so the collection can be filled
                 // from this call alone.
-                var result = service.Page(classifyId, "2", "3");
+                var result = service.Page(classifyId, "2", ShowType.ShowAll);
                 if (result != null && result.list != null)
                 {
                     foreach (var item in result.list)
@@ -102,7 +102,7 @@ namespace NorreNex.WebInterface
                 request.softwareversionCode = workspaceModel.Softwareversion.DictionarydataValue;
                 // workspaceType is always sent as 1 on create. Update does not send it, so it is
                 // not changed after creation.
-                request.workspaceType = 1;
+                request.workspaceType = CreateWSType.Workspace;
                 service.Save(request);
             }
             catch (PitServer.SDK.Exceptions.PitServerSDKException ex)
@@ -194,8 +194,7 @@ namespace NorreNex.WebInterface
             try
             {
                 WorkSpaceService service = new WorkSpaceService();
-                IList<WorkspaceLocationBean> resBean = service.DownloadResources(docId);
-                workspaceRess = resBean;
+                workspaceRess = service.DownloadResources(docId);
             }
             catch (PitServer.SDK.Exceptions.PitServerSDKException ex)
             {
