@@ -288,7 +288,7 @@ namespace NorreNex.PimsOperation
                                                 // When its document id differs from the cut
                                                 // drawing's, that version's info replaces refFile
                                                 // before download.
-                                                if (DocumentController.DocVersionRecord(cutdoc.DocumentId, 1, 2, ref docdetails)
+                                                if (DocumentController.DocVersionRecord(cutdoc.DocumentId, PublishStatus.Published, 2, ref docdetails)
                                                     && null != docdetails && docdetails.Count > 0)
                                                 {
                                                     DocModel refFile = cutdoc;

@@ -48,13 +48,13 @@ namespace NorreNex.ViewModel.Publish
                     // The first purpose is the default. This assumes at least one purpose is
                     // returned, because an empty list throws.
                     _publishPurpose = purports[0];
-                    if (_publishPurpose.DictionarydataValue == "P01")
+                    if (_publishPurpose.DictionarydataValue == PurposeType.SolicitOpinions)
                     {
                         _numRequired = Visibility.Visible;
                     }
                     // With "P01" the button starts disabled, since NoticeNum is still empty. If
                     // the purposes fail to load, publishing stays disabled.
-                    _btnEnable = purports[0].DictionarydataValue == "P01" ? false : true;
+                    _btnEnable = purports[0].DictionarydataValue == PurposeType.SolicitOpinions ? false : true;
                 }
                 else
                 {
@@ -120,7 +120,7 @@ namespace NorreNex.ViewModel.Publish
                 {
                     // The "P01" rule is kept in two places: here and in the NoticeNum setter. Both
                     // must agree on when the button is enabled.
-                    if (value.DictionarydataValue == "P01")
+                    if (value.DictionarydataValue == PurposeType.SolicitOpinions)
                     {
                         this.BtnEnable = string.IsNullOrEmpty(NoticeNum) ? false : true;
                         NumRequired = Visibility.Visible;
@@ -148,7 +148,7 @@ namespace NorreNex.ViewModel.Publish
                 {
                     // This assumes PublishPurpose is set. If the purposes failed to load, it is
                     // null and this line throws.
-                    if (PublishPurpose.DictionarydataValue == "P01")
+                    if (PublishPurpose.DictionarydataValue == PurposeType.SolicitOpinions)
                     {
                         this.BtnEnable = string.IsNullOrEmpty(value) ? false : true;
                     }
