@@ -157,13 +157,3 @@ namespace PitServer.SDK.Enum
     {
     }
 }
-
-namespace PitServer.SDK.Bean
-{
-    /// <summary>
-    /// 仅为被引用的命名空间占位
-    /// </summary>
-    public static class BeanPlaceholder
-    {
-    }
-}
