@@ -126,7 +126,7 @@ namespace NorreNex.ViewModel.ProFolDocTree
             };
 
             _checkInImg = ImageIndex.CheckIn;
-            _checkIOutImg = ImageIndex.CheckOut;
+            _checkOutImg = ImageIndex.CheckOut;
             _publishedImg = ImageIndex.Publish;
         }
 
@@ -1937,13 +1937,13 @@ namespace NorreNex.ViewModel.ProFolDocTree
             }
         }
 
-        private ImageIndex? _checkIOutImg;
+        private ImageIndex? _checkOutImg;
         public ImageIndex? CheckOutImg
         {
-            get => _checkIOutImg;
+            get => _checkOutImg;
             set
             {
-                _checkIOutImg = value;
+                _checkOutImg = value;
                 RaisePropertyChanged("CheckOutImg");
             }
         }
