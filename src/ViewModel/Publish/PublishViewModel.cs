@@ -41,20 +41,20 @@ namespace NorreNex.ViewModel.Publish
             {
                 _btnText = "发布";
                 _title = "发布 -" + docName;
-                ObservableCollection<DictionaryModel> purports = new ObservableCollection<DictionaryModel>();
-                if (WebInterface.DictionaryController.QueryDicNameByDicCode(WebInterface.DictionaryController.DicCode.PublishPurpose, ref purports))
+                ObservableCollection<DictionaryModel> purposes = new ObservableCollection<DictionaryModel>();
+                if (WebInterface.DictionaryController.QueryDicNameByDicCode(WebInterface.DictionaryController.DicCode.PublishPurpose, ref purposes))
                 {
-                    _publishPurposes = purports;
+                    _publishPurposes = purposes;
                     // The first purpose is the default. This assumes at least one purpose is
                     // returned, because an empty list throws.
-                    _publishPurpose = purports[0];
+                    _publishPurpose = purposes[0];
                     if (_publishPurpose.DictionarydataValue == PurposeType.SolicitOpinions)
                     {
                         _numRequired = Visibility.Visible;
                     }
                     // With "P01" the button starts disabled, since NoticeNum is still empty. If
                     // the purposes fail to load, publishing stays disabled.
-                    _btnEnable = purports[0].DictionarydataValue == PurposeType.SolicitOpinions ? false : true;
+                    _btnEnable = purposes[0].DictionarydataValue == PurposeType.SolicitOpinions ? false : true;
                 }
                 else
                 {
