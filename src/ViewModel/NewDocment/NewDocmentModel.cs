@@ -86,7 +86,7 @@ namespace NorreNex.ViewModel.NewDocment
         /// </summary>
         private NewDocmentModel _default = new NewDocmentModel();
 
-        private SelectFolderViewModel _defaultFolder;
+        private SelectFolderViewModel _selectFolderVm;
 
         private DocModel _selectedSeedDoc;
 
@@ -334,11 +334,11 @@ namespace NorreNex.ViewModel.NewDocment
                     {
                         // A fresh folder picker each time; the chosen folder is only taken when
                         // the dialog returns true.
-                        _defaultFolder = new SelectFolderViewModel();
+                        _selectFolderVm = new SelectFolderViewModel();
                         WindowManager.Register<WinSelectFolder>("WinSelectFolder");
-                        if (WindowManager.ShowDialog("WinSelectFolder", _defaultFolder) == true)
+                        if (WindowManager.ShowDialog("WinSelectFolder", _selectFolderVm) == true)
                         {
-                            SelectedFolder = _defaultFolder.SelectedFolder;
+                            SelectedFolder = _selectFolderVm.SelectedFolder;
                         }
                     });
                 }
