@@ -255,8 +255,8 @@ namespace NorreNex.ViewModel.OpenFile
                                 {
                                     // This initial object is replaced by the ref argument below;
                                     // the check-out uses the revision returned by the server.
-                                    DocModel mdRef = new DocModel();
-                                    if (DocumentController.DocPublishRevise(_base.SelectedDoc.DocumentId, _base.SelectedDoc.ParentFolder, ref mdRef))
+                                    DocModel revisedDoc = new DocModel();
+                                    if (DocumentController.DocPublishRevise(_base.SelectedDoc.DocumentId, _base.SelectedDoc.ParentFolder, ref revisedDoc))
                                     {
                                         // The folder is refreshed before the check-out so the list
                                         // already shows the new revision if the dialog stays open
@@ -264,7 +264,7 @@ namespace NorreNex.ViewModel.OpenFile
                                         RefreshFolder();
 
                                         IsVisible = false;
-                                        if (CheckOutFile(false, _fromDialog, mdRef))
+                                        if (CheckOutFile(false, _fromDialog, revisedDoc))
                                         {
                                             DialogResult = true;
                                         }
