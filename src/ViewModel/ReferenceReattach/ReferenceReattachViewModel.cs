@@ -241,8 +241,8 @@ namespace NorreNex.ViewModel.ReferenceReattach
                             else//文件没编辑过未发布或者是别人编辑发布的
                             {
                                 ObservableCollection<DocdetailModel> docdetail = new ObservableCollection<DocdetailModel>();
-                                // Requests the first record of the version history with arguments
-                                // 1 and 2; the first entry's DocumentId is taken as the latest
+                                // Requests the published version history with argument 2; the
+                                // first entry's DocumentId is taken as the latest
                                 // published version.
                                 if (!DocumentController.DocVersionRecord(this.SelectedDoc.DocumentId, PublishStatus.Published, 2, ref docdetail))
                                 {
