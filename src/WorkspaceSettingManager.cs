@@ -324,12 +324,12 @@ namespace NorreNex
 
             var softID = GetSoftwareID();
 
-            string idSoft = "";
+            string workspaceId = "";
             string wkname = "";
             for (int i = 0; i < workspaceIds.Count; i++)
             {
-                idSoft = workspaceIds[i];
-                wkname = GetWorkspaceName(idSoft);
+                workspaceId = workspaceIds[i];
+                wkname = GetWorkspaceName(workspaceId);
                 if (wkname == null || wkname == string.Empty)
                 {
                     Trace.Assert(false);
@@ -347,12 +347,12 @@ namespace NorreNex
                         case SoftNameID.SUBSTATION_CE:
                         case SoftNameID.ABD_CE:
                         case SoftNameID.ORD_CE:
-                            toWrite += (string.Format("_USTN_WORKSETROOT=" + args[idSoft].projectPath + " \r\n\r\n", wkname));
+                            toWrite += (string.Format("_USTN_WORKSETROOT=" + args[workspaceId].projectPath + " \r\n\r\n", wkname));
                             break;
                         case SoftNameID.MS_V8I:
                         case SoftNameID.SUBSTATION_V8I:
                         case SoftNameID.ABD_V8I:
-                            toWrite += (string.Format("_USTN_PROJECTDATA=" + args[idSoft].projectPath + " \r\n\r\n"));
+                            toWrite += (string.Format("_USTN_PROJECTDATA=" + args[workspaceId].projectPath + " \r\n\r\n"));
                             break;
                     }
                 }
@@ -1001,9 +1001,9 @@ namespace NorreNex
             if (GoodPids.Count < dictPids.Count || !dictPids.ContainsKey(curPid))
             {
                 IList<SharedValue> activePps = new List<SharedValue>();
-                foreach(int idx in GoodPids)
+                foreach(int pid in GoodPids)
                 {
-                    activePps.Add(dictPids[idx]);
+                    activePps.Add(dictPids[pid]);
                 }
                 SharedValue curPP = new SharedValue();
                 curPP.pid = curPid;

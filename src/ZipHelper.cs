@@ -106,7 +106,7 @@ namespace NorreNex
             FileStream fs = null;
             ZipInputStream zipStream = null;
             ZipEntry ent = null;
-            string fileName;
+            string folderName;
 
             try
             {
@@ -120,22 +120,22 @@ namespace NorreNex
                 {
 
                     // 获取文件夹全名
-                    fileName = Path.Combine(zipedFolder, Path.GetDirectoryName(ent.Name));
+                    folderName = Path.Combine(zipedFolder, Path.GetDirectoryName(ent.Name));
                     // Entries whose path resolves outside the target folder are skipped, which
                     // stops names containing ".." from writing elsewhere.
-                    if (!IsInsideFolder(baseFolder, fileName))
+                    if (!IsInsideFolder(baseFolder, folderName))
                         continue;
 
                     // 当是文件
                     if (ent.IsFile)
                     {
-                        String fn = Path.Combine(fileName, Path.GetFileName(ent.Name));
+                        String fn = Path.Combine(folderName, Path.GetFileName(ent.Name));
                         if (!IsInsideFolder(baseFolder, fn))
                             continue;
 
                         // 创建文件夹
-                        if (fileName.Length > 0 && !Directory.Exists(fileName))
-                            Directory.CreateDirectory(fileName);
+                        if (folderName.Length > 0 && !Directory.Exists(folderName))
+                            Directory.CreateDirectory(folderName);
 
                         using (FileStream outPutStream = File.Create(fn))
                         {
@@ -160,8 +160,8 @@ namespace NorreNex
                     }
 
                     // 当是文件夹
-                    if (!Directory.Exists(fileName))
-                        Directory.CreateDirectory(fileName);
+                    if (!Directory.Exists(folderName))
+                        Directory.CreateDirectory(folderName);
 
                 }
             }

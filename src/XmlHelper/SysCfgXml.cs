@@ -50,40 +50,40 @@ namespace NorreNex.XmlHelper
                     _xmlDoc.AppendChild(xmlNode);
 
                     //config
-                    XmlNode pimsNode = _xmlDoc.CreateElement("Config");
+                    XmlNode configNode = _xmlDoc.CreateElement("Config");
                     // Config becomes the DocumentElement that is picked up as _xmlRoot at the end.
-                    _xmlDoc.AppendChild(pimsNode);
+                    _xmlDoc.AppendChild(configNode);
 
                     //ServerAddr
-                    CreateNode(_xmlDoc, pimsNode, "ServerAddr", null, null);
+                    CreateNode(_xmlDoc, configNode, "ServerAddr", null, null);
 
                     //FileServerAddr
-                    CreateNode(_xmlDoc, pimsNode, "FileServerAddr", null, null);
+                    CreateNode(_xmlDoc, configNode, "FileServerAddr", null, null);
 
                     //DomainPath
-                    CreateNode(_xmlDoc, pimsNode, "DomainPath", null, null);
+                    CreateNode(_xmlDoc, configNode, "DomainPath", null, null);
 
                     //IsDomainLogin
-                    CreateNode(_xmlDoc, pimsNode, "IsDomainLogin", null, null);
+                    CreateNode(_xmlDoc, configNode, "IsDomainLogin", null, null);
 
                     //LastLoginUser
-                    CreateNode(_xmlDoc, pimsNode, "LastLoginUser", null, null);
+                    CreateNode(_xmlDoc, configNode, "LastLoginUser", null, null);
 
                     //Password
-                    CreateNode(_xmlDoc, pimsNode, "Password", null, null);
+                    CreateNode(_xmlDoc, configNode, "Password", null, null);
 
                     //IsRememberPWD
-                    CreateNode(_xmlDoc, pimsNode, "IsRememberPWD", "true", null);
+                    CreateNode(_xmlDoc, configNode, "IsRememberPWD", "true", null);
 
                     //MachineID
-                    CreateNode(_xmlDoc, pimsNode, "MachineID", null, null);
+                    CreateNode(_xmlDoc, configNode, "MachineID", null, null);
 
                     // Version and HashCode start empty. IsRememberPWD is the only element seeded
                     // with a value, "true".
-                    CreateNode(_xmlDoc, pimsNode, "Version", null, null);
+                    CreateNode(_xmlDoc, configNode, "Version", null, null);
 
 
-                    CreateNode(_xmlDoc, pimsNode, "HashCode", null, null);
+                    CreateNode(_xmlDoc, configNode, "HashCode", null, null);
                
 
                     // Saving the defaults lets the next run load this file instead of rebuilding
@@ -133,36 +133,36 @@ namespace NorreNex.XmlHelper
                     _xmlDoc.AppendChild(xmlNode);
 
                     //config
-                    XmlNode pimsNode = _xmlDoc.CreateElement("Config");
-                    _xmlDoc.AppendChild(pimsNode);
+                    XmlNode configNode = _xmlDoc.CreateElement("Config");
+                    _xmlDoc.AppendChild(configNode);
 
                     //ServerAddr
-                    CreateNode(_xmlDoc, pimsNode, "ServerAddr", null, null);
+                    CreateNode(_xmlDoc, configNode, "ServerAddr", null, null);
 
                     //FileServerAddr
-                    CreateNode(_xmlDoc, pimsNode, "FileServerAddr", null, null);
+                    CreateNode(_xmlDoc, configNode, "FileServerAddr", null, null);
 
                     //DomainPath
-                    CreateNode(_xmlDoc, pimsNode, "DomainPath", null, null);
+                    CreateNode(_xmlDoc, configNode, "DomainPath", null, null);
 
                     //IsDomainLogin
-                    CreateNode(_xmlDoc, pimsNode, "IsDomainLogin", null, null);
+                    CreateNode(_xmlDoc, configNode, "IsDomainLogin", null, null);
 
                     //LastLoginUser
-                    CreateNode(_xmlDoc, pimsNode, "LastLoginUser", null, null);
+                    CreateNode(_xmlDoc, configNode, "LastLoginUser", null, null);
 
                     //Password
-                    CreateNode(_xmlDoc, pimsNode, "Password", null, null);
+                    CreateNode(_xmlDoc, configNode, "Password", null, null);
 
                     //IsRememberPWD
-                    CreateNode(_xmlDoc, pimsNode, "IsRememberPWD", "true", null);
+                    CreateNode(_xmlDoc, configNode, "IsRememberPWD", "true", null);
 
                     //MachineID
-                    CreateNode(_xmlDoc, pimsNode, "MachineID", null, null);
+                    CreateNode(_xmlDoc, configNode, "MachineID", null, null);
 
-                    CreateNode(_xmlDoc, pimsNode, "Version", null, null);
+                    CreateNode(_xmlDoc, configNode, "Version", null, null);
 
-                    CreateNode(_xmlDoc, pimsNode, "HashCode", null, null);
+                    CreateNode(_xmlDoc, configNode, "HashCode", null, null);
 
 
                     _xmlDoc.Save(CfgFullName);
