@@ -79,8 +79,7 @@ namespace NorreNex
                             // and the directories are collected first and deleted together
                             // afterwards.
                             WorkspaceLocation.SettingManager.GetVersion(workspaceId, false,"");
-                            string uri = WorkspaceLocation.SettingManager.GetWorkspaceDir(workspaceId);
-                            Folders.Add(uri);
+                            Folders.Add(WorkspaceLocation.SettingManager.GetWorkspaceDir(workspaceId));
                         }
                         // Local workspace folders are removed so that the following check-out
                         // fetches the environment again.
@@ -158,8 +157,7 @@ namespace NorreNex
             {
                 if (!MList.ContainsKey(adata.modelName))
                 {
-                    IList<ABDNativeCode.ADataModel> TempADMs = new List<ABDNativeCode.ADataModel>();
-                    MList.Add(adata.modelName, TempADMs);
+                    MList.Add(adata.modelName, new List<ABDNativeCode.ADataModel>());
                 }
                 MList[adata.modelName].Add(adata);
             }
@@ -180,8 +178,7 @@ namespace NorreNex
             {
                 if (!MList.ContainsKey(adata.modelName))
                 {
-                    IList<NativeCode.ADataModel> TempADMs = new List<NativeCode.ADataModel>();
-                    MList.Add(adata.modelName, TempADMs);
+                    MList.Add(adata.modelName, new List<NativeCode.ADataModel>());
                 }
                 MList[adata.modelName].Add(adata);
             }

@@ -631,7 +631,7 @@ namespace NorreNex
             WindowManager.Register<WinProgressForm>("WinProgressForm");
 
             //开启异步
-            var task = Task.Run(async () =>
+            Task.Run(async () =>
             {
                 // Completes synchronously, so the export starts at once on the thread-pool thread.
                 await Task.Delay(0);
@@ -668,7 +668,7 @@ namespace NorreNex
             WindowManager.Register<WinProgressForm>("WinProgressForm");
 
             //开启异步
-            var task = Task.Run(async () =>
+            Task.Run(async () =>
             {
                 await Task.Delay(0);
                 try
@@ -765,8 +765,7 @@ namespace NorreNex
                                     DataGroupDocument.Instance.GetDisplayName(m2.name),
                                     m2.value.Replace("\\", "\\\\").Replace("\"", "\\\""))).ToArray();
 
-                                string jsonTmp = "\"" + DataGroupDocument.Instance.GetDisplayName(dg.schName) + "\":{" + string.Join(",", outVals) + "}";
-                                json += jsonTmp + ",";
+                                json += "\"" + DataGroupDocument.Instance.GetDisplayName(dg.schName) + "\":{" + string.Join(",", outVals) + "},";
                             }
                             // Removes the comma after the last group; with no groups the JSON
                             // stays "{}".
