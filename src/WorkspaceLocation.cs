@@ -1270,8 +1270,7 @@ namespace NorreNex
             {
                 // Each line has the form "location,fileId,md5", which is what GetCheckerResources
                 // reads back.
-                string line = string.Format("{0},{1},{2}\r\n", resItem.location, resItem.fileId, resItem.md5);
-                checkStr += line;
+                checkStr += string.Format("{0},{1},{2}\r\n", resItem.location, resItem.fileId, resItem.md5);
             }
             WorkspaceLocationHelper.WriteToFile(checkStr, checkerPath, FileMode.Create, true);
         }

@@ -286,8 +286,7 @@ namespace NorreNex
 
         public void UpdateSettingFile()
         {
-            var settingFile = GetSettingFile();
-            xml.Save(settingFile);
+            xml.Save(GetSettingFile());
         }
 
         public string GetZipLocalDir(string workspaceId)
@@ -479,7 +478,7 @@ namespace NorreNex
 
             if (ret == string.Empty || ret == null)
             {
-                var defDir = GetWorkspaceRootPath();// default dir
+                GetWorkspaceRootPath();// default dir
                 WorkspaceLocationHelper.UpdateValue(xml, string.Format("/Main/WorkspaceRoots/WorkspaceRoot[@Type=\"{0}\"]/WKDownloadDir", soft), null, WKDownloadDir, string.Format("/Main/WorkspaceRoots/WorkspaceRoot[@Type=\"{0}\"]", soft), "WKDownloadDir");
                 ret = workspacesInstalledDir + WKDownloadDir;
             }
@@ -511,7 +510,7 @@ namespace NorreNex
 
             if (projectsDir == string.Empty || projectsDir == null)
             {
-                var defDir = GetWorkspaceRootPath();// default dir
+                GetWorkspaceRootPath();// default dir
                 WorkspaceLocationHelper.UpdateValue(xml, string.Format("/Main/WorkspaceRoots/WorkspaceRoot[@Type=\"{0}\"]/ProjectsDir", soft), null, _USTN_PROJECT,
                     string.Format("/Main/WorkspaceRoots/WorkspaceRoot[@Type=\"{0}\"]", soft), "ProjectsDir");
                 projectsDir = workspacesInstalledDir + _USTN_PROJECT;
@@ -559,7 +558,7 @@ namespace NorreNex
             string ret = WorkspaceLocationHelper.GetValue(xml, string.Format("/Main/WorkspaceRoots/WorkspaceRoot[@Type=\"{0}\"]/UserName", soft));
             if (ret == string.Empty || ret == null)
             {
-                var projectsDir = GetWorkspaceRootPath();// default dir
+                GetWorkspaceRootPath();// default dir
 
                 WorkspaceLocationHelper.UpdateValue(xml, string.Format("/Main/WorkspaceRoots/WorkspaceRoot[@Type=\"{0}\"]/UserName", soft), null, _USTN_USERNAME,
                     string.Format("/Main/WorkspaceRoots/WorkspaceRoot[@Type=\"{0}\"]", soft), "UserName");
@@ -578,7 +577,7 @@ namespace NorreNex
                 string ret = WorkspaceLocationHelper.GetValue(xml, string.Format("/Main/WorkspaceRoots/WorkspaceRoot[@Type=\"{0}\"]/ProjectName", soft));
                 if (ret == string.Empty || ret == null)
                 {
-                    var projectsDir = GetWorkspaceRootPath();// default dir
+                    GetWorkspaceRootPath();// default dir
 
                     WorkspaceLocationHelper.UpdateValue(xml, string.Format("/Main/WorkspaceRoots/WorkspaceRoot[@Type=\"{0}\"]/ProjectName", soft), null, _USTN_PROJECTNAME,
                         string.Format("/Main/WorkspaceRoots/WorkspaceRoot[@Type=\"{0}\"]", soft), "ProjectName");
@@ -831,8 +830,7 @@ namespace NorreNex
         public void SetValue(ref IList<SharedValue> data)
         {
             Trace.Assert(data != null);
-            string jsonStr = JsonUtils.SerializeObject(data);
-            mprocessor.SetValue(jsonStr);
+            mprocessor.SetValue(JsonUtils.SerializeObject(data));
         }
         /// <summary>
         /// An empty or unreadable shared value comes back as an empty list, never null.
