@@ -114,9 +114,9 @@ namespace NorreNex
                                                                       ref refInfoList)) return;
 
                             // 参考关系附着纠正
-                            foreach (object m in Utilities.ComApp.ActiveDesignFile.Models)
+                            foreach (Bentley.Interop.MicroStationDGN.ModelReference m in Utilities.ComApp.ActiveDesignFile.Models)
                             {
-                                foreach (Bentley.Interop.MicroStationDGN.Attachment attach in ((Bentley.Interop.MicroStationDGN.ModelReference)m).Attachments)
+                                foreach (Bentley.Interop.MicroStationDGN.Attachment attach in m.Attachments)
                                 {
                                     foreach (var item in refInfoList)
                                     {
