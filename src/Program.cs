@@ -353,7 +353,7 @@ namespace NorreNex
                     if (ele.IsCellElement() && ele.HasAnyTags)
                     {
                         string fileName = mstnApp.ActiveDesignFile.Name;
-                        // Drops the last 5 characters of the file name, for example "A1-001.dgn1"
+                        // Drops the last 5 characters of the file name, for example "A1-001◎.dgn"
                         // becomes "A1-001", to get the index code used for the lookup.
                         fileName = fileName.Remove(fileName.Length - 5, 5);
 
